@@ -1,0 +1,22 @@
+using ObreRo.Utils;
+using System;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+
+namespace ObreRo.Droid
+{
+    public class PermissionService : IPermissionService
+    {
+        public async Task<bool> CheckCameraPermissionAsync()
+        {
+            var status = await Permissions.CheckStatusAsync<Permissions.Camera>();
+            return (status == PermissionStatus.Granted);
+        }
+
+        public async Task<bool> RequestCameraPermissionAsync()
+        {
+            var status = await Permissions.RequestAsync<Permissions.Camera>();
+            return (status == PermissionStatus.Granted);
+        }
+    }
+}
