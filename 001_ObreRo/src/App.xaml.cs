@@ -1,8 +1,7 @@
 using Acr.UserDialogs;
-using ObreRo.CustomMasterDetailPage;
-using ObreRo.Helpers;
 using ObreRo.MenuPage;
 using Prism;
+using Prism.Ioc;
 using Prism.Unity;
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,6 @@ using System.Globalization;
 using ObreRo.Facade;
 using Xamarin.Forms.Internals;
 using Prism.Navigation;
-using ObreRo.HomePage;
 using Plugin.FirebasePushNotification;
 using System.Linq;
 using Xamarin.Essentials;
@@ -34,6 +32,49 @@ namespace ObreRo
         public App(IPlatformInitializer platformInitializer = null) : base(platformInitializer) { }
         public static int screenHeight;
         public static int screenWidth;
+        // Used by the menu's SOS tile: dialogs, the current SOS observation id, the driver's pin
+        // and the position read when SOS was tapped.
+        public static IUserDialogs UserDialog => UserDialogs.Instance;
+        public static string OBSId;
+        public static string UserName => DbManager.Instance.FirstOrDefault<ObreRo.Model.Dratabex.DratabexDriver>()?.EmployeeId;
+        public static double DriverLat;
+        public static double DriverLng;
+
+        /// <summary>
+        /// Pages reached by name and the view models of pages that autowire one whose name does
+        /// not follow the Views.XPage → ViewModels.XPageViewModel rule; the facades the view
+        /// models take. The platform head registers ObreRo.Services.IDeviceService.
+        /// </summary>
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.Register<IHomeFacade, HomeFacade>();
+            containerRegistry.Register<IStopFacade, StopFacade>();
+            containerRegistry.Register<IAddRouteFacade, AddRouteFacade>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<Views.CustomMasterDetailPage, ViewModels.CustomMasterDetailPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.MyTabbedPage, ViewModels.TabbedPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.LoginSelectionPage, Login.LoginSelectionViewModel>();
+            containerRegistry.RegisterForNavigation<Views.AddFuelPage, ViewModels.AddFuelPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.FuelListPage, ViewModels.FuelListPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.SurveyPage, ViewModels.SurveyPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.QRCodePage, ViewModels.QRCodePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.AidReconciliationPage, ViewModels.AidReconciliationViewModel>();
+            containerRegistry.RegisterForNavigation<Views.Messages.TabbedPage1, ViewModels.Messages.TabbedPage1ViewModel>();
+            containerRegistry.RegisterForNavigation<Views.HistoryPage, ViewModels.HistoryPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.StopPage, ViewModels.StopPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.ManagePassangerPage, ViewModels.ManagePassangerViewModel>();
+            containerRegistry.RegisterForNavigation<Views.RouteDetailsPage, ViewModels.StopPageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.OnDemandStartRoutePage, ViewModels.StartSearchedRouteViewModel>();
+            containerRegistry.RegisterForNavigation<Views.StopsMapPage, ViewModels.StopsMapViewModel>();
+            containerRegistry.RegisterForNavigation<Views.AddNewLeavePage, ViewModels.AddLeaveRequestViewModel>();
+            // Autowired tab and menu pages, never navigated to by name.
+            containerRegistry.RegisterForNavigation<Views.DashboardPageView, ViewModels.HomePageViewModel>();
+            containerRegistry.RegisterForNavigation<Views.DutiesSummaryPage, ViewModels.DutiesViewModel>();
+            containerRegistry.RegisterForNavigation<Views.MyDutiesPage, ViewModels.DutiesViewModel>();
+            containerRegistry.RegisterForNavigation<Views.SearchRoutePage, ViewModels.SearchRouteViewModel>();
+            containerRegistry.RegisterForNavigation<Views.LeaveManagmentPage, ViewModels.BalanceLeaveViewModel>();
+        }
 
         protected override async void OnInitialized()
         {

@@ -4,7 +4,6 @@ using ObreRo.LoginPage;
 using ObreRo.Model;
 using ObreRo.Model.Database;
 using ObreRo.Network;
-using ObreRo.Views.RouteDetail;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
 namespace ObreRo

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ObreRo.Dashboard;
-using ObreRo.MenuPage.KMenuPage;
+using static ObreRo.MenuPage.KMenuPage;
 using ObreRo.Model.Database;
 using ObreRo.Model.Ralmenia.response;
 using ObreRo.Network;

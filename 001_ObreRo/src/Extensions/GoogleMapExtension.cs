@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ObreRo.Constants;
-using ObreRo.Interfaces;
 using ObreRo.Model.Ralmenia.request;
 using ObreRo.Model.Ralmenia.response;
 using ObreRo.Model.Dratabex;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using ObreRo.Constants;
 using ObreRo.Model.Ralmenia.response;
 using Xamarin.Forms.Maps;
 

@@ -80,9 +80,9 @@ namespace ObreRo.Login
 
         public float empityScreen => (float)(Constant.ScreenHeight * 0.07);
 
-        public LoginSelectionViewModel(IDriverLoginPageDelegate mainPageDelegate, INavigationService navigationService) : base(navigationService)
+        // _del is set by LoginSelectionPage when it gets this view model.
+        public LoginSelectionViewModel(INavigationService navigationService) : base(navigationService)
         {
-            _del = mainPageDelegate;
             context = navigationService;
             // Shows the installed app version from Xamarin.Essentials, for example "Version 2.1".
             VersionName = "Version " + Xamarin.Essentials.AppInfo.VersionString;

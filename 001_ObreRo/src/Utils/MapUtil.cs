@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using ObreRo.CustomControls;
 using ObreRo.Model.Dratabex;
-using ObreRo.Statics;
 using ObreRo.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;

@@ -527,14 +527,12 @@ namespace ObreRo.ViewModels
                     ShowFleets = Vehicles != null && Vehicles.Any();
                     ShowNoFleetData = false;
                 }
-                // The search runs before the new value is stored, so it reads FleetNo as it was
-                // before this assignment.
+                // The value is stored before the search runs, so the search reads the new text.
+                SetProperty(ref fleetNo, value);
                 if (!string.IsNullOrEmpty(value) && value.Length > 3)
                 {
                     SearchVehiclesCommand.Execute(null);
                 }
-
-                SetProperty(ref fleetNo, value);
             } 
         }
 
@@ -680,12 +678,11 @@ namespace ObreRo.ViewModels
                     ShowEmployees =Drivers!=null && Drivers.Any();
                     ShowNoEmployeeData = false; 
                 }
+                SetProperty(ref employeeId, value);
                 if (!string.IsNullOrEmpty(value) && value.Length > 3)
                 {
                     SearchDriversCommand.Execute(null);
                 }
-
-                SetProperty(ref employeeId, value);
             } 
         }
 
@@ -728,12 +725,11 @@ namespace ObreRo.ViewModels
                     ShowUsers = UserIds != null && UserIds.Any();
                     ShowNoUserData = false; 
                 }
+                SetProperty(ref filledById, value);
                 if (!string.IsNullOrEmpty(value) && value.Length > 3)
                 {
                     SearchUserCommand.Execute(null);
                 }
-
-                SetProperty(ref filledById, value);
             }
         }
 

@@ -92,11 +92,12 @@ namespace ObreRo.ViewModels
                 });
             }, async (title, message) =>
             {
-                // On this login error the progress dialog is not disposed here; only the
-                // MessagingCenter signal is sent.
+                // On this login error the MessagingCenter signal is sent and the progress dialog
+                // is closed.
                 if (message == "Invalid Login Id or Password.")
                 {
                     MessagingCenter.Send<BalanceLeaveViewModel>(this, "Invalid Login Id or Password.");
+                    Device.BeginInvokeOnMainThread(() => _dialog.Dispose());
                 }
                 else
                 {

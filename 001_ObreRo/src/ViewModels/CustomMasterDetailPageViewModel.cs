@@ -2,22 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
-using ObreRo.Model.Base;
 using ObreRo.Model.Database;
 using ObreRo.Model.Dratabex;
 using Prism.Commands;
 using Prism.Navigation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using ObreRo.Model.Dratabex.Api;
-using ObreRo.Model.Dratabex.Api.Requests;
 using ObreRo.Facade;
 using ObreRo.Model;
 using Prism.Services;
 using System.Timers;
 using Acr.UserDialogs;
-using ObreRo.View;
-using ObreRo.Permissions;
 using Xamarin.CommunityToolkit.Helpers;
 
 namespace ObreRo.ViewModels

@@ -29,6 +29,11 @@ namespace ObreRo.ViewModels
                 SetProperty(ref fleetNumber, value);
             }
         }
+        /// <summary>
+        /// A group whose fleet is "N/A" has no vehicle assigned.
+        /// </summary>
+        public bool IsFleetAvailable => FleetNumber != "N/A";
+
         public DateTime? RouteStartTime
         {
             get { return routeStartTime; }

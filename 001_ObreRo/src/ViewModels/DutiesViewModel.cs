@@ -1,9 +1,7 @@
 using ObreRo.CustomControls;
 using ObreRo.Facade;
 using ObreRo.Model;
-using ObreRo.Model.Authentication;
 using ObreRo.Model.Database;
-using ObreRo.Model.Firebase;
 using ObreRo.Model.Dratabex;
 using ObreRo.Services;
 using ObreRo.Utils;
@@ -164,6 +162,23 @@ namespace ObreRo.ViewModels
         {
             get { return startDateTime; }
             set { SetProperty(ref startDateTime, value); }
+        }
+
+        public DutiesViewModel(INavigationService navigationService, IHomeFacade homeFacade) : base(navigationService)
+        {
+            this.homeFacade = homeFacade;
+            InitMap();
+            Today = DateTime.Now;
+            selectedDateItem = Today;
+            DriverRoutes = new ObservableCollection<DutiesModel>();
+            GroupedRoutes = new ObservableCollection<DutiesGroupModel>();
+            var dratabexDriver = DbManager.Instance.FirstOrDefault<DratabexDriver>();
+            DriverName = dratabexDriver?.Name;
+            WelcomMessage = dratabexDriver?.Name;
+            DriverId = "ID: " + dratabexDriver?.EmployeeId;
+            DriverPic = IsSupervisor ? Config.DRATABEX_SUPERVISOR_URL + dratabexDriver?.Id : Config.DRATABEX_DRIVER_URL + dratabexDriver?.Id;
+            MessagingCenter.Unsubscribe<App>(this, "TokenRefreshed");
+            MessagingCenter.Subscribe<App>(this, "TokenRefreshed", HandleTokenRefresh);
         }
 
         public override void OnNavigatedTo(INavigationParameters parameters)

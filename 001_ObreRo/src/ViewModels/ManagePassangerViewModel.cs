@@ -102,19 +102,19 @@ namespace ObreRo.ViewModels
                             Start = !HasTripStarted ? new Model.Dratabex.Start
                             {
                                 RouteInstanceId = selectedRoute.RouteInstanceId,
-                                Time = savedRoute.TripStartTime.UTCDateToString("yyyy-MM-dd h:mm:ss tt"),
+                                Time = Helper.UTCDateToString(savedRoute.TripStartTime, "yyyy-MM-dd h:mm:ss tt"),
                                 Lat = GPSLocation.Latitude,
                                 Lon = GPSLocation.Longitude
                             } : new Model.Dratabex.Start
                             {
                                 RouteInstanceId = selectedRoute.RouteInstanceId,
-                                Time = tripStartDate.UTCDateToString("yyyy-MM-dd h:mm:ss tt"),
+                                Time = Helper.UTCDateToString(tripStartDate, "yyyy-MM-dd h:mm:ss tt"),
                                 Lat = GPSLocation.Latitude,
                                 Lon = GPSLocation.Longitude
                             },
                             End = !HasTripStarted ? new Model.Dratabex.End
                             {
-                                Time = DateTime.UtcNow.UTCDateToString("yyyy-MM-dd h:mm:ss tt"),
+                                Time = Helper.UTCDateToString(DateTime.UtcNow, "yyyy-MM-dd h:mm:ss tt"),
                                 Lat = GPSLocation.Latitude,
                                 Lon = GPSLocation.Longitude
                             } : null,
@@ -157,7 +157,8 @@ namespace ObreRo.ViewModels
                     {
                         stopFacade.DismissDialog();
                         stopFacade.ShowError("Please Turn on your Location");
-                        HasTripStarted = false;
+                        // Set without the setter, which would run this command again.
+                        SetProperty(ref hasTripStarted, false, nameof(HasTripStarted));
                         Preferences.Set("HasTripStarted", HasTripStarted);
                         Preferences.Set("TripAlreadyInProgress", HasTripStarted);
                     }
@@ -441,7 +442,7 @@ namespace ObreRo.ViewModels
 
                 // Another route whose trip is saved as started blocks this one, so IsTripValid
                 // goes false. Nothing in this class ever sets it back to true.
-                var savedRouteStatusList = stopFacade.LoadAllTripStatus(x => x.RouteInstanceId != route1.RouteInstanceId && x.HasTripStarted);
+                var savedRouteStatusList = stopFacade.LoadAllTripStatus(x => x.RouteInstanceId != selectedRoute.RouteInstanceId && x.HasTripStarted);
 
                 if (savedRouteStatusList != null && savedRouteStatusList.Any())
                 {
@@ -583,7 +584,7 @@ namespace ObreRo.ViewModels
                         obsPassengerVMs.Add(new PassengerViewModel
                         {
                             IsVisible = false,
-                            AttendanceAction = stopFacade.LoadPassengersAttendance(item.Id, stop.StopInstanceId),
+                            AttendanceAction = stopFacade.LoadPassengersAttendance(item.PassengerId, stop.StopInstanceId),
                             Passenger = item,
                             TapOnPresent = TickCommand,
                             TapOnDropOff = DropOffCommand,
@@ -997,7 +998,7 @@ namespace ObreRo.ViewModels
                         Id=passengerID,
                         Type="K",
                         StopInstanceId=stop.StopInstanceId,
-                        Time=DateTime.UtcNow.UTCDateToString("yyyy-MM-dd h:mm:ss tt"),
+                        Time=Helper.UTCDateToString(DateTime.UtcNow, "yyyy-MM-dd h:mm:ss tt"),
                         Lat=stop.Lat,
                         Lon=stop.Lon,
                         Action=(int)attendenceAction

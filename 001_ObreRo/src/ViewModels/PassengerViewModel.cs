@@ -1,6 +1,3 @@
-using ObreRo.Events;
-using ObreRo.Helpers;
-using ObreRo.Model.Account.response;
 using ObreRo.Network;
 using Newtonsoft.Json;
 using Prism.Commands;

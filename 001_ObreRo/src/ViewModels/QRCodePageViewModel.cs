@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Acr.UserDialogs;
 using ObreRo.Model.Dratabex;
-using ObreRo.Helpers;
 using ObreRo.Network;
 using ObreRo.Views;
 using Newtonsoft.Json;

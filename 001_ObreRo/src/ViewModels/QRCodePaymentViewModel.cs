@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
-using static ObreRo.Views.QRCodePaymentPage;
 
 namespace ObreRo.ViewModels
 {

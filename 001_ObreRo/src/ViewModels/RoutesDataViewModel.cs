@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using ObreRo.Events;
 using ObreRo.Model.Dratabex;
 using Prism.Mvvm;
 using Xamarin.Forms;

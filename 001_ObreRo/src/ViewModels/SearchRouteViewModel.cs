@@ -8,18 +8,14 @@ using ObreRo.Facade;
 using ObreRo.Model.Dratabex;
 using ObreRo.Resources.Languages;
 using ObreRo.Utils;
-using ObreRo.Views.Dratabex;
 using Prism.Commands;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
-using ObreRo.RequestModel;
 using Xamarin.Forms.Maps;
 using ObreRo.Model.Database;
 using Xamarin.Essentials;
 using ObreRo.Views;
-using ObreRo.Views.Dratabex.Modals;
-using ObreRo.Utils.Printer;
 
 namespace ObreRo.ViewModels
 {
@@ -120,7 +116,7 @@ namespace ObreRo.ViewModels
             DriverPic = IsSupervisor ? Config.DRATABEX_SUPERVISOR_URL + dratabexDriver?.Id : Config.DRATABEX_DRIVER_URL + dratabexDriver?.Id;
             // Unsubscribing first keeps a repeated construction from leaving several handlers on
             // the same message.
-            MessagingCenter.Unsubscribe<App, string>(this, "NotificationReceived");
+            MessagingCenter.Unsubscribe<App, Dictionary<string, string>>(this, "NotificationReceived");
             MessagingCenter.Subscribe<App, Dictionary<string, string>>(this, "NotificationReceived", (sender, param) =>
             {
                 Device.BeginInvokeOnMainThread(async () =>

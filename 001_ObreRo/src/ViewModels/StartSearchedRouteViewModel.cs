@@ -108,7 +108,7 @@ namespace ObreRo.ViewModels
                     var tripStatus = await stopFacade.TripStartEnd(new List<TripRequest>() { trip });
                     // Local status and preferences change only when the server answers. Clearing
                     // the trip id afterwards sends the next press down the on-demand path.
-                    if (tripStatus != null)
+                    if (tripStatus == "SUCCESS")
                     {
                         stopFacade.SaveTripStatus(selectedRoute.RouteInstanceId, HasTripStarted, tripStartDate, vehicleGeneratedTripId);
                         Preferences.Set("OnDemandRefresh", true);
@@ -124,7 +124,7 @@ namespace ObreRo.ViewModels
                 var tripOnDemand = new OnDemandTripRequest()
                 {
                     RouteId = selectedRoute.RouteId,
-                    StartTime = Helper.UTCDateToString(DateTime.UtcNow, "yyyy-MM-dd h:mm:ss tt"),
+                    StartTime = Helper.UTCDateToString(new DateTime(getTicksFromDate()).ToUniversalTime(), "yyyy-MM-dd h:mm:ss tt"),
                     Lat = location.Latitude,
                     Lon = location.Longitude
                 };
@@ -461,6 +461,7 @@ namespace ObreRo.ViewModels
                 }
                 Title = selectedRoute.Name;
                 DateTitle = DateTime.Now.ToLocalTime();
+                await LoadPassengers();
                 BindStops();
                 await ShowOnMap(selectedRoute.Stops);
                 stopFacade.DismissDialog();

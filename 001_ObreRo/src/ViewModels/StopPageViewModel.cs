@@ -86,7 +86,7 @@ namespace ObreRo.ViewModels
             // This unsubscribes the <App, string> signature while subscribing <App, Dictionary>.
             // The Dictionary subscription is therefore not removed here, and MessagingCenter
             // matches on both type arguments.
-            MessagingCenter.Unsubscribe<App, string>(this, "NotificationReceived");
+            MessagingCenter.Unsubscribe<App, Dictionary<string, string>>(this, "NotificationReceived");
             MessagingCenter.Subscribe<App, Dictionary<string, string>>(this, "NotificationReceived", (sender, param) =>
             {
                 Device.BeginInvokeOnMainThread(async () =>
@@ -613,7 +613,7 @@ namespace ObreRo.ViewModels
                                 if(stopStatusSaved == null)
                                 { 
                                     // Any non-null IsSkipped, even false, is recorded as skipped.
-                                    if(stopStatus.IsSkipped != null)
+                                    if(stopStatus.IsSkipped == true)
                                     {
                                         stopFacade.SaveStopStatus(selectedRoute.VehicleGeneratedTripId, stopStatus.StopInstanceId, true, stopData.Order, 0, true);
                                     }
@@ -625,7 +625,7 @@ namespace ObreRo.ViewModels
                                         if(stopStatus.ArrivalTime != null && stopStatus.DepartureTime == null) {
                                             stopFacade.SaveStopStatus(selectedRoute.VehicleGeneratedTripId, stopStatus.StopInstanceId, true, stopData.Order, 1, false);
                                         }
-                                        else if(stopStatus.ArrivalTime != null && stopStatus.DepartureTime != null )
+                                        else if(stopStatus.ArrivalTime != null && stopStatus.DepartureTime != null && stopData.Order != allstopsData.Count)
                                         {
                                             stopFacade.SaveStopStatus(selectedRoute.VehicleGeneratedTripId, stopStatus.StopInstanceId, true, stopData.Order, 2, false);
                                         }
@@ -683,6 +683,7 @@ namespace ObreRo.ViewModels
                     stopFacade.DeleteAttendanceByRouteInstanceId(selectedRoute.RouteInstanceId);
                 }
                 BindStops();
+                await ShowOnMap(selectedRoute.Stops);
                 stopFacade.DismissDialog();
             }
             catch (Exception ex)
@@ -714,8 +715,11 @@ namespace ObreRo.ViewModels
                             RouteId = routeSchedual.RouteId,
                             RouteInstanceId = routeSchedual.ScheduledTaskId,
                             Name = routeSchedual.RouteName,
-                            VehicleGeneratedTripId = "",
+                            VehicleGeneratedTripId = null,
                             Code = routeSchedual.RouteCode,
+                            CanStartTrip = routeSchedual.CanStartTrip,
+                            RouteStartTime = routeSchedual.RouteStartTime,
+                            RouteEndTime = routeSchedual.RouteEndTime,
                             StartTime = DateTime.ParseExact(routeSchedual.StartTime, "HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
                             EndTime = DateTime.ParseExact(routeSchedual.EndTime, "HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)
                         };

@@ -102,9 +102,9 @@ namespace ObreRo.ViewModels
                         await System.Threading.Tasks.Task.Delay(3000);
                         await openMapAppsForNavigation(position);
                     }
-                    else if (await Launcher.CanOpenAsync("com.example.mdtnavigation://"))
+                    else if (await Launcher.CanOpenAsync("com.dratevo.mdtnavigation://"))
                     {
-                        await Launcher.OpenAsync(new Uri("com.example.mdtnavigation://?ROUTE_INTENT=" + position.encodedRoute));
+                        await Launcher.OpenAsync(new Uri("com.dratevo.mdtnavigation://?ROUTE_INTENT=" + position.encodedRoute));
                     }
                     else
                     {
@@ -131,7 +131,7 @@ namespace ObreRo.ViewModels
                 catch (Exception ex)
                 {
                     locationTaskCompletionSource.SetException(ex);
-                    locationTaskCompletionSource.SetResult(null);
+                    locationTaskCompletionSource.TrySetResult(null);
                 }
             });
 
@@ -248,14 +248,10 @@ namespace ObreRo.ViewModels
         private ObservableCollection<PassengerViewModel> passengers;
         public bool IsVisible { get; set; }
         public bool isFistLastIndext { get; set; }
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public bool _isExpanable { get; set; }
         protected void OnPropertyChanged(string propertyName)
         {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
-            }
+            RaisePropertyChanged(propertyName);
         }
         public Stop Stop
         {
@@ -290,7 +286,7 @@ namespace ObreRo.ViewModels
         {
             get
             {
-                if (Stop.Order == 0)
+                if (Stop.Order == 1)
                 {
                     return true;
                 }

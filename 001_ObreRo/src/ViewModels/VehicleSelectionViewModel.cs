@@ -68,7 +68,7 @@ namespace ObreRo.ViewModels
 
             // Unsubscribing first keeps a second instance from stacking another handler on the
             // same message.
-            MessagingCenter.Unsubscribe<App, string>(this, "NotificationReceived");
+            MessagingCenter.Unsubscribe<App, Dictionary<string, string>>(this, "NotificationReceived");
             MessagingCenter.Subscribe<App, Dictionary<string,string>>(this, "NotificationReceived", (sender, param) =>
             {
                 Device.BeginInvokeOnMainThread(async () =>

@@ -1,5 +1,4 @@
 using System;
-using ObreRo.Models;
 using ObreRo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -12,11 +11,6 @@ namespace ObreRo.Views
     {
         private Slider beforeSlider;
         private Slider afterSlider;
-
-        public AddFuelPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Each read builds a new DataTemplate, and its factory runs once per cell, so no two cells

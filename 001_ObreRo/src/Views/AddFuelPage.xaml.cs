@@ -12,6 +12,9 @@ namespace ObreRo.Views
             // Read after InitializeComponent; if BindingContext is another type this is null and
             // the Unfocused handler throws.
             viewmodel = BindingContext as AddFuelPageViewModel;
+            fleetList.ItemTemplate = VehicleItemTemplate;
+            driverList.ItemTemplate = DriverItemTemplate;
+            userList.ItemTemplate = UserItemTemplate;
         }
         private void BorderLessEntry_Unfocused(object sender, FocusEventArgs e)
         {

@@ -44,10 +44,6 @@ namespace ObreRo.Views
 
         async void SendLeaveRequest(object sender, System.EventArgs e)
         {
-            if ((BindingContext as AddLeaveRequestViewModel) != null)
-            {
-                (BindingContext as AddLeaveRequestViewModel).ValidateData();
-            }
 			if ((BindingContext as AddLeaveRequestViewModel)?.ValidateData() ?? false)
 			{
                 // Reached only when ValidateData returned true, so the view model is present here.

@@ -145,6 +145,7 @@ namespace ObreRo.Views
                 }
                 else
                 {
+                    await vModel.removeFromDeassignedPessanger(routeItem);
                     routeItem.IsSelected = true;
 
                 }
@@ -192,6 +193,7 @@ namespace ObreRo.Views
                 }
                 else
                 {
+                    await vModel.removeFromDeassignedPessanger(routeItem);
                     routeItem.IsSelected = true;
                 }
             }

@@ -30,11 +30,34 @@ namespace ObreRo.Views
         {
             InitializeComponent();
 
-            driverPin.Text = DriverPin;
-            driverName.Text = DriverName;
-            driverPhone.Text = DriverPhone;
             LabelSOS.Text = "SOS";
         }
+
+        // Prism closes the menu after it replaces the Detail page.
+        public bool IsPresentedAfterNavigation => false;
+
+        // Host of the SOS OnlineSubmit service (port 7176) and of its monitoring socket (port 1001).
+        private static readonly string IP_ADDRESS = Environment.GetEnvironmentVariable("OBRERO_SOS_HOST") ?? "127.0.0.1";
+        private static readonly string SOCKET_IP_ADDRESS = IP_ADDRESS;
+        private const string WIP_SOS = "SOS";
+
+        private static async Task GetCurrentLocation()
+        {
+            try
+            {
+                var position = await GetDeviceCurrentLocation.GetDeviceCurrentLocationAsync();
+                App.DriverLat = position?.Latitude ?? 0;
+                App.DriverLng = position?.Longitude ?? 0;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+        }
+
+        private static string DateTimeStringFormatCSO(DateTime dateTime) => dateTime.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+
+        private static string DateTimeStringFormat(DateTime dateTime) => dateTime.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
         private void InitializeComponent()
         {

@@ -26,6 +26,7 @@ namespace ObreRo.Views
             // Builds the whole view tree in code, so every binding here resolves against the
             // autowired view model.
             InitializeComponent();
+            (BindingContext as ViewModels.HomePageViewModel)?.setStartEndButton(btnShiftStart);
         }
 
         private void InitializeComponent()

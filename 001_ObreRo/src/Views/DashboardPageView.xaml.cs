@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using ObreRo.Sqllite;
 using Prism.Navigation.Xaml;
 using Prism.Xaml;
 using Xamarin.Forms;
@@ -11,11 +10,13 @@ using Xamarin.Forms.Xaml.Internals;
 
 namespace ObreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardPageView : ContentPage
     {
-        private sealed partial class bk
+        private sealed partial class RouteItemTemplate
         {
+            internal DashboardPageView root;
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one route card for the dashboard list; every binding resolves against the
             /// card's own data item, whose members include Status, FleetNo, DriverRoute and
@@ -25,7 +26,7 @@ namespace ObreRo.Views
             internal object LoadDataTemplate()
             {
                 var frame = new Frame();
-                var nameScope = new NameScope();
+                INameScope nameScope = new NameScope();
                 NameScope.SetNameScope(frame, nameScope);
 
                 var cardLayout = new StackLayout();

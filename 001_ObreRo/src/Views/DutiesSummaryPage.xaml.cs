@@ -1,4 +1,3 @@
-using ObreRo.Models;
 using ObreRo.Utils;
 using ObreRo.ViewModels;
 using Prism.Navigation;

@@ -61,6 +61,10 @@ namespace ObreRo.Views
             {
                 UnApprovedTapped(null, null);
             }
+            else if (value == "3")
+            {
+                PendingTapped(null, null);
+            }
             // A missing parameter loads the approved list ("1"), matching the XAML
             // CommandParameter codes 1, 2 and 3.
             viewmodel.GetFuelCommand.Execute(value ?? "1");

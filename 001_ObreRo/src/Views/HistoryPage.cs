@@ -17,6 +17,7 @@ namespace ObreRo.Views
         {
             InitializeComponent();
             _viewModel = new HistoryPageViewModel(navigationService);
+            BindingContext = _viewModel;
         }
 
 

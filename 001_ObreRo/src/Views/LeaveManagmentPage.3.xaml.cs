@@ -7,7 +7,7 @@ namespace ObreRo.Views
 {
     public partial class LeaveManagmentPage : ContentPage
     {
-        private sealed class LeaveBalanceRowTemplate
+        private sealed partial class LeaveRecordTemplate
         {
             /// <summary>
             /// Shared by the type label and all value labels so the row keeps one text colour.

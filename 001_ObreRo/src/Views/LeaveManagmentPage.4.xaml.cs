@@ -1,11 +1,8 @@
 using Acr.UserDialogs;
-using ObreRo.Helpers;
-using ObreRo.Models;
 using Prism.Navigation;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObreRo.CustomControl;
 using Plugin.Connectivity;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using ObreRo.ViewModels;
@@ -14,5 +11,25 @@ namespace ObreRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LeaveManagmentPage : ContentPage
     {
+        // The elements that the hand-written InitializeComponent (LeaveManagmentPage.2.xaml.cs) builds and names.
+        private StackLayout mainStack;
+        private StackLayout segContainer;
+        private StackLayout SegContent;
+        private SegmentedControl.FormsPlugin.Abstractions.SegmentedControl SegmentSelection;
+        private Frame LeavesData;
+        private StackLayout MyLeavesList;
+
+        // Row templates (bodies in .3.xaml.cs and LeaveManagmentPage.cs); InitializeComponent hands them their parents.
+        private sealed partial class LeaveRecordTemplate
+        {
+            internal object[] parentValues;
+            internal LeaveManagmentPage root;
+        }
+
+        private sealed partial class MyLeaveTemplate
+        {
+            internal object[] parentValues;
+            internal LeaveManagmentPage root;
+        }
     }
 }

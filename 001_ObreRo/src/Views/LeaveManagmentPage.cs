@@ -6,7 +6,7 @@ namespace ObreRo.Views
 {
     public partial class LeaveManagmentPage : ContentPage
     {
-        private sealed partial class bt
+        private sealed partial class MyLeaveTemplate
         {
             /// <summary>
             /// Builds one leave card for each item; every binding below resolves against that

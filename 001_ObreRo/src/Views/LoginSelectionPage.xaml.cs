@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using ObreRo.Common;
 using ObreRo.Login;
 using ObreRo.LoginPage;
 using ObreRo.MenuPage;
@@ -42,6 +41,12 @@ namespace ObreRo.Views
             LiveButton.TextColor = Color.White;
             // The page opens on Live, and the highlighted Live button matches that choice.
             EnvironmentConfig.SelectedEnvironment = EnvironmentType.Live;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (BindingContext is LoginSelectionViewModel vm) vm._del = this;
         }
 
         protected override void OnAppearing()

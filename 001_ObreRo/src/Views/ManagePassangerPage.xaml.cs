@@ -7,8 +7,6 @@ using Rg.Plugins.Popup.Services;
 using ObreRo.LoginPage;
 using DataStore;
 using System.Threading.Tasks;
-using ObreRo.Constants;
-using ObreRo.ViewModels.Supervisor;
 using Xamarin.Essentials;
 
 namespace ObreRo.Views

@@ -4,21 +4,15 @@ using Xamarin.Forms;
 using Microcharts;
 using System.Net.Http;
 using XamForms.Controls;
-using ObreRo.Common;
 using System.Globalization;
 using System.Collections.Generic;
-using static ObreRo.Models.ApiResultModel;
 using ObreRo.ViewModels;
 using Xamarin.Essentials;
 using System.Net;
 using Newtonsoft.Json;
-using ObreRo.Helpers;
-using ObreRo.Models;
 using Prism.Services;
 using Prism.Navigation;
-using ObreRo.Data;
 using ObreRo.Views;
-using ObreRo.Models.HomeDashboard;
 using ObreRo.Utils;
 
 namespace ObreRo.Views
@@ -31,23 +25,6 @@ namespace ObreRo.Views
 
         private DateTime _key;
         private Boolean isMessageVisbile = false;
-        public MyDutiesPage()
-        {
-            // InitializeComponent must run first because it creates mainStack, MainFrame and
-            // calendar, which the next lines use.
-            InitializeComponent();
-            this.Title = "Duties";
-            mainStack.BackgroundColor = MyColor.WhiteThemeDarkColor;
-            MainFrame.BackgroundColor = MyColor.WhiteThemeDarkColor;
-            MainFrame.VerticalOptions = LayoutOptions.FillAndExpand;
-
-            // _key starts as the calendar's selected date so it holds a date before any tap or
-            // arrow click.
-            _key = calendar.SelectedDate;
-            calendar.LeftArrowClicked += Left_Arrow_Clicked;
-            calendar.RightArrowClicked += Right_Arrow_Clicked;
-        }
-
         private void InitializeComponent()
         {
             SetValue(Prism.Mvvm.ViewModelLocator.AutowireViewModelProperty, true);
@@ -353,54 +330,6 @@ namespace ObreRo.Views
         }
 
 
-        private void Left_Arrow_Clicked(object sender, DateTimeEventArgs e)
-        {
-            _key = e.Date;
-            ClickDate();
-        }
-        private void Right_Arrow_Clicked(object sender, DateTimeEventArgs e)
-        {
-            _key = e.Date;
-            ClickDate();
-        }
-
-
-        bool isHasDriversData = false;
-        private void ClickDate()
-        {
-            // The view model is always built for DateTime.Now, whichever date _key holds.
-            var buffDetai = new MyDuties_ViewModel(DateTime.Now);
-            List<string> stringList = new List<string>();
-
-            // Dates are compared as "MM/dd/yy" text so the time of day is ignored; today's routes
-            // are the ones with a null ScheduleStartDate.
-            if (_key.ToString("MM/dd/yy") == DateTime.Now.ToString("MM/dd/yy"))
-            {
-                var GetAllDuties = buffDetai.DriverRoutes.Where(x => x.ScheduleStartDate == null).ToList();
-                if (GetAllDuties.Count > 0)
-                {
-                    isHasDriversData = true;
-                }
-            }
-            else
-            {
-                // Other days match on the same "MM/dd/yy" text, so 3 July 2024 must be stored as
-                // "07/03/24".
-                var GetAllDuties = buffDetai.DriverRoutes.Where(x => x.ScheduleStartDate == _key.ToString("MM/dd/yy")).ToList();
-                if (GetAllDuties.Count > 0)
-                {
-                    isHasDriversData = true;
-                }
-            }
-        }
-
-        public void CurrentDate(object sender, EventArgs e)
-        {
-            _key = calendar.SelectedDate;
-            ClickDate();
-        }
-
-
         private int value;
         public int Value1
         {
@@ -412,11 +341,6 @@ namespace ObreRo.Views
                 // member.
                 OnPropertyChanged();
             }
-        }
-        public void SurveyTapped(object sender, System.EventArgs e)
-        {
-            listview.HeightRequest = 350;
-            isMessageVisbile = false;
         }
     }
 }

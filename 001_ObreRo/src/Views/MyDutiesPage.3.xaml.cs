@@ -77,10 +77,8 @@ namespace ObreRo.Views
 			var noVehicleTrigger = new DataTrigger (typeof(Label)) { Binding = new Binding ("IsFleetAvailable"), Value = "False" };
 			noVehicleTrigger.Setters.Add (new Setter { Property = Label.TextProperty, Value = "No vehicle assigned" });
 			fleetLabel.Triggers.Add (noVehicleTrigger);
-			// This trigger binds DriverRoute.isFleetAvaible while the two above bind
-			// IsFleetAvailable; the text color is restored only when the path spelled exactly as
-			// written here resolves to true.
-			var fleetAvailableTrigger = new DataTrigger (typeof(Label)) { Binding = new Binding ("DriverRoute.isFleetAvaible"), Value = "True" };
+			// Restores the text color while IsFleetAvailable is true.
+			var fleetAvailableTrigger = new DataTrigger (typeof(Label)) { Binding = new Binding ("IsFleetAvailable"), Value = "True" };
 			fleetAvailableTrigger.Setters.Add (new Setter { Property = Label.TextColorProperty, Value = Color.FromHex ("#010101") });
 			fleetLabel.Triggers.Add (fleetAvailableTrigger);
 
@@ -102,10 +100,8 @@ namespace ObreRo.Views
 			// receives the ImageButton as sender, and its binding context identifies which duty
 			// was tapped.
 			infoButton.Clicked += InfocircleTapped;
-			// The info button is visible by default and hides only while
-			// DriverRoute.isFleetAvaible is true, so it also stays visible when that value is null
-			// or the path does not resolve.
-			var infoHiddenTrigger = new DataTrigger (typeof(ImageButton)) { Binding = new Binding ("DriverRoute.isFleetAvaible"), Value = "True" };
+			// The info button is visible by default and hides only while IsFleetAvailable is true.
+			var infoHiddenTrigger = new DataTrigger (typeof(ImageButton)) { Binding = new Binding ("IsFleetAvailable"), Value = "True" };
 			infoHiddenTrigger.Setters.Add (new Setter { Property = VisualElement.IsVisibleProperty, Value = false });
 			infoButton.Triggers.Add (infoHiddenTrigger);
 

@@ -28,14 +28,9 @@ namespace ObreRo.Views
         {
             InitializeComponent();
             viewmodel = BindingContext as DutiesViewModel;
-            // Replaces the XAML-created calendar reference with a new instance that is not added
-            // to the page, so later reads of calendar.SelectedDate come from this object, starting
-            // at today.
-            calendar = new XamForms.Controls.Calendar
-            {
-                SelectedDate = DateTime.Now.ToLocalTime(),
-                StartDay = System.DayOfWeek.Sunday
-            };
+            // Sets up the calendar that InitializeComponent put on the page, starting at today.
+            calendar.SelectedDate = DateTime.Now.ToLocalTime();
+            calendar.StartDay = System.DayOfWeek.Sunday;
         }
        
         protected async override void OnAppearing()

@@ -15,6 +15,8 @@ namespace ObreRo.Views
         /// currentPage indexes Children after the tabs are built, so it must be below the tab count
         /// for the chosen layout: 0 only for context "S", 0–1 for driver role 1, 0–2 otherwise.
         /// </summary>
+        public MyTabbedPage() : this(0) { }
+
         public MyTabbedPage(int currentPage = 0)
         {
             InitializeComponent();

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using ObreRo.Agents;
-using ObreRo.Helpers;
-using ObreRo.Models;
 using ObreRo.Utils;
 using ObreRo.ViewModels;
 using Prism.Navigation;
@@ -12,51 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views/OnDemandStartRoutePage.xaml")]
     public partial class OnDemandStartRoutePage : ContentPage, IStopPageDelegate
     {
-        /// <summary>
-        /// Wires the page to its view model and draws both route sections on the shared map as soon
-        /// as the page is built, so PickupDetail and DropoffDetail with their RouteDetails must
-        /// already be loaded when the view model is injected.
-        /// </summary>
-        public OnDemandStartRoutePage(INavigationService navigationService, OnDemandStartRouteViewModel mapViewModel, IDialogsAgent alertService, AppPreferences preferences, AnalyticsAgent analyticsAgent)
-        {
-            InitializeComponent();
-            BindingContext = mapViewModel;
-
-            Circle pickupLocationCircle = new Circle();
-            // One helper per section, since each is built for a single RouteSectionType; both get
-            // the same 55 and 1.5 so the two routes draw alike.
-            PinsHelper pickupPinsHelper = new PinsHelper(map, RouteSectionType.Pickup, 55, 1.5);
-            // A fresh circle and an empty polyline list are passed in, so nothing from an earlier
-            // draw is reused for this section.
-            pickupPinsHelper.UpdateRouteOnMap(mapViewModel.PickupDetail, pickupLocationCircle, new List<Polyline>(), mapViewModel.PickupDetail.RouteDetails.SectionStops);
-
-            Circle dropOffLocationCircle = new Circle();
-            PinsHelper dropoffPinsHelper = new PinsHelper(map, RouteSectionType.Dropoff, 55, 1.5);
-            dropoffPinsHelper.UpdateRouteOnMap(mapViewModel.DropoffDetail, dropOffLocationCircle, new List<Polyline>(), mapViewModel.DropoffDetail.RouteDetails.SectionStops);
-        }
-
-        #region OnStopCallButtonTapped
-
-        /// <summary>
-        /// Called through IStopPageDelegate when a stop's call button is tapped; the argument is
-        /// loosely typed.
-        /// </summary>
-        public void OnStopCallButtonTapped(object passenger)
-        {
-            // Anything other than an OnDemandRoutePassenger, or a page not bound to this view
-            // model, is ignored silently rather than throwing.
-            if (BindingContext is OnDemandStartRouteViewModel stopDetailViewModel && passenger is OnDemandRoutePassenger passengerObject)
-            {
-                stopDetailViewModel.ConnectCallCommand.Execute(passengerObject);
-            }
-        }
-
-        #endregion OnStopCallButtonTapped
-
         #region StopItemTemplate
 
         /// <summary>

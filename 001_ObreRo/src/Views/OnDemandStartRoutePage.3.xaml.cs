@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Xaml.Internals;
-using ObreRo.Models;
 using Xamarin.Essentials;
 using ObreRo.ViewModels;
 using Newtonsoft.Json;
@@ -14,14 +13,8 @@ using Prism.Navigation;
 
 namespace ObreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class OnDemandStartRoutePage : ContentPage ,IStopPageDelegate
     {
-        public OnDemandStartRoutePage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Built entirely in code, with no XAML template. Every binding and trigger here resolves
         /// against the passenger item set as each row's binding context.

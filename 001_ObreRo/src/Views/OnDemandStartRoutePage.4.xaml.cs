@@ -4,17 +4,21 @@ using ObreRo.Model;
 using XamForms.Controls;
 using ObreRo.Model.Dratabex;
 using ObreRo.Services;
-using ObreRo.Model.Payment;
 using Xamarin.Essentials;
 using ObreRo.ViewModels;
-using ObreRo.Model.Enums;
-using ObreRo.Services.Invoices;
-using ObreRo.Services.Invoices.APIResponseListener;
 
 namespace ObreRo.Views
 {
     public partial class OnDemandStartRoutePage : ContentPage, IStopPageDelegate
     {
+        // The XAML lists only hold the bound items; their templates are built in code.
+        private void SetItemTemplates()
+        {
+            BindableLayout.SetItemTemplate(stopsListView, new DataTemplate(CreateStopItemView));
+            BindableLayout.SetItemTemplate(passengersListView, new DataTemplate(CreatePassengerItemView));
+            BindableLayout.SetEmptyViewTemplate(passengersListView, CreatePassengerUnavailableTemplate());
+        }
+
         /// <summary>
         /// Builds a fixed label shown in place of passenger details when the rider cannot be
         /// reached. A new label is created each time the template is used.

@@ -23,6 +23,7 @@ namespace ObreRo.Views
         public OnDemandStartRoutePage()
         {
             InitializeComponent();
+            SetItemTemplates();
             // The view model comes from the XAML binding context; both constructors depend on
             // InitializeComponent running first.
             viewmodel = BindingContext as StartSearchedRouteViewModel;
@@ -33,6 +34,7 @@ namespace ObreRo.Views
         public OnDemandStartRoutePage(TimeSlots data)
         {
             InitializeComponent();
+            SetItemTemplates();
             selectedTimeSlot = data;
             viewmodel = BindingContext as StartSearchedRouteViewModel;
             viewmodel.setDelegate(this);
@@ -206,9 +208,9 @@ namespace ObreRo.Views
 
         }
 
-        public Task NavigateToGaurdianPage(PassengerViewModel passenger)
+        public async Task NavigateToGaurdianPage(PassengerViewModel passenger)
         {
-            return null;
+            await Navigation.PushAsync(new GuardianListPage(passenger));
         }
     }
 }

@@ -332,7 +332,7 @@ namespace ObreRo.Views
             listView.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("StopsList"));
             // Each stop is built by LoadStopTemplate. The items follow StopsList through the
             // binding.
-            BindableLayout.SetItemTemplate(listView, new DataTemplate(LoadStopTemplate));
+            BindableLayout.SetItemTemplate(listView, new DataTemplate(CreateStopView));
 
             scrollView = new ScrollView
             {

@@ -325,7 +325,7 @@ namespace ObreRo.Views {
             // The empty view is shown when Passengers is null or has no items. Its text comes from
             // EmpityDataText.
             BindableLayout.SetEmptyView(passengersLayout, emptyFrame);
-            BindableLayout.SetItemTemplate(passengersLayout, new DataTemplate(CreatePassengerView));
+            BindableLayout.SetItemTemplate(passengersLayout, CreatePassengerItemTemplate());
 
             passengersFrame.Content = passengersLayout;
             contentLayout.Children.Add(passengersFrame);
@@ -351,18 +351,6 @@ namespace ObreRo.Views {
         }
 
         /// <summary>
-        /// StartPoint keeps its default of (0,0) and EndPoint is (1,0), so the gradient runs left
-        /// to right. The first stop is at offset 0.1, so the leftmost 10% of the width is the solid
-        /// start colour.
-        /// </summary>
-        private static LinearGradientBrush CreateGradient(string startColor, string endColor) {
-            var brush = new LinearGradientBrush { EndPoint = new Point(1, 0) };
-            brush.GradientStops.Add(new GradientStop { Color = Color.FromHex(startColor), Offset = 0.1f });
-            brush.GradientStops.Add(new GradientStop { Color = Color.FromHex(endColor), Offset = 1f });
-            return brush;
-        }
-
-        /// <summary>
         /// Runs the OnScreenSize markup extension from code. It needs an IProvideValueTarget that
         /// names the target object and property, so the extension can convert the size strings into
         /// the property's type. The arguments go in this order: default, small, medium, large,
@@ -381,17 +369,6 @@ namespace ObreRo.Views {
             // type to return.
             serviceProvider.Add(typeof(IProvideValueTarget), new SimpleValueTargetProvider(new object[] { target }, property, null));
             return (double)((IMarkupExtension)extension).ProvideValue(serviceProvider);
-        }
-
-        /// <summary>
-        /// Looks up a key in the page's own resources first, then in the application's resources.
-        /// The application lookup uses the indexer, so a key missing from both throws
-        /// KeyNotFoundException.
-        /// </summary>
-        private object FindResource(string key) {
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
         }
     }
 }

@@ -1,5 +1,4 @@
 using ObreRo.ViewModels;
-using ObreRo.ViewModels.Ops;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
@@ -13,7 +12,6 @@ using Xamarin.Forms.Maps;
 
 namespace ObreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RouteDetailsPage : ContentPage, IStopPageDelegate
     {
     }

@@ -1,16 +1,10 @@
 using System;
-using ObreRo.Models.NetworkModels;
 using ObreRo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ObreRo.Views {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RouteDetailsPage : ContentPage, IStopPageDelegate {
-        public RouteDetailsPage() {
-            InitializeComponent();
-        }
-
         private DataTemplate CreatePassengerItemTemplate() {
             // The lambda runs once per list item. Every view, trigger and setter below is
             // therefore created fresh for each card and never shared between items.

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ObreRo.Models;
 using ObreRo.ViewModels;
 using ObreRo.Views;
 using Prism.Navigation;

@@ -1,6 +1,4 @@
 using ObreRo.ViewModels;
-using ObreRo.Models;
-using ObreRo.Repository;
 using Prism.Commands;
 using Prism.Services;
 using Plugin.Geolocator;

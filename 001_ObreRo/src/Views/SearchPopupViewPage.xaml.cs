@@ -3,8 +3,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ObreRo.Model.Dratabex;
-using ObreRo.Services.Common;
-using ObreRo.Utils.Constants;
 using ObreRo.ViewModels;
 using ObreRo.Model;
 

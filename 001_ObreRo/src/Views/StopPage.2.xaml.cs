@@ -5,6 +5,15 @@ namespace ObreRo.Views
 {
     public partial class StopPage : ContentPage, ViewModels.IStopPageDelegate
     {
+        private Switch tripToggle;
+        private ContentView mapView;
+        private Grid bottomSheet;
+        private StackLayout bottomsheetStack, slideFrame;
+        private Frame mainframe;
+        private Label lblStops, lblPassengers, timeLabel;
+        private CollectionView stopsListView, passengersListView;
+        private BoxView bottomView;
+
         /// <summary>
         /// Builds the page in code; Prism autowires the view model, so bindings resolve against it.
         /// </summary>
@@ -260,8 +269,8 @@ namespace ObreRo.Views
                 VerticalScrollBarVisibility = ScrollBarVisibility.Never
             };
             stopsListView.SetBinding(ItemsView.ItemsSourceProperty, "StopsList");
-            stopsListView.ItemTemplate = new DataTemplate(LoadStopTemplate);
-            listsLayout.Children.Add(stopsListView);
+            stopsListView.ItemTemplate = CreateStopItemTemplate();
+            listsLayout.Children.Add(stopsListView, (Constraint)null);
 
             passengersListView = new CollectionView
             {
@@ -271,8 +280,8 @@ namespace ObreRo.Views
                 EmptyView = "Passengers not available"
             };
             passengersListView.SetBinding(ItemsView.ItemsSourceProperty, "PassengersList");
-            passengersListView.ItemTemplate = new DataTemplate(LoadPassengerTemplate);
-            listsLayout.Children.Add(passengersListView);
+            passengersListView.ItemTemplate = CreatePassengerItemTemplate();
+            listsLayout.Children.Add(passengersListView, (Constraint)null);
 
             bottomsheetStack.Children.Add(listsLayout);
 

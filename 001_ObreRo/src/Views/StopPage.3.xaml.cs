@@ -1,4 +1,3 @@
-using ObreRo.Models;
 using ObreRo.ViewModels;
 using FFImageLoading.Forms;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
-using ObreRo.Acks;
 using ObreRo.Services;
 using ObreRo.ViewModels;
 using System;
@@ -10,14 +9,8 @@ using Xamarin.Forms.Xaml;
 
 namespace ObreRo.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class StopPage : ContentPage, IStopPageDelegate
     {
-        public StopPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// This only sets IsVisible to true on the first item of each side. Later items stay as
         /// they are, and an empty side is skipped.

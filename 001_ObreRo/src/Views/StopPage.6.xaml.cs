@@ -7,6 +7,8 @@ namespace ObreRo.Views
 {
     public partial class StopPage : ContentPage, IStopPageDelegate
     {
+        private DataTemplate CreatePassengerItemTemplate() => new DataTemplate(new PassengerItemTemplate(this).LoadDataTemplate);
+
         private sealed class PassengerItemTemplate
         {
             readonly VisualElement owner;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using ObreRo;
 using ObreRo.LoginPage;
-using ObreRo.Models;
 using ObreRo.ViewModels;
 using Plugin.Geolocator;
 using Rg.Plugins.Popup.Services;
@@ -66,9 +65,9 @@ namespace ObreRo.Views
             await Navigation.PushModalAsync(new DriverLoginPage());
         }
 
-        public  Task NavigateToGaurdianPage(PassengerViewModel passenger)
+        public async Task NavigateToGaurdianPage(PassengerViewModel passenger)
         {
-            return null;
+            await Navigation.PushAsync(new GuardianListPage(passenger));
         }
 
         void PassengersTapped(Object sender, EventArgs e)

@@ -1,8 +1,6 @@
-using ObreRo.ViewModels.Popups;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.CommunityToolkit.UI.Views.Options;
 using ObreRo.CustomControls;
-using ObreRo.Messages;
 using ObreRo.Model.Dratabex;
 using ObreRo.Utils;
 using ObreRo.ViewModels;

@@ -108,7 +108,7 @@ namespace ObreRo.Views
             }
           
         }
-        private void WebViewControl_Navigated(object sender, WebNavigatingEventArgs e)
+        private void WebViewControl_Navigated(object sender, WebNavigatedEventArgs e)
         {
             // The bar is hidden here when a load finishes. Navigating shows it again for the next
             // load.

@@ -1,10 +1,8 @@
 using System;
-using ObreRo.Helpers;
 using ObreRo.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObreRo.Filters;
 namespace ObreRo.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]

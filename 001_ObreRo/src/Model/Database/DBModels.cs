@@ -131,4 +131,33 @@ namespace ObreRo.Model.Database
         public int ShowArrivalInDistance { get; set; }
         public int AutoArrivalInDistance { get; set; }
     }
+
+    /// <summary>Which app (bus "Dratabex" or taxi "Ralmenia") the user last chose; one row.</summary>
+    public class AppContextDb
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>Cached schedule of one day: DutyDetails is List&lt;ScheduleItem&gt; as JSON.</summary>
+    public class PTDriverDailyDutiesViewModel
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        public long ExpirytimeStamp { get; set; }
+        public string SelectedDate { get; set; }
+        public string DutyDetails { get; set; }
+    }
+
+    /// <summary>Cached schedule of a date range: DutyDetails is List&lt;ScheduleItem&gt; as JSON.</summary>
+    public class PTDriverMonthlyDutiesViewModel
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        public long ExpirytimeStamp { get; set; }
+        public string StartDateDate { get; set; }
+        public string EndDateDate { get; set; }
+        public string DutyDetails { get; set; }
+    }
 }

@@ -79,12 +79,13 @@ namespace ObreRo.Model.Database
         }
 
         /// <summary>
-        /// The predicate is never applied; callers always get every row and must filter themselves.
+        /// Rows matching the predicate (all rows when it is null).
         /// A missing table yields an empty list instead of an error.
         /// </summary>
         public List<T> All<T>(Expression<Func<T, bool>> predicate = null) where T : new ()
         {
             if (!TableExists<T>()) return new List<T>();
+            if (predicate != null) return _connection.Table<T>().Where(predicate).ToList();
             return _connection.Table<T>().ToList();
         }
 

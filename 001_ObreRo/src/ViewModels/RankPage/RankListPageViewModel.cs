@@ -7,7 +7,6 @@ using Acr.UserDialogs;
 using ObreRo.Model.Database;
 using ObreRo.Model.Ralmenia.request;
 using ObreRo.Model.Ralmenia.response;
-using ObreRo.Model.Status;
 using ObreRo.Mapper;
 using ObreRo.Network;
 using ObreRo.UseCases.Rank;

@@ -1,6 +1,5 @@
 using ObreRo.Model.Dratabex.Messages;
 using ObreRo.ViewModels.Messages;
-using ObreRo.ViewModels.Request;
 using Prism.Navigation;
 using System.Collections.Generic;
 using Xamarin.Forms;
