@@ -50,7 +50,7 @@ namespace ObreRo
         /// <summary>
         /// Most endpoint constants below are built from this base when the class is first used.
         /// </summary>
-        public static readonly string SERVER_URL = "https://dcapi.fleetdriver.example";
+        public static readonly string SERVER_URL = System.Environment.GetEnvironmentVariable("OBRERO_SERVER_URL") ?? "https://dcapi.fleetdriver.example";
         /// <summary>
         /// This field is not readonly, so it can be changed at runtime.
         /// </summary>
@@ -79,7 +79,7 @@ namespace ObreRo
         /// Image endpoints end in a slash so an identifier can be appended directly.
         /// </summary>
         public static readonly string RALMENIA_DRIVER_IMAGE_ENDPOINT = "https://consumer.fleetdriver.example/apiv2/driver/image/";
-        public static readonly string DRATABEX_BASE_URL = "https://itmsdriverapi.fleetdriver.example";
+        public static readonly string DRATABEX_BASE_URL = System.Environment.GetEnvironmentVariable("OBRERO_DRATABEX_URL") ?? "https://itmsdriverapi.fleetdriver.example";
         public static readonly string FCM_TOKEN = SERVER_URL + "/fcm_token";
         public static readonly string DRATABEX_PASSENGER_URL = "https://media.fleetdriver.example/passengers/image/";
         public static readonly string DRATABEX_DRIVER_URL = "https://media.fleetdriver.example/drivers/image/";

@@ -1,5 +1,7 @@
 using ObreRo.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObreRo.Droid.AppOperations))]
+
 namespace ObreRo.Droid
 {
     public class AppOperations : IFinishApp

@@ -22,6 +22,7 @@ namespace ObreRo.Droid
                 FirebasePushNotificationManager.DefaultNotificationChannelId = "FirebasePushNotificationChannel";
                 FirebasePushNotificationManager.DefaultNotificationChannelName = "General";
             }
+            FirebasePushNotificationManager.Initialize(this, false);
 
         }
     }

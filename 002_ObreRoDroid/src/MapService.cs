@@ -3,6 +3,8 @@ using Android.Content;
 using Android.Net;
 using ObreRo.UseCases;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObreRo.Droid.MapService))]
+
 namespace ObreRo.Droid
 {
     public class MapService : IMapService

@@ -3,6 +3,8 @@ using Android.App;
 using Android.OS;
 using ObreRo.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObreRo.Droid.NotificationService))]
+
 namespace ObreRo.Droid
 {
     public class NotificationService : INotificationService

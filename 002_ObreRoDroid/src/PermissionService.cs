@@ -3,6 +3,8 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ObreRo.Droid.PermissionService))]
+
 namespace ObreRo.Droid
 {
     public class PermissionService : IPermissionService

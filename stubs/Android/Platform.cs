@@ -36,6 +36,13 @@ namespace Xamarin.Forms.Platform.Android
             started = true;
         }
 
+        /// <summary>The main page comes on screen.</summary>
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Platform.Refresh();
+        }
+
         protected override void OnStop()
         {
             base.OnStop();
@@ -66,7 +73,7 @@ namespace Xamarin.Forms.Platform.Android
         static Application app;
         static bool refreshQueued;
 
-        /// <summary>Called by LoadApplication: follows the app's page tree.</summary>
+        /// <summary>Called by LoadApplication: follows the app's page tree (the activity's OnResume shows it).</summary>
         internal static void Load(Application application)
         {
             app = application;
@@ -75,7 +82,6 @@ namespace Xamarin.Forms.Platform.Android
             application.DescendantRemoved += (s, e) => QueueRefresh();
             application.ModalPushed += (s, e) => QueueRefresh();
             application.ModalPopped += (s, e) => QueueRefresh();
-            Refresh();
         }
 
         static void QueueRefresh()

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace Device
+namespace ConsoleDevice
 {
     sealed class AppThread : SynchronizationContext
     {
@@ -15,6 +15,7 @@ namespace Device
         readonly Thread thread;
         readonly Action<Exception> unhandled;
         bool busy;
+        long posted;
         long lastActivity = Environment.TickCount64;
 
         public AppThread(Action<Exception> unhandled)
@@ -26,6 +27,9 @@ namespace Device
 
         public bool IsCurrent => Thread.CurrentThread == thread;
 
+        /// <summary>How many pieces of work have been posted so far.</summary>
+        public long Posted { get { lock (gate) return posted; } }
+
         public override SynchronizationContext CreateCopy() => this;
 
         public override void Post(SendOrPostCallback d, object state)
@@ -33,6 +37,7 @@ namespace Device
             lock (gate)
             {
                 queue.Enqueue((d, state));
+                posted++;
                 lastActivity = Environment.TickCount64;
                 Monitor.PulseAll(gate);
             }

@@ -112,7 +112,7 @@ namespace ObreRo.Views
             var messageLabel = new Label
             {
                 Padding = new Thickness(20, 0, 10, 0),
-                Style = FromResources<Style>("RegularFont"),
+                FontFamily = FromResources<string>("RegularFont"),
                 HorizontalTextAlignment = TextAlignment.End,
                 TextColor = Color.FromHex("#010101")
             };
@@ -285,7 +285,9 @@ namespace ObreRo.Views
         /// </summary>
         private static T FromResources<T>(string key)
         {
-            return (T)Application.Current.Resources[key];
+            // Fonts are OnPlatform<string> resources; their value for this platform is used.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? (T)onPlatform : (T)value;
         }
 
         /// <summary>

@@ -229,7 +229,8 @@ namespace ObreRo.Views
                 return (string)font;
             }
 
-            return (string)Application.Current.Resources[key];
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<string> onPlatform ? (string)onPlatform : (string)value;
         }
 
         #endregion StopItemTemplate

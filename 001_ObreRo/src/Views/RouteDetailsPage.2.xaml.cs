@@ -430,7 +430,9 @@ namespace ObreRo.Views
         {
             // Throws if the key is missing from the application resources or the value is not a T,
             // so every key used here must be defined there before this page is built.
-            return (T)Application.Current.Resources[key];
+            // Fonts are OnPlatform<string> resources; their value for this platform is used.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? (T)onPlatform : (T)value;
         }
 
         /// <summary>

@@ -416,7 +416,7 @@ namespace ObreRo.Views {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
             if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
+                return value is OnPlatform<string> font ? (string)font : value;
             return null;
         }
 

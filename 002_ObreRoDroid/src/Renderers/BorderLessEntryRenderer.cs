@@ -5,6 +5,8 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 
+[assembly: ExportRenderer(typeof(ObreRo.CustomControls.BorderLessEntry), typeof(ObreRo.Droid.Renderers.BorderLessEntryRenderer))]
+
 namespace ObreRo.Droid.Renderers
 {
     public class BorderLessEntryRenderer : EntryRenderer

@@ -10,6 +10,8 @@ using Android.Views.InputMethods;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(ObreRo.Droid.Renderers.CustomEditorRenderer))]
+
 namespace ObreRo.Droid.Renderers
 { 
     public class CustomEditorRenderer : EditorRenderer

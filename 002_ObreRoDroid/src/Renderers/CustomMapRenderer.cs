@@ -11,6 +11,8 @@ using Java.Lang;
 using ObreRo.CustomControls;
 using Xamarin.Forms.Maps;
 
+[assembly: ExportRenderer(typeof(CustomMap), typeof(ObreRo.Droid.Renderers.CustomMapRenderer))]
+
 namespace ObreRo.Droid.Renderers
 {
     public class CustomMapRenderer : MapRenderer, GoogleMap.IInfoWindowAdapter

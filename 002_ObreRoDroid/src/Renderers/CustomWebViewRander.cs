@@ -8,6 +8,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CustomWebView), typeof(ObreRo.Droid.Renderers.CustomWebViewRander))]
+
 namespace ObreRo.Droid.Renderers
 {
     public class CustomWebViewRander: WebViewRenderer

@@ -6,6 +6,8 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 
+[assembly: ExportRenderer(typeof(DatePicker), typeof(ObreRo.Droid.Renderers.DatePickerImageRenderer))]
+
 namespace ObreRo.Droid.Renderers
 {
     public class DatePickerImageRenderer : DatePickerRenderer

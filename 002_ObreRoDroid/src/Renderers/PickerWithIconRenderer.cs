@@ -6,6 +6,8 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 
+[assembly: ExportRenderer(typeof(Picker), typeof(ObreRo.Droid.Renderers.PickerWithIconRenderer))]
+
 namespace ObreRo.Droid.Renderers
 {
     public class PickerWithIconRenderer : PickerRenderer

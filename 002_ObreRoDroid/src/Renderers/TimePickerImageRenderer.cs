@@ -6,6 +6,8 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using AndroidX.Core.Content;
 
+[assembly: ExportRenderer(typeof(TimePicker), typeof(ObreRo.Droid.Renderers.TimePickerImageRenderer))]
+
 namespace ObreRo.Droid.Renderers
 {
     public class TimePickerImageRenderer : TimePickerRenderer

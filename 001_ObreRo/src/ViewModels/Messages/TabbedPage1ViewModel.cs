@@ -76,7 +76,7 @@ namespace ObreRo.ViewModels.Messages
                             var model = requestTypes?.ToList();
                             if (model == null)
                             {
-                                return null;
+                                return Task.CompletedTask;
                             }
                             // The bound collection is rebuilt on the main thread. A null response
                             // returns early and leaves RequestTypes unchanged.
@@ -144,7 +144,7 @@ namespace ObreRo.ViewModels.Messages
 
                             if (messages == null)
                             {
-                                return null;
+                                return Task.CompletedTask;
                             }
                             // Messages are grouped by Data.SenderId, so every message needs a
                             // non-null Data.
