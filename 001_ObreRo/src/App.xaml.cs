@@ -74,6 +74,7 @@ namespace ObreRo
             containerRegistry.RegisterForNavigation<Views.MyDutiesPage, ViewModels.DutiesViewModel>();
             containerRegistry.RegisterForNavigation<Views.SearchRoutePage, ViewModels.SearchRouteViewModel>();
             containerRegistry.RegisterForNavigation<Views.LeaveManagmentPage, ViewModels.BalanceLeaveViewModel>();
+            containerRegistry.RegisterForNavigation<Views.VehicleSelectionPage, ViewModels.VehicleSelectionViewModel>();
         }
 
         protected override async void OnInitialized()
