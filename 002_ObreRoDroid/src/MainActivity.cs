@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace ObreRo.Droid
 {
-    [Activity(Label = "ObreRo", MainLauncher = true)]
+    [Activity(Name = "com.obrero.droid.MainActivity", Label = "ObreRo", MainLauncher = true)]
     public class MainActivity : Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         public static MainActivity Instance { get; private set; }

@@ -21,6 +21,8 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
     {
+        /// <summary>The Java class name the manifest uses.</summary>
+        public string Name { get; set; }
         public string Label { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }

@@ -234,14 +234,14 @@ namespace Xamarin.Forms.Platform.Android
 
         public static void Subscribe()
         {
-            MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, "Xamarin.SendAlert", (page, a) =>
+            MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, (page, a) =>
             {
                 var options = a.Accept != null ? new[] { a.Accept, a.Cancel } : new[] { a.Cancel };
                 var text = string.IsNullOrEmpty(a.Title) ? a.Message : a.Title + ": " + a.Message;
                 Phone.Ask("alert", text, options.Where(o => o != null).ToArray()).ContinueWith(t => Phone.RunOnAppThread(() =>
                     a.SetResult(a.Accept != null && string.Equals(t.Result?.Trim(), a.Accept, StringComparison.OrdinalIgnoreCase))));
             });
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, "Xamarin.ShowActionSheet", (page, a) =>
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(subscriber, Page.ActionSheetSignalName, (page, a) =>
             {
                 var options = (a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).Where(o => o != null).ToArray();
                 Phone.Ask("sheet", a.Title, options).ContinueWith(t => Phone.RunOnAppThread(() =>

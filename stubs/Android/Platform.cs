@@ -92,7 +92,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>The page on screen: the top modal page or the main page, followed into its container's
-        /// current page (Flyout detail, navigation top, selected tab).</summary>
+        /// current page (Flyout/MasterDetail detail, navigation top, selected tab).</summary>
         public static Page CurrentPage => ShownChain().LastOrDefault();
 
         static List<Page> ShownChain()
@@ -103,9 +103,6 @@ namespace Xamarin.Forms.Platform.Android
             {
                 chain.Add(page);
                 if (page is FlyoutPage flyout) page = flyout.IsPresented ? flyout.Flyout : flyout.Detail;
-#pragma warning disable CS0618
-                else if (page is MasterDetailPage md) page = md.IsPresented ? md.Master : md.Detail;
-#pragma warning restore CS0618
                 else if (page is IPageContainer<Page> container) page = container.CurrentPage;
                 else page = null;
             }

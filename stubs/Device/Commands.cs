@@ -21,8 +21,23 @@ namespace ConsoleDevice
         /// <summary>Transient overlays (toasts) read while looking for a dialog button; shown with the next screen.</summary>
         public static readonly List<Overlay> Stash = new List<Overlay>();
 
+        static VisualElement focused;
+        static readonly BindablePropertyKey isFocusedKey = (BindablePropertyKey)typeof(VisualElement)
+            .GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+
+        /// <summary>Moves the keyboard focus as a touch does: the field left gets Unfocused, the new one Focused.</summary>
+        static void FocusOn(VisualElement element)
+        {
+            if (focused == element) return;
+            var old = focused;
+            focused = element;
+            if (old != null) ((IElementController)old).SetValueFromRenderer(isFocusedKey, false);
+            if (element != null) ((IElementController)element).SetValueFromRenderer(isFocusedKey, true);
+        }
+
         public static string Run(string command, string rest)
         {
+            if (command != "type" && command != "enter" && command != "screen" && command != "tap" && command != "answer") FocusOn(null);
             var tokens = Tokens(rest);
             switch (command)
             {
@@ -69,6 +84,7 @@ namespace ConsoleDevice
         /// else the list item.</summary>
         static bool TapOn(Shown s)
         {
+            if (!(s.Element is InputView)) FocusOn(null);
             if (s.Tap != null && s.Kind != "item") { s.Tap(); return true; }
             var stop = s.Item?.Element;
             Element e = s.Element is ViewCell cell ? cell.View : s.Element;
@@ -81,6 +97,7 @@ namespace ConsoleDevice
                     case ImageButton imageButton: imageButton.SendClicked(); return true;
                     case Switch toggle: Set(toggle, Switch.IsToggledProperty, !toggle.IsToggled); return true;
                     case CheckBox check: Set(check, CheckBox.IsCheckedProperty, !check.IsChecked); return true;
+                    case InputView input: FocusOn(input); return true;
                 }
                 if (e is View view)
                 {
@@ -114,7 +131,7 @@ namespace ConsoleDevice
             if (field.Element is VisualElement ve && !ve.IsEnabled) return "disabled: " + string.Join(" ", tokens);
             switch (field.Element)
             {
-                case InputView input: Set(input, InputView.TextProperty, text); break;
+                case InputView input: FocusOn(input); Set(input, InputView.TextProperty, text); break;
                 case EntryCell cell: Set(cell, EntryCell.TextProperty, text); break;
             }
             return null;
@@ -279,7 +296,9 @@ namespace ConsoleDevice
                     if (hit != null) return (hit, string.Join(" ", tokens.Skip(k)));
                 }
             }
-            return (null, null);
+            // Else the first word may name the kind of field: `pick date 2024-05-06` picks the first date shown.
+            var byKind = tokens.Count > 0 ? screen.All.FirstOrDefault(s => filter(s) && string.Equals(s.Kind, tokens[0], StringComparison.OrdinalIgnoreCase)) : null;
+            return byKind == null ? (null, null) : (byKind, string.Join(" ", tokens.Skip(1)));
         }
 
         // ---- helpers ----

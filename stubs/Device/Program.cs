@@ -84,6 +84,7 @@ namespace ConsoleDevice
             if (app.Posted > posted + 1) app.Settle(300, maxMs);
             List<string> lines = null;
             if (!app.Invoke(() => lines = Screen.Read().Lines, 10000)) { Write("!! the app is busy"); return; }
+            if (lines == null) { Write("!! the screen could not be read"); return; }
             var overlays = Commands.Stash.Concat(Phone.TakeOverlays()).ToList();
             Commands.Stash.Clear();
             lock (outputGate)

@@ -85,7 +85,7 @@ namespace ConsoleDevice
                 var line = new List<string>();
                 foreach (var child in tabbed.Children)
                 {
-                    var title = Title(child);
+                    var title = string.IsNullOrEmpty(child.Title) ? child.GetType().Name : child.Title;
                     line.Add(child == tabbed.CurrentPage ? "[" + title + "]" : title);
                     var tab = new Shown { Kind = "tab", Text = title, Element = child, Tap = () => tabbed.CurrentPage = child };
                     Keys(tab, child.Title, child.AutomationId, child.StyleId);
@@ -260,7 +260,10 @@ namespace ConsoleDevice
                     var pins = map.Pins.ToList();
                     if (map.GetType().GetProperty("CustomPins")?.GetValue(map) is IEnumerable custom)
                         pins.AddRange(custom.OfType<Pin>().Where(p => !pins.Contains(p)));
-                    s.Kind = "map"; s.Text = pins.Count + " pins";
+                    var center = map.VisibleRegion?.Center;
+                    s.Kind = "map";
+                    s.Text = (center == null ? "" : "at " + center.Value.Latitude.ToString(CultureInfo.InvariantCulture) + ", "
+                        + center.Value.Longitude.ToString(CultureInfo.InvariantCulture) + " | ") + pins.Count + " pins";
                     foreach (var pin in pins)
                     {
                         var p = new Shown { Kind = "pin", Text = OneLine(pin.Label), Element = pin, Item = item, Tap = () => pin.SendMarkerClick() };
@@ -276,6 +279,7 @@ namespace ConsoleDevice
                 case SegmentedControl.FormsPlugin.Abstractions.SegmentedControl segments:
                     s.Kind = "segments";
                     s.Text = string.Join(" | ", segments.Children.Select((o, i) => i == segments.SelectedSegment ? "[" + o.Text + "]" : o.Text));
+                    Keys(s, segments.SelectedSegment >= 0 && segments.SelectedSegment < segments.Children.Count ? segments.Children[segments.SelectedSegment].Text : null);
                     foreach (var option in segments.Children)
                     {
                         var o = new Shown { Element = segments, Item = item, Tap = () => segments.Select(option.Text) };
