@@ -37,7 +37,7 @@ namespace ConsoleDevice
 
         public static string Run(string command, string rest)
         {
-            if (command != "type" && command != "enter" && command != "screen" && command != "tap" && command != "answer") FocusOn(null);
+            if (command == "pick" || command == "back" || command == "move") FocusOn(null); // a touch elsewhere
             var tokens = Tokens(rest);
             switch (command)
             {
@@ -74,46 +74,45 @@ namespace ConsoleDevice
             var option = dialog?.Options.FirstOrDefault(o => o == text) ?? dialog?.Options.FirstOrDefault(o => string.Equals(o, text, StringComparison.OrdinalIgnoreCase));
             if (option != null) { Phone.Answer(option); return null; }
 
+            // Like a finger: of the things that show the text, the first that reacts to a tap.
             var screen = Screen.Read();
-            var hit = Find(screen, text, s => true);
+            Shown hit = null;
+            for (int pass = 0; pass < passes.Length && hit == null; pass++)
+                hit = Find(screen, text, s => TapAction(s) != null, pass) ?? Find(screen, text, s => true, pass);
             if (hit == null) return "not found: " + text;
-            return TapOn(hit) ? null : "nothing happens on: " + text;
+            var action = TapAction(hit);
+            if (action == null) return "nothing happens on: " + text + (hit.Element is VisualElement ve && !ve.IsEnabled ? " (disabled)" : "");
+            if (!(hit.Element is InputView)) FocusOn(null);
+            action();
+            return null;
         }
 
-        /// <summary>Taps a shown thing: its own tap, else the nearest button/gesture/toggle from it up to its list item,
-        /// else the list item.</summary>
-        static bool TapOn(Shown s)
+        /// <summary>What a tap on a shown thing does: its own tap, else the nearest button/gesture/toggle/field from it
+        /// up to its list item, else the list item's tap; null if nothing (or the button is disabled).</summary>
+        static Action TapAction(Shown s)
         {
-            if (!(s.Element is InputView)) FocusOn(null);
-            if (s.Tap != null && s.Kind != "item") { s.Tap(); return true; }
+            if (s.Tap != null && s.Kind != "item") return s.Tap;
             var stop = s.Item?.Element;
-            Element e = s.Element is ViewCell cell ? cell.View : s.Element;
-            for (; e != null && !(e is Page) && !(e is Cell) && !(e is ItemsView) && !(e is ListView); e = e.Parent)
+            var root = s.Element is ViewCell cell ? cell.View : s.Element;
+            for (var e = root; e != null && !(e is Page) && !(e is Cell) && !(e is ItemsView) && !(e is ListView); e = e.Parent)
             {
-                if (e is VisualElement ve && !ve.IsEnabled && (e is Button || e is ImageButton)) return false;
+                if (e is VisualElement ve && !ve.IsEnabled && (e is Button || e is ImageButton)) return null;
                 switch (e)
                 {
-                    case Button button: button.SendClicked(); return true;
-                    case ImageButton imageButton: imageButton.SendClicked(); return true;
-                    case Switch toggle: Set(toggle, Switch.IsToggledProperty, !toggle.IsToggled); return true;
-                    case CheckBox check: Set(check, CheckBox.IsCheckedProperty, !check.IsChecked); return true;
-                    case InputView input: FocusOn(input); return true;
+                    case Button button: return button.SendClicked;
+                    case ImageButton imageButton: return imageButton.SendClicked;
+                    case Switch toggle: return () => Set(toggle, Switch.IsToggledProperty, !toggle.IsToggled);
+                    case CheckBox check: return () => Set(check, CheckBox.IsCheckedProperty, !check.IsChecked);
+                    case InputView input: return () => FocusOn(input);
                 }
-                if (e is View view)
+                if (e is View view && view.IsEnabled)
                 {
                     var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
-                    if (taps.Count > 0 && view.IsEnabled)
-                    {
-                        foreach (var tap in taps) tap.SendTapped(view);
-                        return true;
-                    }
+                    if (taps.Count > 0) return () => { foreach (var tap in taps) tap.SendTapped(view); };
                 }
-                if (e == stop || (s.Kind == "item" && e == (s.Element is ViewCell c ? c.View : s.Element))) break;
+                if (e == stop || (s.Kind == "item" && e == root)) break;
             }
-            var item = s.Kind == "item" ? s : s.Item;
-            if (item?.Tap == null) return false;
-            item.Tap();
-            return true;
+            return (s.Kind == "item" ? s : s.Item)?.Tap;
         }
 
         // ---- type, enter, pick ----

@@ -30,6 +30,8 @@ namespace ConsoleDevice
             Directory.CreateDirectory(data);
             Environment.SetEnvironmentVariable("OBRERO_DATA", data);
             Environment.SetEnvironmentVariable("HOME", data);
+            // MyDocuments is HOME/Documents on Linux, and "" unless that folder exists.
+            Directory.CreateDirectory(Path.Combine(data, "Documents"));
 
             // Screens go to stdout; what the app itself prints goes to stderr.
             output = new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };

@@ -338,7 +338,9 @@ namespace ObreRo.Views
 
         private static T GetResource<T>(string key)
         {
-            return (T)Application.Current.Resources[key];
+            // Fonts are OnPlatform<string> resources; their value for this platform is used.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? (T)onPlatform : (T)value;
         }
 
         private async void TapGestureRecognizerSOS_Tapped(object sender, EventArgs e)

@@ -395,7 +395,9 @@ namespace ObreRo.Views
         {
             // Throws KeyNotFoundException if the key is absent from application resources, and an
             // invalid cast if the stored type differs from T.
-            return (T)Application.Current.Resources[key];
+            // Fonts are OnPlatform<string> resources; their value for this platform is used.
+            var value = Application.Current.Resources[key];
+            return value is OnPlatform<T> onPlatform ? (T)onPlatform : (T)value;
         }
 
         private static Binding NegatedBinding(string path)
