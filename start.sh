@@ -9,7 +9,9 @@ cd "$(dirname "$0")"
 dotnet build stubs/Server -v q -nologo -clp:NoSummary >&2
 dotnet build stubs/Device -v q -nologo -clp:NoSummary >&2
 port=${OBRERO_PORT:-$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1",0)); print(s.getsockname()[1])')}
-dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls "http://127.0.0.1:$port" --sos-urls "http://127.0.0.1:7176" >&2 &
+sos=(--sos-urls "http://127.0.0.1:7176")   # the SOS service's port is fixed in the app; skipped while another run holds it
+(exec 3<>/dev/tcp/127.0.0.1/7176) 2>/dev/null && sos=()
+dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls "http://127.0.0.1:$port" "${sos[@]}" >&2 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.2; done
