@@ -109,6 +109,10 @@ namespace ConsoleDevice
                 {
                     var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                     if (taps.Count > 0) return () => { foreach (var tap in taps) tap.SendTapped(view); };
+                    // A later sibling in the same grid cell lies on top of it and takes the finger (a BoxView tap area).
+                    var cover = (view.Parent as Grid)?.Children.SkipWhile(c => c != view).Skip(1).FirstOrDefault(c => c.IsVisible && c.IsEnabled
+                        && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view) && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                    if (cover != null) return () => { foreach (var tap in cover.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(cover); };
                 }
                 if (e == stop || (s.Kind == "item" && e == root)) break;
             }

@@ -95,6 +95,7 @@ namespace ConsoleDevice
             }
 
             var pageShown = new List<Shown>();
+            s.Walk(NavigationPage.GetTitleView(top), pageShown, null); // the title bar's own view, drawn above the content
             s.Walk(top is ContentPage content ? content.Content : null, pageShown, null);
             s.Lines.AddRange(Printed(pageShown).Select(x => x.ToString()));
 

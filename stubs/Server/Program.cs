@@ -308,7 +308,8 @@ Map("PUT", "/fuel/add", "D", r =>
     if (Num(b["volume"]) <= 0) return Json(new { S = "INVALID", M = "Volume must be greater than zero." });
     if (Int(b["afterFillingFuelIndicator"]) < Int(b["beforeFillingFuelIndicator"]))
         return Json(new { S = "INVALID", M = "The fuel level after filling is below the level before filling." });
-    var driver = Str(b["driverName"]);
+    if (Time(Str(b["filledTime"])) > Now.AddMinutes(5)) return Json(new { S = "INVALID", M = "The filled time cannot be later than now." });
+    var driver = Str(b["driverName"] ?? Find(db.List("users"), "Id", Int(b["driverId"]))?["Name"]);
     db.List("fuelRecords").Add(new JsonObject
     {
         ["Id"] = db.NextId(), ["Name"] = string.IsNullOrEmpty(driver) ? Str(r.User["Name"]) : driver, ["FleetNo"] = Str(v["FleetNo"]), ["VehicleId"] = Int(v["Id"]),

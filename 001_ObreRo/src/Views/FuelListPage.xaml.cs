@@ -56,7 +56,8 @@ namespace ObreRo.Views
         public void OnNavigatedTo(INavigationParameters parameters)
         {
             var value = parameters.GetValue<string>("fuelType");
-            // A "2" parameter selects the Rejected tab; anything else keeps the Approved visuals.
+            // A "2" parameter selects the Rejected tab, "3" the Pending tab; anything else (also the
+            // way back from the add page) shows the Approved visuals, as the approved list is loaded.
             if (value != null && value == "2")
             {
                 UnApprovedTapped(null, null);
@@ -64,6 +65,10 @@ namespace ObreRo.Views
             else if (value == "3")
             {
                 PendingTapped(null, null);
+            }
+            else
+            {
+                navigateBack();
             }
             // A missing parameter loads the approved list ("1"), matching the XAML
             // CommandParameter codes 1, 2 and 3.

@@ -225,7 +225,7 @@ namespace ObreRo.Model.Dratabex
         public double Volume { get; set; }
         public double Price { get; set; }
         public DateTime FilledTime { get; set; }
-        /// <summary>0 = pending, 1..3 = decided.</summary>
+        /// <summary>1 = approved, 2 = rejected, 3 = pending.</summary>
         public int Approved { get; set; }
     }
 
