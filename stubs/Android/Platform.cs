@@ -77,7 +77,13 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Load(Application application)
         {
             app = application;
-            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) QueueRefresh(); };
+            // A new MainPage gets a new platform on Android, and the old one's modal pages go with it.
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage)) return;
+                for (var n = application.NavigationProxy.ModalStack.Count; n > 0; n--) application.NavigationProxy.PopModalAsync(false);
+                QueueRefresh();
+            };
             application.DescendantAdded += (s, e) => QueueRefresh();
             application.DescendantRemoved += (s, e) => QueueRefresh();
             application.ModalPushed += (s, e) => QueueRefresh();

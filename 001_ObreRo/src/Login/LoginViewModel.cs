@@ -190,7 +190,7 @@ namespace ObreRo.Login
                      _del.DismissDialog();
                      return Task.CompletedTask;
                  }
-                // On success the progress dialog is not dismissed here.
+                // On success the progress dialog is dismissed by NavigateToDashboardAsync.
                 _del.SetAppContext(_appContext);
                 // Clears the logged-out flag before navigating to the dashboard.
                 App.isAlreadyLogedOut = false;

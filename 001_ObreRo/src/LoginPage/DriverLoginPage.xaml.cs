@@ -92,6 +92,7 @@ namespace ObreRo.LoginPage
         
         public async Task NavigateToDashboardAsync(IAppContext appContext, INavigationService navigationService)
         {
+            DismissDialog();
             ToastUtil.Show("Successfully Logged in");
 
             // This branch reads the _appContext field, not the appContext parameter, so

@@ -276,6 +276,8 @@ namespace ObreRo.ViewModels
         /// </summary>
         private async void LogoutFromApp(bool shouldLogout)
         {
+            if (!shouldLogout)
+                return;
             // Shares the flag with Logout, so whichever runs first blocks the other.
             if (App.isAlreadyLogedOut)
                 return;

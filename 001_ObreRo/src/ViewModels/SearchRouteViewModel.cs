@@ -41,7 +41,7 @@ namespace ObreRo.ViewModels
         {
         });
         /// <summary>
-        /// Any failure while finding the vehicle only closes the progress dialog opened in the
+        /// Finding the vehicle, or failing to, closes the progress dialog opened in the
         /// constructor, so the page is never left behind a spinner.
         /// </summary>
         public DelegateCommand LoadRoutesCommand => new DelegateCommand(async () =>
@@ -52,8 +52,8 @@ namespace ObreRo.ViewModels
             }
             catch (Exception)
             {
-                homeFacade.DismissDialog();
             }
+            homeFacade.DismissDialog();
         });
 
         public CustomMap Map { get; private set; }
@@ -101,8 +101,8 @@ namespace ObreRo.ViewModels
         {
 
             this.homeFacade = homeFacade;
-            // The dialog opened here is closed by LoadRoutes, by an empty result in
-            // LoadSearchedRoutes, or by a failure in LoadRoutesCommand or OnNavigatedTo.
+            // The dialog opened here is closed by LoadRoutesCommand, run at the end of the
+            // constructor, or by a failure in OnNavigatedTo.
             this.homeFacade.ShowProgressDialog("Loading Routes...");
             InitMap();
             DriverRoutes = new ObservableCollection<SearchRouteModel>();
@@ -131,6 +131,7 @@ namespace ObreRo.ViewModels
             {
                 await this.homeFacade.UpdateNotificationToken();
             }, null);
+            LoadRoutesCommand.Execute();
         }
 
         public void setSearchBarItem(SearchBar bar)

@@ -155,6 +155,7 @@ namespace ObreRo.Views
 
         public async Task NavigateToDashboardAsync(IAppContext appContext, INavigationService navigationService)
         {
+            DismissDialog();
             ToastUtil.Show("Successfully Logged in");
             // Reads the context stored by SetAppContext, not the appContext parameter, so
             // SetAppContext must run before this method.
