@@ -13,7 +13,7 @@ namespace ObreRo.Tests
     public sealed class Phone : IDisposable
     {
         static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../.."));
-        readonly Process server;
+        Process server;
         public string Url { get; }
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "obrero-job-" + Guid.NewGuid().ToString("N"));
 
@@ -23,6 +23,19 @@ namespace ObreRo.Tests
             listener.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            StartServer();
+        }
+
+        /// <summary>A new server on the same port: it has forgotten what the old one kept (tokens, sessions, posts).</summary>
+        public void RestartServer()
+        {
+            server.Kill(true);
+            server.WaitForExit();
+            StartServer();
+        }
+
+        void StartServer()
+        {
             server = Start("stubs/Server/bin/Debug/net10.0/Server.dll", "--urls " + Url);
             using var http = new HttpClient();
             for (var i = 0; i < 100; i++)
