@@ -77,11 +77,17 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Load(Application application)
         {
             app = application;
-            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) QueueRefresh(); };
+            application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) { DropModals(); QueueRefresh(); } };
             application.DescendantAdded += (s, e) => QueueRefresh();
             application.DescendantRemoved += (s, e) => QueueRefresh();
             application.ModalPushed += (s, e) => QueueRefresh();
             application.ModalPopped += (s, e) => QueueRefresh();
+        }
+
+        /// <summary>A new main page gets a new platform on Android, so the old page's modal pages leave the screen.</summary>
+        static void DropModals()
+        {
+            while (app.NavigationProxy.ModalStack.Count > 0) app.NavigationProxy.PopModalAsync(false);
         }
 
         static void QueueRefresh()

@@ -380,13 +380,14 @@ Map("POST", "/login", "", r =>
     return ROk(new { Name = Str(d["Name"]), PhoneNo = Str(d["PhoneNo"]), DriverId = Int(d["DriverId"]), DeviceToken = "", DeviceType = Int(d["DeviceType"]), Pin = Str(d["Password"]), SessionID = session });
 });
 Map("POST", "/logout", "R", r => { db.Sessions.Remove(r.Http.Request.Headers["Session-ID"].ToString()); return ROk(null); });
-Map("GET", "/data", "R", r => ROk(db.Seed["taxiDashboard"]));
+Map("GET", "/data", "R", r => ROk(r.User["Dashboard"] ?? db.Seed["taxiDashboard"])); // a driver's own Dashboard (none booked) or the shared one
 Map("GET", "/shifts", "R", r =>
 {
     DateTime from = Time(r.Query("startDate"))?.Date ?? DateTime.MinValue, to = Time(r.Query("endDate"))?.Date.AddDays(1) ?? DateTime.MaxValue;
     return ROk(Objs(db.List("taxiShifts")).Where(s => Time(Str(s["StartDateTime"])) >= from && Time(Str(s["StartDateTime"])) < to));
 });
-Map("GET", "/trips", "R", r => ROk(Objs(db.List("taxiTrips")).Where(t => Str(t["ShiftId"]) == r.Query("shiftId") && Str(t["DriverID"]) == Str(r.User["DriverId"]))));
+// A shift's ended trips (the running one shows on the dashboard).
+Map("GET", "/trips", "R", r => ROk(Objs(db.List("taxiTrips")).Where(t => Str(t["ShiftId"]) == r.Query("shiftId") && Str(t["DriverID"]) == Str(r.User["DriverId"]) && t["TripEndTime"] != null)));
 Map("GET", "/ranks", "R", r => ROk(db.List("ranks")));
 Map("GET", "/analytics", "R", r =>
 {

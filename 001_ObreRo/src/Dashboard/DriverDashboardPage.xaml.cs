@@ -115,7 +115,7 @@ namespace ObreRo.Dashboard
         }
         public void SetEmptyLabelVisibility(bool isVisible)
         {
-
+            emptyLabel.IsVisible = isVisible;
         }
         public void SetActivityLoaderVisibility(bool isVisible){
             // The loader is the pull-to-refresh spinner itself, so showing it during the first

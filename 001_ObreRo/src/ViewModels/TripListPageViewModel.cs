@@ -82,6 +82,7 @@ namespace ObreRo.ViewModels
 
         public DelegateCommand<Shift> GetTripCommand => new DelegateCommand<Shift>(async (shift) =>
         {
+            await SetTripViewModel(shift.ID);
             SetPageHeader(shift);
         });
         public async Task getTripsForShidtID(int shiftId, bool IsShiftPaid)
