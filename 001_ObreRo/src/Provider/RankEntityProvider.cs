@@ -20,11 +20,13 @@ namespace ObreRo.Provider
         }
 
         /// <summary>
-        /// Adds one polygon and one pin for each active rank, iterating over a copy of the list.
-        /// Nothing is cleared, so a second call duplicates the shapes and pins.
+        /// Replaces the map's shapes and pins with one polygon and one pin for each active rank,
+        /// iterating over a copy of the list, so a second call redraws without duplicating them.
         /// </summary>
         public void CreateRankShapes(Map map)
         {
+            map.MapElements.Clear();
+            map.Pins.Clear();
             _rankLocationMapPageViewModel.ActiveRankList.ToList().ForEach((rank) =>
             {
                 var polygon = new Polygon
