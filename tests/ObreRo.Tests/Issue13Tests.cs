@@ -38,6 +38,15 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void TheDashboardStopsPollingOnceAnotherPageReplacesIt()
+        {
+            using var phone = new Phone();
+            var s = Taxi(phone, "tap Shift Details", "wait 16000");
+            Assert.Contains("page: MasterDetailPage > ShiftListPage", s[2]);
+            Assert.Single(Calls(phone, "GET", "/data"));
+        }
+
+        [Fact]
         public void WithNoBookingOrTripTheDashboardShowsTheEmptyLabel()
         {
             using var phone = new Phone();
