@@ -186,6 +186,8 @@ namespace ConsoleDevice
                 case Segments segments:
                     return segments.Select(value) ? null : "no option: " + value;
                 case Calendar calendar:
+                    if (value == "<") { calendar.ClickLeftArrow(); return null; }
+                    if (value == ">") { calendar.ClickRightArrow(); return null; }
                     if (!TryDate(value, out var clicked)) return "not a date (yyyy-MM-dd): " + value;
                     calendar.PickDate(clicked);
                     return null;

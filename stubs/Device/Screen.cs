@@ -289,7 +289,7 @@ namespace ConsoleDevice
                     break;
                 case Calendar calendar:
                     s.Kind = "calendar";
-                    s.Text = calendar.SelectedDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "[" + calendar.StartDate.ToString("yyyy-MM", CultureInfo.InvariantCulture) + "]";
+                    s.Text = "[" + calendar.StartDate.ToString("yyyy-MM", CultureInfo.InvariantCulture) + "] " + calendar.SelectedDate?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     break;
                 case SwipeView swipe:
                     WalkChildren(swipe, into, item);

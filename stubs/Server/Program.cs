@@ -124,21 +124,23 @@ Map("GET", "/route/assigned", "D", r => Ok(db.Assigned(r.User).Select(i =>
 Map("GET", "/route/searchRoute/{search?}", "D", r => Ok(Objs(db.List("routes"))
     .Where(x => Has(Str(x["Name"]), r.Route("search")) || Has(Str(x["Code"]), r.Route("search")))
     .Select(x => new { Id = Int(x["RouteId"]), Name = Str(x["Name"]), Code = Str(x["Code"]) })));
-// Days of the asked range: today lists the driver's runs; other days follow the driver's Duties (none on dutyOffWeekDays).
+// Days of the asked range: today lists the driver's runs; other days follow the driver's Duties (none on dutyOffWeekDays;
+// a duty's own FleetNo, "N/A" = no vehicle, stands before the driver's vehicle).
 // Such a day's ScheduledTaskId is yyMMdd * 100 + RouteId.
 Map("POST", "/drivers/driverschedule", "D", r =>
 {
     DateTime? from = Time(Str(r.Body?["startDate"])), to = Time(Str(r.Body?["endDate"]));
     if (from == null || to == null || to < from) return Json(new { S = "INVALID", M = "startDate and endDate (yyyy-MM-dd) are required." }, 400);
-    var v = db.Vehicle(r.User);
+    var u = Find(db.List("users"), "Id", Str(r.Body["driverID"])) ?? new JsonObject(); // the driver driverID names (an unknown one has none)
+    var v = db.Vehicle(u);
     var off = (db.Seed["dutyOffWeekDays"] as JsonArray ?? new JsonArray()).Select(Str).ToList();
     var days = new List<object>();
     for (var day = from.Value.Date; day <= to.Value.Date && days.Count < 93; day = day.AddDays(1))
     {
         var runs = day == db.Started.Date
-            ? db.Assigned(r.User).Select(i => (Int(i["RouteId"]), Int(i["RouteInstanceId"]), Time(Str(i["RouteStartTime"])).Value, Time(Str(i["RouteEndTime"])).Value))
+            ? db.Assigned(u).Select(i => (Int(i["RouteId"]), Int(i["RouteInstanceId"]), Time(Str(i["RouteStartTime"])).Value, Time(Str(i["RouteEndTime"])).Value))
             : off.Contains(day.DayOfWeek.ToString()) ? Enumerable.Empty<(int, int, DateTime, DateTime)>()
-            : Objs(r.User["Duties"]).Select(d => (Int(d["RouteId"]), int.Parse(day.ToString("yyMMdd")) * 100 + Int(d["RouteId"]),
+            : Objs(u["Duties"]).Select(d => (Int(d["RouteId"]), int.Parse(day.ToString("yyMMdd")) * 100 + Int(d["RouteId"]),
                 day + TimeSpan.Parse(Str(d["Start"])), day + TimeSpan.Parse(Str(d["End"]))));
         days.Add(new
         {
@@ -147,7 +149,7 @@ Map("POST", "/drivers/driverschedule", "D", r =>
             {
                 RouteId = x.Item1, ScheduledTaskId = x.Item2, RouteName = Str(db.Route(x.Item1)?["Name"]), RouteCode = Str(db.Route(x.Item1)?["Code"]),
                 StartTime = x.Item3.ToString("HH:mm:ss"), EndTime = x.Item4.ToString("HH:mm:ss"), RouteStartTime = T(x.Item3), RouteEndTime = T(x.Item4),
-                FleetNumber = Str(v?["FleetNo"]) ?? "N/A", isFleetAvaible = v != null, CanStartTrip = day == db.Started.Date
+                FleetNumber = Str(Find(u["Duties"], "RouteId", x.Item1)?["FleetNo"] ?? v?["FleetNo"]) ?? "N/A", isFleetAvaible = v != null && Find(u["Duties"], "RouteId", x.Item1)?["FleetNo"] == null, CanStartTrip = day == db.Started.Date
             }).ToList()
         });
     }

@@ -176,7 +176,7 @@ namespace ObreRo.Network
                 // receives quoted values.
                 var raw = new
                 {
-                    driverID = "5569",
+                    driverID = Model.Database.DbManager.Instance.FirstOrDefault<DratabexDriver>()?.Id.ToString(),
                     startDate = startDate,
                     endDate = endDate,
                     isDriver = "true",
