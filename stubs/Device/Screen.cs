@@ -95,6 +95,7 @@ namespace ConsoleDevice
             }
 
             var pageShown = new List<Shown>();
+            if (top.Parent is NavigationPage) s.Walk(NavigationPage.GetTitleView(top), pageShown, null); // the navigation bar's title view
             s.Walk(top is ContentPage content ? content.Content : null, pageShown, null);
             s.Lines.AddRange(Printed(pageShown).Select(x => x.ToString()));
 
@@ -270,6 +271,8 @@ namespace ConsoleDevice
                         Keys(p, pin.Label, pin.Address);
                         into.Add(p);
                     }
+                    foreach (var line in map.MapElements.OfType<Polyline>())
+                        into.Add(new Shown { Kind = "line", Text = line.Geopath.Count + " points", Element = line, Item = item });
                     break;
                 case ChartView chart:
                     s.Kind = "chart";
@@ -299,6 +302,9 @@ namespace ConsoleDevice
                         Keys(w, swipeItem.Text, swipeItem.AutomationId, swipeItem.StyleId);
                         into.Add(w);
                     }
+                    // Swipe items made of views: their content, as a swipe shows it (none while the swipe is disabled).
+                    if (swipe.IsEnabled) foreach (var itemView in new[] { swipe.LeftItems, swipe.RightItems, swipe.TopItems, swipe.BottomItems }.Where(x => x != null).SelectMany(x => x).OfType<SwipeItemView>())
+                        Walk(itemView, into, item);
                     break;
                 default:
                     WalkChildren(element, into, item);

@@ -879,10 +879,9 @@ namespace ObreRo.ViewModels
                         IsAllMarkedPresent = isAllrMarkedPresent(stop.StopInstanceId)
                     });
                 }
+                // Runs after the rebuild, so the distances land on the new list items.
+                await UpdateDistanceToStopsAsync();
             });
-            // This runs right away and is not awaited, while the rebuild above is only queued to
-            // the main thread. Distances may therefore be written to the old list items.
-            UpdateDistanceToStopsAsync();
         }
 
         public int GetArrivalStatus(int stopID, int orderID)
