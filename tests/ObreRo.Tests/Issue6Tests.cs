@@ -54,27 +54,45 @@ namespace ObreRo.Tests
             Assert.Single(Sent(phone, "GET", "/passenger/assigned"), e => (string)e["Query"] == "?api-version=2");
         }
 
+        /// <summary>Once the app starts its trip, another device of the vehicle sends these stop statuses (StopInstanceId, ActionType).</summary>
+        static System.Threading.Tasks.Task OtherDevice(Phone phone, params (int stop, int action)[] statuses) => System.Threading.Tasks.Task.Run(() =>
+        {
+            while (Sent(phone, "PUT", "/driver/trip").Length == 0) System.Threading.Thread.Sleep(100);
+            using var http = new HttpClient();
+            var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json("{\"login_id\":\"1001\",\"password\":\"1234\"}")).Result.Content.ReadAsStringAsync().Result);
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
+            var trip = (string)Body(Sent(phone, "PUT", "/driver/trip")[0])["VehicleGeneratedTripId"];
+            foreach (var (stop, action) in statuses)
+                http.PostAsync(phone.Url + "/stop/updateStatus/", Json($"{{\"VehicleGeneratedTripId\":\"{trip}\",\"StopInstanceId\":{stop},\"ActionType\":{action}}}")).Result.EnsureSuccessStatusCode();
+        });
+
+        static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+
+        /// <summary>The route reopened (a new page) after the trip started and the other device sent its statuses.</summary>
+        static string Reopened(Phone phone, params (int stop, int action)[] statuses)
+        {
+            var other = OtherDevice(phone, statuses);
+            var screens = Run(phone, TripStarted.Concat(new[] { "wait 1000", "back", "tap Al Sadd Morning Pickup" }).ToArray());
+            Assert.True(other.IsCompletedSuccessfully);
+            Assert.NotEmpty(Sent(phone, "GET", "/trips/getActiveVehicleTrip/11"));
+            return After(screens, "tap Al Sadd Morning Pickup");
+        }
+
         [Fact]
         public void WithATripRunningOnTheVehicleTheStopStatesComeFromTheServer()
         {
             using var phone = new Phone();
-            // Once the trip starts, another device of the vehicle departs the first stop.
-            var other = System.Threading.Tasks.Task.Run(() =>
-            {
-                while (Sent(phone, "PUT", "/driver/trip").Length == 0) System.Threading.Thread.Sleep(100);
-                using var http = new HttpClient();
-                var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json("{\"login_id\":\"1001\",\"password\":\"1234\"}")).Result.Content.ReadAsStringAsync().Result);
-                http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
-                var trip = (string)Body(Sent(phone, "PUT", "/driver/trip")[0])["VehicleGeneratedTripId"];
-                http.PostAsync(phone.Url + "/stop/updateStatus/", Json("{\"VehicleGeneratedTripId\":\"" + trip + "\",\"StopInstanceId\":50101,\"ActionType\":2}")).Result.EnsureSuccessStatusCode();
-            });
-            var screens = Run(phone, TripStarted.Concat(new[] { "wait 1000", "back", "tap Al Sadd Morning Pickup" }).ToArray());
-            Assert.True(other.IsCompletedSuccessfully);
-            Assert.NotEmpty(Sent(phone, "GET", "/trips/getActiveVehicleTrip/11"));
-            InOrder(After(screens, "tap Al Sadd Morning Pickup"), "button: End Trip", "label: Al Sadd Street", "label: Status: Departed", "label: Bin Mahmoud", "button: Arrived", "label: Msheireb Downtown");
+            InOrder(Reopened(phone, (50101, 2)), "button: End Trip", "label: Al Sadd Street", "label: Status: Departed", "label: Bin Mahmoud", "button: Arrived", "label: Msheireb Downtown");
         }
 
-        static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+        [Fact]
+        public void AnArrivalAtTheLastStopFromTheServerReadsArrivedAtDestination()
+        {
+            using var phone = new Phone();
+            var route = Reopened(phone, (50101, 3), (50102, 3), (50103, 3), (50104, 1));
+            InOrder(route, "label: Msheireb Downtown", "label: Status: Skipped", "label: Doha Academy School", "label: Status: Arrived at destination");
+            Assert.DoesNotContain("button: Depart", route);
+        }
 
         [Fact]
         public void StartTripNeedsAShiftThenStartsAndEndsTheTrip()

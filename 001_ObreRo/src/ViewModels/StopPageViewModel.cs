@@ -612,7 +612,7 @@ namespace ObreRo.ViewModels
                                 // this stop, so local marks take priority.
                                 if(stopStatusSaved == null)
                                 { 
-                                    // Any non-null IsSkipped, even false, is recorded as skipped.
+                                    // Only IsSkipped true is recorded as skipped.
                                     if(stopStatus.IsSkipped == true)
                                     {
                                         stopFacade.SaveStopStatus(selectedRoute.VehicleGeneratedTripId, stopStatus.StopInstanceId, true, stopData.Order, 0, true);
@@ -621,8 +621,9 @@ namespace ObreRo.ViewModels
                                     {
                                         // The order of checks matters. Arrival without departure
                                         // gives status 1, and arrival with departure gives status
-                                        // 2.
-                                        if(stopStatus.ArrivalTime != null && stopStatus.DepartureTime == null) {
+                                        // 2; at the last stop an arrival gives status 3, as
+                                        // marking it here does.
+                                        if(stopStatus.ArrivalTime != null && stopStatus.DepartureTime == null && stopData.Order != allstopsData.Count) {
                                             stopFacade.SaveStopStatus(selectedRoute.VehicleGeneratedTripId, stopStatus.StopInstanceId, true, stopData.Order, 1, false);
                                         }
                                         else if(stopStatus.ArrivalTime != null && stopStatus.DepartureTime != null && stopData.Order != allstopsData.Count)
@@ -631,7 +632,7 @@ namespace ObreRo.ViewModels
                                         }
                                         else if (stopData.Order == allstopsData.Count)
                                         {
-                                            if (stopStatus.ArrivalTime != null && stopStatus.DepartureTime != null)
+                                            if (stopStatus.ArrivalTime != null)
                                             {
                                                 stopFacade.SaveStopStatus(selectedRoute.VehicleGeneratedTripId, stopStatus.StopInstanceId, true, stopData.Order, 3, false);
                                             }
