@@ -54,6 +54,16 @@ namespace ObreRo.Tests
             Assert.Contains(Sent(phone, "GET", "/passenger/assigned"), e => (string)e["Query"] == "?api-version=2");
         }
 
+        [Fact]
+        public void ADutyCardOpensTheSameRouteWithItsStopsFetchedByRunId()
+        {
+            using var phone = new Phone();
+            var route = After(Run(phone, "tap Duties", "tap Al Sadd Morning Pickup"), "tap Al Sadd Morning Pickup");
+            InOrder(route, "> RouteDetailsPage \"Al Sadd Morning Pickup\"", "label: 06:30", "label: 07:30", "button: Start Trip",
+                "label: Al Sadd Street", "label: Bin Mahmoud", "label: Msheireb Downtown", "label: Doha Academy School");
+            Assert.NotEmpty(Sent(phone, "GET", "/api/stop/getstopbyrouteinstanceid/501"));
+        }
+
         /// <summary>Once the app starts its trip, another device of the vehicle sends these stop statuses (StopInstanceId, ActionType).</summary>
         static System.Threading.Tasks.Task OtherDevice(Phone phone, params (int stop, int action)[] statuses) => System.Threading.Tasks.Task.Run(() =>
         {
