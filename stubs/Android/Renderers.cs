@@ -155,6 +155,17 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnElementChanged(e);
             if (e.NewElement != null && Control == null) SetNativeControl(new global::Android.Webkit.WebView(Context));
+            if (e.NewElement == null) return;
+            // As Forms does, the element hears Navigating for its Source, and for each page the user opens from it.
+            Control.Navigating = SendNavigating;
+            if (e.NewElement.Source is UrlWebViewSource source) SendNavigating(source.Url);
+        }
+
+        bool SendNavigating(string url)
+        {
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+            ((IWebViewController)Element).SendNavigating(args);
+            return args.Cancel;
         }
     }
 }

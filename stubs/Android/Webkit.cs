@@ -1,8 +1,9 @@
 // Stand-in for Mono.Android's Android.Webkit: a WebView that really fetches the URL it is given (with the
-// headers it is given), keeps the page's text and shows it on the device's screen, calling its
-// WebViewClient's OnPageStarted/OnPageFinished/OnReceivedError as Android does.
+// headers it is given), keeps the page's text and links and shows it on the device's screen, calling its
+// WebViewClient's OnPageStarted/OnPageFinished/OnReceivedError as Android does; the device's user can tap a link.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -90,6 +91,16 @@ namespace Android.Webkit
         public string Url { get; private set; }
         /// <summary>The text of the page last loaded (tags stripped), or the error that stopped it.</summary>
         public string PageText { get; private set; }
+        /// <summary>The links of the page last loaded: their text and address.</summary>
+        public List<KeyValuePair<string, string>> Links { get; private set; } = new List<KeyValuePair<string, string>>();
+        /// <summary>The Forms renderer's say on a page the user opens from a link: true cancels it.</summary>
+        internal Func<string, bool> Navigating;
+
+        /// <summary>The device's user taps a link: the view goes there (without the headers LoadUrl was given).</summary>
+        public void TapLink(string url)
+        {
+            if (Navigating?.Invoke(url) != true) LoadUrl(url);
+        }
 
         public void SetWebViewClient(WebViewClient webViewClient) => client = webViewClient ?? new WebViewClient();
         public void SetWebChromeClient(WebChromeClient webChromeClient) => ChromeClient = webChromeClient;
@@ -104,7 +115,7 @@ namespace Android.Webkit
             Phone.RunOnAppThread(() => c.OnPageStarted(this, url, null));
             Task.Run(async () =>
             {
-                string text, error = null;
+                string text, error = null, html = "";
                 try
                 {
                     var request = new HttpRequestMessage(HttpMethod.Get, url);
@@ -112,7 +123,8 @@ namespace Android.Webkit
                         request.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     using (var response = await http.SendAsync(request))
                     {
-                        text = PlainText(await response.Content.ReadAsStringAsync());
+                        html = await response.Content.ReadAsStringAsync();
+                        text = PlainText(html);
                         if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
                     }
                 }
@@ -120,6 +132,8 @@ namespace Android.Webkit
                 Phone.RunOnAppThread(() =>
                 {
                     PageText = error == null ? text : (error + " " + text).Trim();
+                    Links = Regex.Matches(html, "<a[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase).Cast<Match>()
+                        .Select(m => new KeyValuePair<string, string>(PlainText(m.Groups[2].Value), new System.Uri(new System.Uri(url), m.Groups[1].Value).ToString())).ToList();
                     Phone.Close("web");
                     Phone.Show("web", url + " | " + PageText);
                     if (error != null) c.OnReceivedError(this, new Request(url), new WebResourceError(error));

@@ -24,7 +24,7 @@ namespace ConsoleDevice
             catch (Exception e) { Program.Report(e); }
         }
 
-        public static string WebText(Xamarin.Forms.WebView web) => (Platform.GetRenderer(web) as WebViewRenderer)?.Control?.PageText;
+        public static Android.Webkit.WebView Web(Xamarin.Forms.WebView web) => (Platform.GetRenderer(web) as WebViewRenderer)?.Control;
 
         public static bool MoveMap(Xamarin.Forms.Maps.Map map, double latitude, double longitude) => Platform.MoveMap(map, latitude, longitude);
     }

@@ -248,7 +248,17 @@ namespace ConsoleDevice
                     break;
                 case Xamarin.Forms.WebView web:
                     s.Kind = "web";
-                    s.Text = OneLine(Launcher.WebText(web) ?? (web.Source as UrlWebViewSource)?.Url ?? "");
+                    var native = Launcher.Web(web);
+                    s.Text = OneLine(native?.PageText ?? (web.Source as UrlWebViewSource)?.Url ?? "");
+                    foreach (var link in native?.Links ?? new List<KeyValuePair<string, string>>())
+                    {
+                        var l = new Shown { Kind = "link", Text = link.Key, Element = web, Item = item, Tap = () => native.TapLink(link.Value) };
+                        Keys(l, link.Key);
+                        into.Add(l);
+                    }
+                    break;
+                case ProgressBar bar:
+                    s.Kind = "progress"; s.Text = ((int)(bar.Progress * 100)).ToString(CultureInfo.InvariantCulture) + "%";
                     break;
                 case ListView list:
                     WalkList(list, into, s);
