@@ -11,6 +11,7 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Maps;
+using PullToRefreshLayout = Refractored.XamForms.PullToRefresh.PullToRefreshLayout;
 using Calendar = XamForms.Controls.Calendar;
 using Segments = SegmentedControl.FormsPlugin.Abstractions.SegmentedControl;
 
@@ -37,7 +38,7 @@ namespace ConsoleDevice
 
         public static string Run(string command, string rest)
         {
-            if (command == "pick" || command == "back" || command == "move") FocusOn(null); // a touch elsewhere
+            if (command == "pick" || command == "back" || command == "move" || command == "refresh") FocusOn(null); // a touch elsewhere
             var tokens = Tokens(rest);
             switch (command)
             {
@@ -55,6 +56,7 @@ namespace ConsoleDevice
                     Phone.Longitude = lon;
                     return null;
                 case "move": return Move(tokens);
+                case "refresh": return Refresh();
                 case "deny":
                     if (rest.Trim().Length == 0) return "usage: deny PERMISSION";
                     Phone.DeniedPermissions.Add(rest.Trim());
@@ -223,6 +225,19 @@ namespace ConsoleDevice
             var map = Screen.Read().All.Select(s => s.Element).OfType<Map>().FirstOrDefault();
             if (map == null) return "no map on the screen";
             return Launcher.MoveMap(map, lat, lon) ? null : "the map is not ready";
+        }
+
+        /// <summary>Pulls down the first pull-to-refresh view shown, as a finger does: it runs its refresh.</summary>
+        static string Refresh()
+        {
+            foreach (var element in Screen.Read().All.Select(s => s.Element))
+                switch (element)
+                {
+                    case PullToRefreshLayout layout when layout.IsPullToRefreshEnabled: layout.Refresh(); return null;
+                    case ListView list when list.IsPullToRefreshEnabled: list.BeginRefresh(); return null;
+                    case RefreshView view when view.IsEnabled: view.IsRefreshing = true; return null;
+                }
+            return "nothing to pull to refresh";
         }
 
         static Dictionary<string, string> PushData(List<string> tokens)
