@@ -24,7 +24,7 @@ namespace ObreRo.Tests
         public void DashboardShowsTheStatsAndBookingPullAndPollReloadWithTheSession()
         {
             using var phone = new Phone();
-            var s = Taxi(phone, "pull", "wait 16000");
+            var s = Taxi(phone, "refresh", "wait 16000");
             Assert.StartsWith("tap Log in", s[0]);
             Assert.Contains("page: MasterDetailPage > DriverDashboardPage \"Home\"\n", s[0]);
             foreach (var shown in new[] { "label: 4.7", "label: 5", "label: 1", "label: QAR 187.50", "label: Sara Mahmoud", "label: Souq Waqif, Gate 3", "label: (4 min) away", "label: 1.8 km", "label: QAR 28.00" })
