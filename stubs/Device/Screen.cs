@@ -299,6 +299,9 @@ namespace ConsoleDevice
                         Keys(w, swipeItem.Text, swipeItem.AutomationId, swipeItem.StyleId);
                         into.Add(w);
                     }
+                    // Swipe items made of views: their content, as a swipe shows it (none while the swipe is disabled).
+                    if (swipe.IsEnabled) foreach (var itemView in new[] { swipe.LeftItems, swipe.RightItems, swipe.TopItems, swipe.BottomItems }.Where(x => x != null).SelectMany(x => x).OfType<SwipeItemView>())
+                        Walk(itemView, into, item);
                     break;
                 default:
                     WalkChildren(element, into, item);

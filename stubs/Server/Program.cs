@@ -211,7 +211,7 @@ Map("PUT", "/driver/trip", "D", r =>
     }
     return Json(new { S = "SUCCESS", M = "" });
 });
-// On-demand: a new run of the route (added to the driver's runs) and its trip.
+// On-demand: a new run of the route (added to the driver's runs, with the route's passengers) and its trip.
 Map("POST", "/route/assignroute", "D", r =>
 {
     var route = db.Route(Int(r.Body?["RouteId"]));
@@ -222,6 +222,10 @@ Map("POST", "/route/assignroute", "D", r =>
     var run = db.NewInstance(route, db.NextId(), start, start.AddMinutes(Objs(route["Stops"]).Max(s => Num(s["Minutes"])) + 10));
     db.Instances.Add(run);
     r.User["RouteInstances"].AsArray().Add(Int(run["RouteInstanceId"]));
+    int runId = Int(run["RouteInstanceId"]); // the route's passengers ride the new run, at the stops of the same order
+    foreach (var p in Objs(db.List("passengers")))
+        if (Objs(p["Routes"]).FirstOrDefault(x => Int(db.Instance(Int(x["RouteInstanceId"]))?["RouteId"]) == Int(route["RouteId"])) is JsonObject at)
+            p["Routes"].AsArray().Add(new JsonObject { ["RouteInstanceId"] = runId, ["PickStopInstanceId"] = runId * 100 + Int(at["PickStopInstanceId"]) % 100, ["DropStopInstanceId"] = runId * 100 + Int(at["DropStopInstanceId"]) % 100 });
     var trip = NewTrip(Guid.NewGuid().ToString("N"), Int(run["RouteInstanceId"]), vid, Int(r.User["Id"]), start);
     db.List("trips").Add(trip);
     return Ok(new { VehicleGeneratedTripId = Str(trip["VehicleGeneratedTripId"]), RouteInstanceId = Int(run["RouteInstanceId"]), Stops = run["Stops"], StartTime = T(start) });

@@ -10,8 +10,8 @@ namespace ObreRo.Facade
 	public class BaseFacade : IBasePageDelegate
 	{
 		/// <summary>
-		/// Holds only the most recent progress dialog; a second ShowProgressDialog overwrites it,
-		/// so DismissDialog closes only the latest one.
+		/// Holds only the most recent progress dialog; a second ShowProgressDialog closes the one
+		/// before it, so DismissDialog leaves none open.
 		/// </summary>
 		private IProgressDialog dialog;
 
@@ -61,6 +61,7 @@ namespace ObreRo.Facade
 		{
 			Device.BeginInvokeOnMainThread(() =>
 			{
+				dialog?.Dispose();
 				dialog = DialogUtil.ShowProgress(message);
 			});
 		}

@@ -139,8 +139,9 @@ namespace ObreRo.ViewModels
                     selectedRoute.VehicleGeneratedTripId = vehicleGeneratedTripId;
                     selectedRoute.RouteInstanceId = tripOnDemandResponse.RouteInstanceId;
                     // BindStops reads selectedRoute.Stops, so the server's stops must be assigned
-                    // before rebinding.
+                    // before rebinding; the passengers are those of the new route instance.
                     selectedRoute.Stops = tripOnDemandResponse.Stops;
+                    await LoadPassengers();
                     BindStops();
                     selectedRoute.StartTime = tripOnDemandResponse.StartTime;
                     // The status is keyed by the server's route instance id, which was copied onto
