@@ -95,6 +95,7 @@ namespace ConsoleDevice
             }
 
             var pageShown = new List<Shown>();
+            if (top.Parent is NavigationPage) s.Walk(NavigationPage.GetTitleView(top), pageShown, null); // the navigation bar's title view
             s.Walk(top is ContentPage content ? content.Content : null, pageShown, null);
             s.Lines.AddRange(Printed(pageShown).Select(x => x.ToString()));
 

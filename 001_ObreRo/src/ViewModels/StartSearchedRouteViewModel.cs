@@ -582,15 +582,18 @@ namespace ObreRo.ViewModels
         }
 
         /// <summary>
-        /// Stops are rebuilt in Order sequence, and each stop gets its own empty passenger
-        /// collection.
+        /// Stops are rebuilt in Order sequence, and each stop lists the passengers picked up there
+        /// on this route instance.
         /// </summary>
         public void BindStops()
         {
             StopsList?.Clear();
             foreach (Stop stop in selectedRoute?.Stops.OrderBy(s => s.Order))
             {
-                ObservableCollection<PassengerViewModel> passengersList = new ObservableCollection<PassengerViewModel>();
+                ObservableCollection<PassengerViewModel> passengersList = new ObservableCollection<PassengerViewModel>((passengers ?? new ObservableCollection<Passenger>())
+                    .Where(p => p.Routes.Any(r => r.RouteInstanceId == selectedRoute.RouteInstanceId && r.PickStopInstanceId == stop.StopInstanceId))
+                    .Select(p => new PassengerViewModel { Passenger = p, AttendanceAction = stopFacade.LoadPassengersAttendance(p.PassengerId, stop.StopInstanceId),
+                        TapOnPresent = TickCommand, TapOnDropOff = DropOffCommand, TapOnDelete = DeleteCommand }));
                 StopsList?.Add(new StopViewModel { IsVisible = false, Stop = stop, Passengers = passengersList, TapOnRouteMapIcon = OpenRouteMapCommand });
             }
         }
