@@ -75,6 +75,7 @@ namespace ObreRo.Tests
             Assert.Single(started);
             Assert.Equal(1, (int)Body(started[0])["RouteId"]);
             Assert.Contains("button: End Trip", After(screens, "tap Start Trip"));
+            Assert.DoesNotContain("label: 06:30", After(screens, "tap Start Trip")); // the server's stops, timed from now
             InOrder(After(screens, "tap Bin Mahmoud"), "label: Bin Mahmoud", "label: Layla Ahmed", "label: Present", "label: Msheireb Downtown");
             InOrder(After(screens, "tap PASSENGERS"), "label: Omar Farouk", "label: Yusuf Karim", "label: Layla Ahmed", "image: markPresentIcon");
             var attendance = Body(Sent(phone, "POST", "/passenger/attendance").Single()).AsArray()[0]["Attendance"][0];
