@@ -109,27 +109,27 @@ namespace ObreRo.Tests
             Assert.Contains("> ManagePassangerPage \"Al Sadd Afternoon Drop-off\"", manage);
             InOrder(manage, "pin: Doha Academy School", "pin: Al Sadd Street", "label: Configure passengers to route", "button: Continue");
             InOrder(After(screens, "tap Continue"), "> RouteListPage", "item: Start at: | Doha Academy School | image passengerIcon.png | 2 | passengers",
-                "item: Msheireb Downtown | image passengerIcon.png | 0 | passenger", "item: Al Sadd Street | image passengerIcon.png | 0 | passenger");
+                "item: Msheireb Downtown | image passengerIcon.png | 1 | passenger", "item: Al Sadd Street | image passengerIcon.png | 0 | passenger");
         }
 
         [Fact]
         public void PassengersCheckedAtAStopAreAssignedThereAfterConfirmingAMoveAndTheCountsChange()
         {
             using var phone = new Phone();
-            var screens = Run(phone, Stops.Concat(new[] { "tap Msheireb Downtown", "tap Save", "answer Ok", "tap Org. Passengers",
+            var screens = Run(phone, Stops.Concat(new[] { "tap Bin Mahmoud", "tap Save", "answer Ok", "tap Org. Passengers",
                 "type Search by name, phone or Qatar ID Zaid", "tap Bus Passengers", "tap Omar Farouk", "answer Yes", "tap Noor Hamad", "tap Save" }).ToArray());
-            Assert.Contains("segments: [Assigned] | Bus Passengers | Org. Passengers", After(screens, "tap Msheireb Downtown"));
+            Assert.Contains("segments: [Assigned] | Bus Passengers | Org. Passengers", After(screens, "tap Bin Mahmoud"));
             Assert.Contains("[confirm] Please select passenger to assign on this stop", After(screens, "tap Save", first: true));
             var found = After(screens, "type Search by name, phone or Qatar ID Zaid");
             Assert.Contains("Zaid Mansour", found);
             Assert.DoesNotContain("Omar Farouk", found);
             Assert.DoesNotContain("Zaid Mansour", After(screens, "tap Bus Passengers"));
-            Assert.Contains("This passenger is already assigned another stop. Do you want to assign it on Msheireb Downtown", After(screens, "tap Omar Farouk"));
+            Assert.Contains("This passenger is already assigned another stop. Do you want to assign it on Bin Mahmoud", After(screens, "tap Omar Farouk"));
             Assert.Contains("item: button [CheckImage.png] | image https://media.fleetdriver.example/passengers/image/404 | Noor Hamad", After(screens, "tap Noor Hamad"));
             var assigned = Body(Sent(phone, "POST", "/passenger/assignpassenger").Single());
             Assert.Equal(new[] { 401, 404 }, assigned["assignPassengerIds"].AsArray().Select(x => (int)x).OrderBy(x => x));
             Assert.Empty(assigned["deAssignPassengerIds"].AsArray());
-            InOrder(After(screens, "tap Save"), "> RouteListPage", "Doha Academy School | image passengerIcon.png | 1 | passenger", "Msheireb Downtown | image passengerIcon.png | 2 | passengers");
+            InOrder(After(screens, "tap Save"), "> RouteListPage", "Doha Academy School | image passengerIcon.png | 1 | passenger", "Bin Mahmoud | image passengerIcon.png | 2 | passengers");
         }
 
         [Fact]
