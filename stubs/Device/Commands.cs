@@ -55,6 +55,7 @@ namespace ConsoleDevice
                     Phone.Longitude = lon;
                     return null;
                 case "move": return Move(tokens);
+                case "pull": return Pull();
                 case "deny":
                     if (rest.Trim().Length == 0) return "usage: deny PERMISSION";
                     Phone.DeniedPermissions.Add(rest.Trim());
@@ -224,6 +225,20 @@ namespace ConsoleDevice
             if (map == null) return "no map on the screen";
             return Launcher.MoveMap(map, lat, lon) ? null : "the map is not ready";
         }
+
+        /// <summary>Pulls the shown page's content down: its pull-to-refresh layout, else its pull-to-refresh list, refreshes.</summary>
+        static string Pull()
+        {
+            var layout = Inside<Refractored.XamForms.PullToRefresh.PullToRefreshLayout>(Screen.Read().Top);
+            var list = Inside<ListView>(Screen.Read().Top);
+            if (layout != null) layout.Refresh();
+            else if (list != null && list.IsPullToRefreshEnabled) ((IListViewController)list).SendRefreshing();
+            else return "nothing to pull on the screen";
+            return null;
+        }
+
+        static T Inside<T>(Element e) where T : Element => e as T
+            ?? ((IElementController)e)?.LogicalChildren.Select(Inside<T>).FirstOrDefault(x => x != null);
 
         static Dictionary<string, string> PushData(List<string> tokens)
         {

@@ -670,6 +670,8 @@ namespace ObreRo.Views
             {
                 Console.WriteLine(ex);
             }
+            // The loading shown when the tile was tapped closes once the posts are done.
+            App.UserDialog.HideLoading();
         }
     }
 }

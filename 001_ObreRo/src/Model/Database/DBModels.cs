@@ -110,7 +110,8 @@ namespace ObreRo.Model.Database
         public bool IsRead { get; set; }
         public string Message { get; set; }
         public DateTime MessageDateTime { get; set; }
-        
+        public string SenderName { get; set; }
+        public string Subject { get; set; }
     }
 
     /// <summary>

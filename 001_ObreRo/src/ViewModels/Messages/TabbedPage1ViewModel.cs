@@ -146,16 +146,22 @@ namespace ObreRo.ViewModels.Messages
                             {
                                 return Task.CompletedTask;
                             }
+                            // Every message is saved before the per-sender pass. That way the
+                            // unread counts below include messages from this response. The page's
+                            // two view models (autowired and OnAppearing's) sync at the same time;
+                            // the lock keeps them from both storing a message.
+                            lock (SaveLock) messages.ForEach(SaveInboxMessages);
+                            // The lists are built from every stored message, so the messages an
+                            // earlier sync fetched stay listed after this one.
+                            messages = DbManager.Instance.All<DTOInboxMessage>().Select(m => new InboxMessage
+                            {
+                                Id = m.MessageId, Subject = m.Subject, Message = m.Message, CreatedOn = m.MessageDateTime,
+                                Data = new InboxMessageData { SenderId = m.SenderId, SenderName = m.SenderName }
+                            }).ToList();
+                            messages.ForEach(InboxMessages.Add);
                             // Messages are grouped by Data.SenderId, so every message needs a
                             // non-null Data.
                             var groupedMessages = messages.GroupBy(m => m.Data.SenderId).ToList();
-                            // Every message is saved before the per-sender pass. That way the
-                            // unread counts below include messages from this response.
-                            messages.ForEach(message =>
-                            {
-                                InboxMessages.Add(message);
-                                SaveInboxMessages(message);
-                            });
 
                             groupedMessages.ForEach(messagesBySender =>
                             {
@@ -216,10 +222,14 @@ namespace ObreRo.ViewModels.Messages
                 MessageId = message.Id,
                 Message = message.Message,
                 MessageDateTime = message.CreatedOn,
-                SenderId = message.Data.SenderId
+                SenderId = message.Data.SenderId,
+                SenderName = message.Data.SenderName,
+                Subject = message.Subject
             };
             DbManager.Instance.InsertData(dataToDB);
         }
+
+        private static readonly object SaveLock = new object();
 
         private DateTime GetDateTime()
         {
