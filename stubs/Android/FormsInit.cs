@@ -28,6 +28,10 @@ namespace Xamarin.Forms
             Context = activity;
             if (IsInitialized) return;
             IsInitialized = true;
+            // Xamarin.Android loads every assembly of the app package at start (AndroidEnablePreloadAssemblies), so
+            // XAML loaded at run time finds the types of each xmlns the package's assemblies declare.
+            foreach (var dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                try { Assembly.LoadFrom(dll); } catch (Exception) { }
             Device.PlatformServices = new Platform.Android.HeadlessPlatformServices(activity.GetType().Assembly);
             Device.Info = new Platform.Android.HeadlessDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
