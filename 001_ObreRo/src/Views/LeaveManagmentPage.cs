@@ -220,7 +220,8 @@ namespace ObreRo.Views
                 // FontFamily falls back to the platform font, and a null Style leaves the frame
                 // unstyled.
                 Application.Current?.Resources?.TryGetValue(key, out value);
-                return value;
+                // Fonts are OnPlatform<string> resources; their value for this platform is used.
+                return value is OnPlatform<string> font ? (string)font : value;
             }
         }
     }

@@ -1,0 +1,57 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace ObreRo.Tests
+{
+    /// <summary>Leave (issue 10). Its only opener is the taxi menu, and the taxi login stores no bus token, so the
+    /// leave calls reach the bus backend without one: what runs is the menu, the page, the form and its checks.</summary>
+    public class Issue10Tests
+    {
+        /// <summary>The taxi driver logs in; the app, started again, opens on the taxi home with the menu.</summary>
+        static Phone TaxiDriver()
+        {
+            var phone = new Phone();
+            phone.Run("tap Taxi driver", "type Login ID 5001", "type Password 5678", "tap Log in", "wait 2000");
+            return phone;
+        }
+
+        /// <summary>The screen printed after the nth run of the command.</summary>
+        static string After(string screens, string command, int nth = 1) => screens.Split("> " + command + "\n")[nth].Split("\n> ")[0];
+
+        static JsonNode[] Requests(Phone phone, string method, string path) =>
+            JsonNode.Parse(phone.ServerLog()).AsArray().Where(e => (string)e["Method"] == method && (string)e["Path"] == path).ToArray();
+
+        [Fact]
+        public void TheMenusLeaveItemOpensThePlannerWhoseCallsCarryNoBusToken()
+        {
+            using var phone = TaxiDriver();
+            var screens = phone.Run("tap Leave", "pick SegmentSelection My leaves");
+            var planner = After(screens, "tap Leave");
+            Assert.Contains("page: MasterDetailPage > LeaveManagmentPage\nsegments: [Leave Planner] | My leaves\n"
+                + "label: Balance\nlabel: Used\nlabel: Available\nlabel: Allowance\nlabel: No leaves data found\n", planner);
+            Assert.Contains("button: Book time off", planner);
+            Assert.Contains("segments: Leave Planner | [My leaves]\nlabel: you have no leaves record yet\n", After(screens, "pick SegmentSelection My leaves"));
+            foreach (var call in Requests(phone, "GET", "/api/leave/getleavebalance").Concat(Requests(phone, "GET", "/api/leave/getleavedetails")))
+            {
+                Assert.Equal("Bearer", ((string)call["Headers"]["Authorization"]).Trim()); // no "token" in SecureStorage
+                Assert.Equal(401, (int)call["Status"]);
+            }
+            Assert.Equal(2, Requests(phone, "GET", "/api/leave/getleavebalance").Length + Requests(phone, "GET", "/api/leave/getleavedetails").Length);
+        }
+
+        [Fact]
+        public void BookTimeOffAsksOnceForEachMissingChoiceAndSendsNothing()
+        {
+            using var phone = TaxiDriver();
+            // the list's "Book time off" opens the form; the form's own "Book time off" sends it
+            var screens = phone.Run("tap Leave", "tap Book time off", "tap Book time off",
+                "answer Ok", "pick Leave type Sick", "tap Book time off", "answer Ok", "pick Duration 2", "tap Book time off", "answer Ok");
+            Assert.Contains("page: MasterDetailPage > LeaveManagmentPage > AddNewLeavePage\npicker: [Leave type]", After(screens, "tap Book time off"));
+            var messages = new[] { "Please select the type", "Please select duration", "Please select start date" };
+            for (var i = 0; i < 3; i++)
+                Assert.Single(After(screens, "tap Book time off", i + 2).Split('\n'), l => l.StartsWith("[confirm] ") && l.Contains(messages[i]));
+            Assert.Empty(Requests(phone, "POST", "/Api/Leave/AddLeave"));
+        }
+    }
+}
