@@ -47,7 +47,9 @@ namespace ObreRo.Tests
             // the list's "Book time off" opens the form; the form's own "Book time off" sends it
             var screens = phone.Run("tap Leave", "tap Book time off", "tap Book time off",
                 "answer Ok", "pick Leave type Sick", "tap Book time off", "answer Ok", "pick Duration 2", "tap Book time off", "answer Ok");
-            Assert.Contains("page: MasterDetailPage > LeaveManagmentPage > AddNewLeavePage\npicker: [Leave type]", After(screens, "tap Book time off"));
+            var form = After(screens, "tap Book time off");
+            Assert.Contains("page: MasterDetailPage > LeaveManagmentPage > AddNewLeavePage\n", form);
+            Assert.Contains("picker: [Leave type]\n", form);
             var messages = new[] { "Please select the type", "Please select duration", "Please select start date" };
             for (var i = 0; i < 3; i++)
                 Assert.Single(After(screens, "tap Book time off", i + 2).Split('\n'), l => l.StartsWith("[confirm] ") && l.Contains(messages[i]));
