@@ -46,18 +46,13 @@ namespace Prism.Mvvm
         public static void SetAutowireViewModel(BindableObject bindable, bool? value) => bindable.SetValue(AutowireViewModelProperty, value);
 
         /// <summary>Sets the view's BindingContext to its view model, made by the container with the view's own
-        /// INavigationService (and the view itself for interfaces of the view's assembly that the view implements).</summary>
+        /// INavigationService.</summary>
         internal static void Autowire(BindableObject view)
         {
             var vmType = ViewModelLocationProvider.Find(view.GetType());
             if (vmType == null) return;
-            var overrides = new List<ResolverOverride>
-            {
-                new DependencyOverride(typeof(INavigationService), PageRegistry.ServiceFor(view as Element))
-            };
-            foreach (var i in view.GetType().GetInterfaces().Where(i => i.Assembly == view.GetType().Assembly))
-                overrides.Add(new DependencyOverride(i, view));
-            view.BindingContext = ContainerLocator.Current.Resolve(vmType, overrides.ToArray());
+            view.BindingContext = ContainerLocator.Current.Resolve(vmType,
+                new DependencyOverride(typeof(INavigationService), PageRegistry.ServiceFor(view as Element)));
         }
     }
 }
