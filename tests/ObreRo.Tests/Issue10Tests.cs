@@ -1,6 +1,6 @@
 using System.Linq;
-using System.Text.Json.Nodes;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
@@ -12,15 +12,9 @@ namespace ObreRo.Tests
         static Phone TaxiDriver()
         {
             var phone = new Phone();
-            phone.Run("tap Taxi driver", "type Login ID 5001", "type Password 5678", "tap Log in", "wait 2000");
+            phone.Run(LoginAs("Taxi driver", "5001", "5678", "wait 2000"));
             return phone;
         }
-
-        /// <summary>The screen printed after the nth run of the command.</summary>
-        static string After(string screens, string command, int nth = 1) => screens.Split("> " + command + "\n")[nth].Split("\n> ")[0];
-
-        static JsonNode[] Requests(Phone phone, string method, string path) =>
-            JsonNode.Parse(phone.ServerLog()).AsArray().Where(e => (string)e["Method"] == method && (string)e["Path"] == path).ToArray();
 
         [Fact]
         public void TheMenusLeaveItemOpensThePlannerWhoseCallsCarryNoBusToken()

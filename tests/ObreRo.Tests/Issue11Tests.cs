@@ -8,45 +8,37 @@ using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
     /// <summary>Messages (request types, requests, inbox, conversations) and the SOS tile (issue 11).</summary>
     public class Issue11Tests
     {
-        /// <summary>The bus driver logs in, then does the given steps.</summary>
-        static string[] LoggedIn(params string[] more) => new[] { "tap Bus driver", "type Login ID 1001", "type Password 1234", "tap Log in" }.Concat(more).ToArray();
-
-        /// <summary>The screen printed after the nth run of the command.</summary>
-        static string After(string screens, string command, int nth = 1) => screens.Split("> " + command + "\n")[nth].Split("\n> ")[0];
-
-        static JsonNode[] Requests(string log, string method, string path) =>
-            JsonNode.Parse(log).AsArray().Where(e => (string)e["Method"] == method && ((string)e["Path"]).StartsWith(path)).ToArray();
-
         [Fact]
         public void TheReportTabListsTheRequestTypesAndAPullReloadsThem()
         {
             using var phone = new Phone();
-            var screens = phone.Run(LoggedIn("tap Messages", "refresh"));
+            var screens = phone.Run(BusDriver("1001", "1234", "tap Messages", "refresh"));
             var report = After(screens, "tap Messages");
             Assert.Contains("page: CustomMasterDetailPage > TabbedPage1 \"Messages\" > ContentPage \"Report\"", report);
             Assert.Contains("item: image sos_ico | SOS | Emergency: call for help now", report);
             Assert.Contains("item: image late_ico | Running Late | Tell control you are delayed", report);
             Assert.Contains("item: image fuel_ico | Fuel Request | The vehicle needs fuel", After(screens, "refresh"));
             // the page's two view models load once each on opening; the pull loads again
-            Assert.Equal(3, Requests(phone.ServerLog(), "GET", "/driverrequests/getRequestTypes").Length);
+            Assert.Equal(3, RequestsUnder(phone, "GET", "/driverrequests/getRequestTypes").Length);
         }
 
         [Fact]
         public void ATappedTypeIsSentAtOnceWithTheLocationAndItsHistoryIsKept()
         {
             using var phone = new Phone();
-            var screens = phone.Run(LoggedIn("location 25.31 51.52", "tap Messages", "tap Fuel Request"));
+            var screens = phone.Run(BusDriver("1001", "1234", "location 25.31 51.52", "tap Messages", "tap Fuel Request"));
             var sent = After(screens, "tap Fuel Request");
             Assert.Contains("page: CustomMasterDetailPage > TabbedPage1 \"Messages\" > RequestTypeMessages \"Fuel Request\"", sent);
             Assert.Contains("[toast] Fuel Request request sent to the control room.", sent);
             Assert.Matches(@"item: Fuel Request \| [^|]+ (AM|PM) \| Fuel Request request sent to the control room\. \| [^|]+ (AM|PM)\n", sent);
-            var post = Requests(phone.ServerLog(), "POST", "/driverrequests/sendRequest").Single();
+            var post = RequestsUnder(phone, "POST", "/driverrequests/sendRequest").Single();
             var body = JsonNode.Parse((string)post["Body"]);
             Assert.Equal(3, (int)body["RequestId"]);
             Assert.Equal(25.31, (double)body["Lat"], 3);
@@ -62,7 +54,7 @@ namespace ObreRo.Tests
         public void TheInboxListsOneRowPerSenderAndKeepsStoredMessagesAfterTheNextSync()
         {
             using var phone = new Phone();
-            var inbox = After(phone.Run(LoggedIn("tap Messages", "tap Inbox")), "tap Inbox");
+            var inbox = After(phone.Run(BusDriver("1001", "1234", "tap Messages", "tap Inbox")), "tap Inbox");
             Assert.Matches(@"item: image avatar_2 \| Fleet Control \| 2 \| Expect delays on Al Corniche Street near the Sheraton roundabout\. \| \d\d \w{3} \d{4} \d\d:\d\d (AM|PM)\n", inbox);
             Assert.Contains("item: image avatar_2 | Transport Supervisor | 2 | Remember to mark attendance at every stop. | ", inbox);
 
@@ -70,7 +62,7 @@ namespace ObreRo.Tests
             var next = After(phone.Run("tap Messages", "tap Inbox"), "tap Inbox");
             Assert.Contains("| Fleet Control | 2 | Expect delays on Al Corniche Street near the Sheraton roundabout. | ", next);
             Assert.Contains("| Transport Supervisor | 2 | Remember to mark attendance at every stop. | ", next);
-            var syncs = Requests(phone.ServerLog(), "GET", "/notification/getmeternotifications/").Select(e => (string)e["Path"]).ToList();
+            var syncs = RequestsUnder(phone, "GET", "/notification/getmeternotifications/").Select(e => (string)e["Path"]).ToList();
             Assert.Contains("/notification/getmeternotifications/" + DateTime.Today.ToString("yyyy-MM-dd") + " 00:00:00", syncs);
         }
 
@@ -78,7 +70,7 @@ namespace ObreRo.Tests
         public void ASendersConversationIsNewestFirstAndReadingItClearsTheUnreadCount()
         {
             using var phone = new Phone();
-            var screens = phone.Run(LoggedIn("tap Messages", "tap Inbox", "tap Fleet Control", "back"));
+            var screens = phone.Run(BusDriver("1001", "1234", "tap Messages", "tap Inbox", "tap Fleet Control", "back"));
             var talk = After(screens, "tap Fleet Control");
             Assert.Contains("page: CustomMasterDetailPage > TabbedPage1 \"Messages\" > InboxMessagePage \"Fleet Control\"", talk);
             var newer = talk.IndexOf("item: Expect delays on Al Corniche Street near the Sheraton roundabout. | Dratabex Support Team | ");
@@ -112,7 +104,7 @@ namespace ObreRo.Tests
                 }
                 Assert.False(sos.HasExited, "port 7176 is taken");
 
-                var tapped = After(phone.Run(LoggedIn("location 25.31 51.52", "tap SOS", "wait 1000")), "wait 1000");
+                var tapped = After(phone.Run(BusDriver("1001", "1234", "location 25.31 51.52", "tap SOS", "wait 1000")), "wait 1000");
                 Assert.DoesNotContain(tapped.Split('\n'), l => l.TrimEnd() == "[loading]");
                 var posts = JsonNode.Parse(http.GetStringAsync(url + "/_stand-in/log").Result).AsArray()
                     .Where(e => (string)e["Host"] == "127.0.0.1:7176").ToList();

@@ -1,18 +1,13 @@
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
     /// <summary>Issue 12: the web pages (forms, DWAC survey, aid reconciliation) and the camera check.</summary>
     public class Issue12Tests
     {
-        static string[] Login(string id, string pin, params string[] then) =>
-            new[] { "tap Bus driver", "type Login ID " + id, "type Password " + pin, "tap Log in" }.Concat(then).ToArray();
-
-        /// <summary>The screen printed after the last run of the command.</summary>
-        static string After(string screens, string command) => screens.Split("> " + command).Last().Split("\n> ")[0];
-
         /// <summary>The Authorization headers the server got for a path (or, with others, for every other path).</summary>
         static string[] Auth(Phone phone, string path, bool others = false) => JsonNode.Parse(phone.ServerLog()).AsArray()
             .Where(r => ((string)r["Path"] == path) != others).Select(r => (string)r["Headers"]?["Authorization"]).ToArray();
@@ -30,7 +25,7 @@ namespace ObreRo.Tests
         public void FormsMenuShowsTheSurveyPageFetchedWithTheDriversTokenAndHidesTheProgressBar()
         {
             using var phone = new Phone();
-            var screen = After(phone.Run(Login("1001", "1234", "tap Forms")), "tap Forms");
+            var screen = AfterLast(phone.Run(BusDriver("1001", "1234", "tap Forms")), "tap Forms");
             Assert.Contains("page: CustomMasterDetailPage > SurveyPage", screen);
             Assert.Contains("web: Driver Survey Signed in as Ahmed Khalil.", screen);
             Assert.DoesNotContain("progress:", screen);
@@ -41,7 +36,7 @@ namespace ObreRo.Tests
         public void DwacButtonOfADutyShowsTheDwacSurvey()
         {
             using var phone = new Phone();
-            var screen = After(phone.Run(Login("2002", "2345", "tap DWAC")), "tap DWAC");
+            var screen = AfterLast(phone.Run(BusDriver("2002", "2345", "tap DWAC")), "tap DWAC");
             Assert.Contains("> SurveyPage", screen);
             Assert.Contains("web: DWAC Survey Signed in as Rafiq Hassan.", screen);
             Assert.DoesNotContain("progress:", screen);
@@ -52,7 +47,7 @@ namespace ObreRo.Tests
         public void ReconciliationMenuShowsTheAidReport()
         {
             using var phone = new Phone();
-            var screen = After(phone.Run(Login("1001", "1234", "tap Reconciliation")), "tap Reconciliation");
+            var screen = AfterLast(phone.Run(BusDriver("1001", "1234", "tap Reconciliation")), "tap Reconciliation");
             Assert.Contains("page: CustomMasterDetailPage > AidReconciliationPage", screen);
             Assert.Contains("web: Aid Reconciliation Signed in as Ahmed Khalil.", screen);
             Assert.DoesNotContain("progress:", screen);
@@ -63,11 +58,11 @@ namespace ObreRo.Tests
         public void APageAskingForTheCameraIsLetThroughWhenAllowedAndAlertsWhenDenied()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("1001", "1234", "tap Forms", "tap Take a photo", "deny Camera", "tap Reconciliation", "tap Take a photo"));
-            var allowed = screens.Split("> tap Take a photo")[1].Split("\n> ")[0];
+            var screens = phone.Run(BusDriver("1001", "1234", "tap Forms", "tap Take a photo", "deny Camera", "tap Reconciliation", "tap Take a photo"));
+            var allowed = After(screens, "tap Take a photo");
             Assert.Contains("web: Photo This page asks for the camera (getUserMedia).", allowed);
             Assert.DoesNotContain("[alert]", allowed);
-            var denied = After(screens, "tap Take a photo");
+            var denied = AfterLast(screens, "tap Take a photo");
             Assert.Contains("> AidReconciliationPage", denied);
             Assert.Contains("[alert] Permission Denied: Camera permission is required to proceed.", denied);
         }
@@ -76,7 +71,7 @@ namespace ObreRo.Tests
         public void DwacWithTheCameraDeniedAlertsAndStaysOnTheDuties()
         {
             using var phone = new Phone();
-            var screen = After(phone.Run(Login("2002", "2345", "deny Camera", "tap DWAC")), "tap DWAC");
+            var screen = AfterLast(phone.Run(BusDriver("2002", "2345", "deny Camera", "tap DWAC")), "tap DWAC");
             Assert.Contains("[alert] Permission Denied: Camera permission is required to proceed.", screen);
             Assert.Contains("> DutiesSummaryPage", screen);
             Assert.Empty(Auth(phone, "/surveyResponse/AddByType/2"));

@@ -1,25 +1,12 @@
 using System.Linq;
-using System.Text.Json;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
     /// <summary>Issue 13: the taxi driver's dashboard, shifts and trips, payment QR and Uber marking.</summary>
     public class Issue13Tests
     {
-        /// <summary>Logs the taxi driver in, then runs the commands; item i is the screen after command i.</summary>
-        internal static string[] Taxi(Phone phone, params string[] commands) => TaxiAs(phone, "5001", "5678", commands);
-
-        internal static string[] TaxiAs(Phone phone, string id, string pin, params string[] commands) => phone.Run(new[]
-            { "tap Taxi driver", "type Login ID " + id, "type Password " + pin, "tap Log in" }.Concat(commands).ToArray())
-            .Split("\n> ").Skip(4).ToArray();
-
-        /// <summary>The taxi calls the server got on a path, each with its Session-ID, query and body.</summary>
-        internal static JsonElement[] Calls(Phone phone, string method, string path) => JsonDocument.Parse(phone.ServerLog()).RootElement
-            .EnumerateArray().Where(e => e.GetProperty("Method").GetString() == method && e.GetProperty("Path").GetString() == path).ToArray();
-
-        static string Query(JsonElement call) => System.Uri.UnescapeDataString(call.GetProperty("Query").GetString());
-
         [Fact]
         public void DashboardShowsTheStatsAndBookingPullAndPollReloadWithTheSession()
         {

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
-using static ObreRo.Tests.Issue13Tests;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
@@ -77,7 +77,7 @@ namespace ObreRo.Tests
                 Assert.Equal(Enumerable.Range(from.Day, to.Day - from.Day + 1).Select(d => d.ToString()), bars.Select(b => b[0]));
                 Assert.Equal(Num(weeks[w].Groups[3].Value), bars.Sum(b => Num(b[1])), 2);
             }
-            var asked = Calls(phone, "GET", "/analytics").Select(c => Uri.UnescapeDataString(c.GetProperty("Query").GetString())).ToArray();
+            var asked = Calls(phone, "GET", "/analytics").Select(Query).ToArray();
             Assert.Equal(3, asked.Length); // this week, this month, and the graph of this month
             Assert.StartsWith($"?startDate={first:MM}/01/{first:yyyy} 00:00:00&endDate=", asked[1]);
             Assert.Equal(asked[1], asked[2]);

@@ -2,22 +2,20 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
     /// <summary>Logging in and out, starting again, session expiry and the push token (issue 4).</summary>
     public class Issue4Tests
     {
-        static string[] Login(string role, string id, string password) =>
-            new[] { "tap " + role, "type Login ID " + id, "type Password " + password, "tap Log in" };
-
-        static string[] BusLogin => Login("Bus driver", "1001", "1234");
+        static string[] BusLogin => BusDriver("1001", "1234");
 
         /// <summary>The screen printed after the last command.</summary>
         static string Last(string screens) => screens.Substring(screens.LastIndexOf("== screen =="));
 
-        /// <summary>The server's requests to a path, as JSON objects.</summary>
-        static JsonElement[] Requests(Phone phone, string path) =>
+        /// <summary>The server's requests to a path (any method), as JSON objects.</summary>
+        static JsonElement[] RequestsTo(Phone phone, string path) =>
             JsonDocument.Parse(phone.ServerLog()).RootElement.EnumerateArray().Where(r => r.GetProperty("Path").GetString() == path).ToArray();
 
         [Fact]
@@ -30,7 +28,7 @@ namespace ObreRo.Tests
             Assert.Contains("label: Ahmed Khalil", screen);
             Assert.Contains("[toast] Successfully Logged in", screen);
             Assert.DoesNotContain("[loading]", screen);
-            var login = Assert.Single(Requests(phone, "/user/login"));
+            var login = Assert.Single(RequestsTo(phone, "/user/login"));
             Assert.Contains("\"LoginType\":\"Driver\"", login.GetProperty("Body").GetString());
             Assert.Contains("token", File.ReadAllText(Path.Combine(phone.DataFolder, "securestorage.json")));
         }
@@ -39,7 +37,7 @@ namespace ObreRo.Tests
         public void ADutiesDriverGetsTheDutiesSummaryAndDutiesTabs()
         {
             using var phone = new Phone();
-            var screen = Last(phone.Run(Login("Bus driver", "2002", "2345")));
+            var screen = Last(phone.Run(BusDriver("2002", "2345")));
             Assert.Contains("> DutiesSummaryPage \"Home\"", screen);
             Assert.Contains("tabs: [Home] | Duties\n", screen.Replace("\r", ""));
         }
@@ -48,7 +46,7 @@ namespace ObreRo.Tests
         public void AWrongPasswordKeepsTheLoginPageAndEmptyFieldsSendNothing()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("Bus driver", "1001", "9999").Concat(new[]
+            var screens = phone.Run(BusDriver("1001", "9999").Concat(new[]
                 { "answer Ok", "type Password ", "tap Log in", "type Login ID ", "type Password 1234", "tap Log in" }).ToArray());
             var parts = screens.Split("> answer Ok");
             Assert.Contains("[confirm] ERROR: Invalid Login Id or Password.", Last(parts[0]));
@@ -57,30 +55,30 @@ namespace ObreRo.Tests
             Assert.Contains("[toast] Invalid Driver Pin", parts[1]);
             Assert.Contains("[toast] Invalid Driver ID", Last(parts[1]));
             Assert.Contains("page: LoginSelectionPage >> DriverLoginPage", Last(parts[1]));
-            Assert.Equal(401, Assert.Single(Requests(phone, "/user/login")).GetProperty("Status").GetInt32());
+            Assert.Equal(401, Assert.Single(RequestsTo(phone, "/user/login")).GetProperty("Status").GetInt32());
         }
 
         [Fact]
         public void ASupervisorGetsTheDashboardTabOnly()
         {
             using var phone = new Phone();
-            var screen = Last(phone.Run(Login("Supervisor", "3003", "3456")));
+            var screen = Last(phone.Run(LoginAs("Supervisor", "3003", "3456")));
             Assert.Contains("tabs: [Home]\n", screen.Replace("\r", ""));
             Assert.Contains("label: Mariam Saleh", screen);
             Assert.DoesNotContain("[loading]", screen);
-            Assert.Contains("\"LoginType\":\"Supervisor\"", Assert.Single(Requests(phone, "/user/login")).GetProperty("Body").GetString());
+            Assert.Contains("\"LoginType\":\"Supervisor\"", Assert.Single(RequestsTo(phone, "/user/login")).GetProperty("Body").GetString());
         }
 
         [Fact]
         public void ATaxiDriverGetsTheTaxiMenuOverTheDashboard()
         {
             using var phone = new Phone();
-            var screen = Last(phone.Run(Login("Taxi driver", "5001", "5678")));
+            var screen = Last(phone.Run(LoginAs("Taxi driver", "5001", "5678")));
             Assert.StartsWith("== screen ==\npage: MasterDetailPage > DriverDashboardPage \"Home\"\n", screen.Replace("\r", ""));
             var menu = screen.Substring(screen.IndexOf("menu:"));
             foreach (var item in new[] { "5001", "Yousef Nasser", "+97455055001", "Home", "Shift Details", "Earnings", "Rank Demand", "Logout" })
                 Assert.Contains("label: " + item + "\n", menu.Replace("\r", ""));
-            Assert.Single(Requests(phone, "/login"));
+            Assert.Single(RequestsTo(phone, "/login"));
         }
 
         [Theory]
@@ -89,7 +87,7 @@ namespace ObreRo.Tests
         public void StartingAgainOpensTheShellOfTheContextThatLoggedIn(string role, string id, string password, string shell)
         {
             using var phone = new Phone();
-            phone.Run(Login(role, id, password));
+            phone.Run(LoginAs(role, id, password));
             var screen = phone.Run("screen");
             Assert.DoesNotContain("LoginSelectionPage", screen);
             Assert.Contains(shell, Last(screen));
@@ -134,14 +132,14 @@ namespace ObreRo.Tests
         public void TaxiLogoutAsksFirstThenTellsTheServer()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("Taxi driver", "5001", "5678").Concat(new[] { "tap Logout", "answer Cancel", "tap Logout", "answer Logout" }).ToArray());
+            var screens = phone.Run(LoginAs("Taxi driver", "5001", "5678").Concat(new[] { "tap Logout", "answer Cancel", "tap Logout", "answer Logout" }).ToArray());
             var parts = screens.Split("> answer ");
             Assert.Contains("[confirm] Confirmation: Are you sure you want to logout?", Last(parts[0]));
             var afterCancel = parts[1].Split("> tap Logout")[0];
             Assert.Contains("DriverDashboardPage", afterCancel);
             Assert.DoesNotContain("[confirm]", afterCancel);
             Assert.StartsWith("== screen ==\npage: LoginSelectionPage\n", Last(parts[2]).Replace("\r", ""));
-            var logout = Assert.Single(Requests(phone, "/logout"));
+            var logout = Assert.Single(RequestsTo(phone, "/logout"));
             Assert.Equal("POST", logout.GetProperty("Method").GetString());
             Assert.Contains("page: LoginSelectionPage\n", phone.Run("screen").Replace("\r", ""));
         }
@@ -155,7 +153,7 @@ namespace ObreRo.Tests
             var screen = Last(phone.Run("screen"));
             Assert.Contains("page: LoginSelectionPage\n", screen.Replace("\r", ""));
             Assert.Single(screen.Split('\n'), l => l.StartsWith("[confirm] Session Timeout: Please login to continue"));
-            Assert.Contains(Requests(phone, "/driver/vehicle/track"), r => r.GetProperty("Status").GetInt32() == 401);
+            Assert.Contains(RequestsTo(phone, "/driver/vehicle/track"), r => r.GetProperty("Status").GetInt32() == 401);
             Assert.DoesNotContain("token", File.ReadAllText(Path.Combine(phone.DataFolder, "securestorage.json")));
         }
 
@@ -168,7 +166,7 @@ namespace ObreRo.Tests
             phone.Run("screen");
             var token = File.ReadAllText(Path.Combine(phone.DataFolder, "fcm_token.txt"));
             Assert.Contains(token, File.ReadAllText(Path.Combine(phone.DataFolder, "properties.txt")));
-            var sent = Requests(phone, "/user/UpdateFireBaseToken");
+            var sent = RequestsTo(phone, "/user/UpdateFireBaseToken");
             Assert.NotEmpty(sent);
             Assert.All(sent, r => Assert.Equal("?Token=" + token, r.GetProperty("Query").GetString()));
             Assert.All(sent, r => Assert.Equal("PUT", r.GetProperty("Method").GetString()));

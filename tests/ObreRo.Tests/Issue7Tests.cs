@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
@@ -9,46 +10,25 @@ namespace ObreRo.Tests
     /// first stop of Al Sadd Morning Pickup.</summary>
     public class Issue7Tests
     {
-        static readonly string[] Login = { "tap Bus driver", "type Login ID 1001", "type Password 1234", "tap Log in", "location 25.2842 51.4981" };
+        static readonly string[] LoggedIn = BusDriver("1001", "1234", "location 25.2842 51.4981");
         static readonly string[] Searched = { "tap Search", "type Search Sadd", "tap Al Sadd Morning Pickup" };
         static readonly string[] Stops = { "tap Manage Route", "tap Continue" };
 
-        static string Run(Phone phone, params string[] steps) => phone.Run(Login.Concat(steps).ToArray());
+        static string Run(Phone phone, params string[] steps) => phone.Run(LoggedIn.Concat(steps).ToArray());
 
-        /// <summary>The screen printed after the last (or first) run of this command.</summary>
-        static string After(string screens, string command, bool first = false)
-        {
-            var at = first ? screens.IndexOf("> " + command + "\n", StringComparison.Ordinal) : screens.LastIndexOf("> " + command + "\n", StringComparison.Ordinal);
-            Assert.True(at >= 0, "no command: " + command);
-            var next = screens.IndexOf("\n> ", at + 2, StringComparison.Ordinal);
-            return next < 0 ? screens.Substring(at) : screens.Substring(at, next - at);
-        }
-
-        static JsonObject[] Sent(Phone phone, string method, string path) => JsonNode.Parse(phone.ServerLog()).AsArray().OfType<JsonObject>()
-            .Where(e => (string)e["Method"] == method && ((string)e["Path"]).TrimEnd('/') == path).ToArray();
-
-        static JsonNode Body(JsonObject entry) => JsonNode.Parse((string)entry["Body"]);
-
-        static void InOrder(string screen, params string[] lines)
-        {
-            var at = 0;
-            foreach (var line in lines)
-            {
-                at = screen.IndexOf(line, at, StringComparison.Ordinal);
-                Assert.True(at >= 0, "not found in order: " + line + "\n" + screen);
-            }
-        }
+        /// <summary>The requests with this method and path, a trailing slash on the logged path ignored.</summary>
+        static JsonObject[] Sent(Phone phone, string method, string path) => Requests(phone, method, p => p.TrimEnd('/') == path);
 
         [Fact]
         public void SearchingWithThreeLettersListsTheMatchingRoutesAndClearingEmptiesTheList()
         {
             using var phone = new Phone();
             var screens = Run(phone, "tap Search", "type Search Sa", "type Search Sadd", "type Search Zzz", "type Search Shuttle", "type Search \"\"");
-            Assert.Contains("label: Please search with different route code or route name", After(screens, "type Search Sa"));
-            InOrder(After(screens, "type Search Sadd"), "label: Al Sadd Morning Pickup", "label: R1-AM", "label: Al Sadd Afternoon Drop-off", "label: R2-PM");
-            Assert.Contains("label: Please search with different route code or route name", After(screens, "type Search Zzz"));
-            InOrder(After(screens, "type Search Shuttle"), "label: West Bay Shuttle", "label: R3-WB");
-            Assert.DoesNotContain("West Bay Shuttle", After(screens, "type Search \"\""));
+            Assert.Contains("label: Please search with different route code or route name", AfterLast(screens, "type Search Sa"));
+            InOrder(AfterLast(screens, "type Search Sadd"), "label: Al Sadd Morning Pickup", "label: R1-AM", "label: Al Sadd Afternoon Drop-off", "label: R2-PM");
+            Assert.Contains("label: Please search with different route code or route name", AfterLast(screens, "type Search Zzz"));
+            InOrder(AfterLast(screens, "type Search Shuttle"), "label: West Bay Shuttle", "label: R3-WB");
+            Assert.DoesNotContain("West Bay Shuttle", AfterLast(screens, "type Search \"\""));
             Assert.Empty(Sent(phone, "GET", "/route/searchRoute/Sa"));
             Assert.Single(Sent(phone, "GET", "/route/searchRoute/Sadd"));
         }
@@ -57,7 +37,7 @@ namespace ObreRo.Tests
         public void ASearchedRouteOpensWithItsNameTodayAndItsStopsInOrder()
         {
             using var phone = new Phone();
-            var screen = After(Run(phone, Searched), "tap Al Sadd Morning Pickup");
+            var screen = AfterLast(Run(phone, Searched), "tap Al Sadd Morning Pickup");
             Assert.Contains("> OnDemandStartRoutePage \"Al Sadd Morning Pickup\"", screen);
             Assert.Contains("label: " + DateTime.Today.ToString("dddd dd, MMM yyyy", System.Globalization.CultureInfo.InvariantCulture), screen);
             InOrder(screen, "button: Start Trip", "label: Al Sadd Street", "label: 06:30", "label: Bin Mahmoud", "label: 06:42",
@@ -74,10 +54,10 @@ namespace ObreRo.Tests
             var started = Sent(phone, "POST", "/route/assignroute");
             Assert.Single(started);
             Assert.Equal(1, (int)Body(started[0])["RouteId"]);
-            Assert.Contains("button: End Trip", After(screens, "tap Start Trip"));
-            Assert.DoesNotContain("label: 06:30", After(screens, "tap Start Trip")); // the server's stops, timed from now
-            InOrder(After(screens, "tap Bin Mahmoud"), "label: Bin Mahmoud", "label: Layla Ahmed", "label: Present", "label: Msheireb Downtown");
-            InOrder(After(screens, "tap PASSENGERS"), "label: Omar Farouk", "label: Yusuf Karim", "label: Layla Ahmed", "image: markPresentIcon");
+            Assert.Contains("button: End Trip", AfterLast(screens, "tap Start Trip"));
+            Assert.DoesNotContain("label: 06:30", AfterLast(screens, "tap Start Trip")); // the server's stops, timed from now
+            InOrder(AfterLast(screens, "tap Bin Mahmoud"), "label: Bin Mahmoud", "label: Layla Ahmed", "label: Present", "label: Msheireb Downtown");
+            InOrder(AfterLast(screens, "tap PASSENGERS"), "label: Omar Farouk", "label: Yusuf Karim", "label: Layla Ahmed", "image: markPresentIcon");
             var attendance = Body(Sent(phone, "POST", "/passenger/attendance").Single()).AsArray()[0]["Attendance"][0];
             Assert.Equal(402, (int)attendance["Id"]);
             Assert.Equal(1, (int)attendance["Action"]);
@@ -85,7 +65,7 @@ namespace ObreRo.Tests
             var ended = Body(Sent(phone, "PUT", "/driver/trip").Single()).AsArray()[0];
             Assert.NotNull(ended["End"]);
             Assert.Null(ended["Start"]);
-            Assert.Contains("button: Start Trip", After(screens, "tap End Trip"));
+            Assert.Contains("button: Start Trip", AfterLast(screens, "tap End Trip"));
         }
 
         [Fact]
@@ -94,9 +74,9 @@ namespace ObreRo.Tests
             using var phone = new Phone();
             var screens = Run(phone, Searched.Concat(new[] { "tap Start Trip", "back", "tap Home", "tap Start Shift", "wait 2000", "tap Search",
                 "tap Al Sadd Morning Pickup", "tap Start Trip", "back", "type Search West", "tap West Bay Shuttle", "tap Start Trip" }).ToArray());
-            Assert.Contains("[toast] Please start the shift", After(screens, "tap Start Trip", first: true));
-            Assert.Contains("> OnDemandStartRoutePage \"West Bay Shuttle\"", After(screens, "tap Start Trip"));
-            Assert.Contains("[toast] Please end the on going trip first", After(screens, "tap Start Trip"));
+            Assert.Contains("[toast] Please start the shift", After(screens, "tap Start Trip"));
+            Assert.Contains("> OnDemandStartRoutePage \"West Bay Shuttle\"", AfterLast(screens, "tap Start Trip"));
+            Assert.Contains("[toast] Please end the on going trip first", AfterLast(screens, "tap Start Trip"));
             Assert.Single(Sent(phone, "POST", "/route/assignroute"));
         }
 
@@ -105,10 +85,10 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var screens = Run(phone, Stops);
-            var manage = After(screens, "tap Manage Route");
+            var manage = AfterLast(screens, "tap Manage Route");
             Assert.Contains("> ManagePassangerPage \"Al Sadd Afternoon Drop-off\"", manage);
             InOrder(manage, "pin: Doha Academy School", "pin: Al Sadd Street", "label: Configure passengers to route", "button: Continue");
-            InOrder(After(screens, "tap Continue"), "> RouteListPage", "item: Start at: | Doha Academy School | image passengerIcon.png | 2 | passengers",
+            InOrder(AfterLast(screens, "tap Continue"), "> RouteListPage", "item: Start at: | Doha Academy School | image passengerIcon.png | 2 | passengers",
                 "item: Msheireb Downtown | image passengerIcon.png | 1 | passenger", "item: Al Sadd Street | image passengerIcon.png | 0 | passenger");
         }
 
@@ -118,18 +98,18 @@ namespace ObreRo.Tests
             using var phone = new Phone();
             var screens = Run(phone, Stops.Concat(new[] { "tap Bin Mahmoud", "tap Save", "answer Ok", "tap Org. Passengers",
                 "type Search by name, phone or Qatar ID Zaid", "tap Bus Passengers", "tap Omar Farouk", "answer Yes", "tap Noor Hamad", "tap Save" }).ToArray());
-            Assert.Contains("segments: [Assigned] | Bus Passengers | Org. Passengers", After(screens, "tap Bin Mahmoud"));
-            Assert.Contains("[confirm] Please select passenger to assign on this stop", After(screens, "tap Save", first: true));
-            var found = After(screens, "type Search by name, phone or Qatar ID Zaid");
+            Assert.Contains("segments: [Assigned] | Bus Passengers | Org. Passengers", AfterLast(screens, "tap Bin Mahmoud"));
+            Assert.Contains("[confirm] Please select passenger to assign on this stop", After(screens, "tap Save"));
+            var found = AfterLast(screens, "type Search by name, phone or Qatar ID Zaid");
             Assert.Contains("Zaid Mansour", found);
             Assert.DoesNotContain("Omar Farouk", found);
-            Assert.DoesNotContain("Zaid Mansour", After(screens, "tap Bus Passengers"));
-            Assert.Contains("This passenger is already assigned another stop. Do you want to assign it on Bin Mahmoud", After(screens, "tap Omar Farouk"));
-            Assert.Contains("item: button [CheckImage.png] | image https://media.fleetdriver.example/passengers/image/404 | Noor Hamad", After(screens, "tap Noor Hamad"));
+            Assert.DoesNotContain("Zaid Mansour", AfterLast(screens, "tap Bus Passengers"));
+            Assert.Contains("This passenger is already assigned another stop. Do you want to assign it on Bin Mahmoud", AfterLast(screens, "tap Omar Farouk"));
+            Assert.Contains("item: button [CheckImage.png] | image https://media.fleetdriver.example/passengers/image/404 | Noor Hamad", AfterLast(screens, "tap Noor Hamad"));
             var assigned = Body(Sent(phone, "POST", "/passenger/assignpassenger").Single());
             Assert.Equal(new[] { 401, 404 }, assigned["assignPassengerIds"].AsArray().Select(x => (int)x).OrderBy(x => x));
             Assert.Empty(assigned["deAssignPassengerIds"].AsArray());
-            InOrder(After(screens, "tap Save"), "> RouteListPage", "Doha Academy School | image passengerIcon.png | 1 | passenger", "Bin Mahmoud | image passengerIcon.png | 2 | passengers");
+            InOrder(AfterLast(screens, "tap Save"), "> RouteListPage", "Doha Academy School | image passengerIcon.png | 1 | passenger", "Bin Mahmoud | image passengerIcon.png | 2 | passengers");
         }
 
         [Fact]
@@ -137,14 +117,14 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var screens = Run(phone, Stops.Concat(new[] { "tap +Add", "move 25.2900 51.4981", "move 25.2843 51.4982", "tap Save", "answer Yes" }).ToArray());
-            Assert.Contains("[toast] Can not add stop out of range", After(screens, "move 25.2900 51.4981"));
-            Assert.Contains("label: Al Sadd Street", After(screens, "move 25.2843 51.4982"));
-            Assert.Contains("Do you want to add this stop location to the Al Sadd Afternoon Drop-off?", After(screens, "tap Save"));
+            Assert.Contains("[toast] Can not add stop out of range", AfterLast(screens, "move 25.2900 51.4981"));
+            Assert.Contains("label: Al Sadd Street", AfterLast(screens, "move 25.2843 51.4982"));
+            Assert.Contains("Do you want to add this stop location to the Al Sadd Afternoon Drop-off?", AfterLast(screens, "tap Save"));
             var stop = Body(Sent(phone, "POST", "/api/stop").Single());
             Assert.Equal(502, (int)stop["routeInstanceId"]);
             Assert.Equal(25.2843, (double)stop["lat"], 4);
-            InOrder(After(screens, "answer Yes"), "> RouteListPage", "Doha Academy School", "Al Sadd Street", "item: Al Sadd Street");
-            Assert.DoesNotContain("AddStopPage", After(screens, "answer Yes"));
+            InOrder(AfterLast(screens, "answer Yes"), "> RouteListPage", "Doha Academy School", "Al Sadd Street", "item: Al Sadd Street");
+            Assert.DoesNotContain("AddStopPage", AfterLast(screens, "answer Yes"));
         }
     }
 }

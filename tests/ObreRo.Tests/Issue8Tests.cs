@@ -5,19 +5,13 @@ using System.Linq;
 using System.Runtime.Loader;
 using System.Text.Json.Nodes;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
     /// <summary>Duties: the month calendar, a duty's route, today's summary, the DWAC survey, the schedule cache.</summary>
     public class Issue8Tests
     {
-        static string[] Login(string id, string pin, params string[] then) =>
-            new[] { "tap Bus driver", "type Login ID " + id, "type Password " + pin, "tap Log in" }.Concat(then).ToArray();
-
-        /// <summary>The screen printed after the index-th (0-based) run of the command.</summary>
-        static string After(string screens, string command, int index = 0) =>
-            screens.Split("> " + command + "\n")[index + 1].Split("\n> ")[0];
-
         static List<JsonNode> Schedules(Phone phone) =>
             JsonNode.Parse(phone.ServerLog()).AsArray().Where(e => (string)e["Path"] == "/drivers/driverschedule")
                 .Select(e => JsonNode.Parse((string)e["Body"])).ToList();
@@ -33,7 +27,7 @@ namespace ObreRo.Tests
             var freeDay = month.First(d => d != today && d.DayOfWeek == DayOfWeek.Friday);
             var next = today.AddMonths(1);
             using var phone = new Phone();
-            var screens = phone.Run(Login("2002", "2345", "tap Duties", "pick calendar " + Day(dutyDay), "pick calendar " + Day(freeDay),
+            var screens = phone.Run(BusDriver("2002", "2345", "tap Duties", "pick calendar " + Day(dutyDay), "pick calendar " + Day(freeDay),
                 "pick calendar >", "pick calendar <", "tap Home", "tap Duties"));
 
             var first = After(screens, "tap Duties");
@@ -60,7 +54,7 @@ namespace ObreRo.Tests
         public void BusDriverSeesTheDutiesTabWithHisDuties()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("1001", "1234", "tap Duties"));
+            var screens = phone.Run(BusDriver("1001", "1234", "tap Duties"));
             var duties = After(screens, "tap Duties");
             Assert.Contains("tabs: Home | [Duties] | Search", duties);
             Assert.Contains("label: Al Sadd Morning Pickup", duties);
@@ -72,7 +66,7 @@ namespace ObreRo.Tests
         public void TappingADutyOpensItsRouteDetails()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("2002", "2345", "tap Duties", "tap West Bay Shuttle"));
+            var screens = phone.Run(BusDriver("2002", "2345", "tap Duties", "tap West Bay Shuttle"));
             var route = After(screens, "tap West Bay Shuttle");
             Assert.Contains("> RouteDetailsPage \"West Bay Shuttle\"", route);
             Assert.Contains("label: Souq Waqif", route);
@@ -83,7 +77,7 @@ namespace ObreRo.Tests
         public void DutiesDriverSeesTodaysSummaryFirstAndAGroupOpensTheDutiesTab()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("2002", "2345", "tap BUS-102"));
+            var screens = phone.Run(BusDriver("2002", "2345", "tap BUS-102"));
             var home = After(screens, "tap Log in");
             Assert.Contains("> DutiesSummaryPage \"Home\"", home);
             Assert.Contains("tabs: [Home] | Duties", home);
@@ -101,10 +95,10 @@ namespace ObreRo.Tests
         public void DwacOpensTheSurveyAndADeniedCameraShowsTheCodesAlert()
         {
             using var phone = new Phone();
-            var screens = phone.Run(Login("2002", "2345", "tap DWAC", "back", "deny camera", "tap Duties", "tap DWAC"));
+            var screens = phone.Run(BusDriver("2002", "2345", "tap DWAC", "back", "deny camera", "tap Duties", "tap DWAC"));
             Assert.Contains("> SurveyPage", After(screens, "tap DWAC"));
             Assert.Contains("DWAC Survey Signed in as Rafiq Hassan.", After(screens, "tap DWAC"));
-            Assert.Contains("[alert] Permission Denied: Camera permission is required to proceed.", After(screens, "tap DWAC", 1));
+            Assert.Contains("[alert] Permission Denied: Camera permission is required to proceed.", After(screens, "tap DWAC", 2));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Text.Json.Nodes;
 using Xunit;
+using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
@@ -8,7 +9,7 @@ namespace ObreRo.Tests
     public class Issue9Tests
     {
         /// <summary>The bus driver logs in and opens the side menu's "Fuel", then does the given steps.</summary>
-        static string[] Fuel(params string[] more) => new[] { "tap Bus driver", "type Login ID 1001", "type Password 1234", "tap Log in", "tap Fuel" }.Concat(more).ToArray();
+        static string[] Fuel(params string[] more) => BusDriver("1001", "1234", new[] { "tap Fuel" }.Concat(more).ToArray());
 
         /// <summary>The list's "+", the whole form (driver 2002 on BUS-101, filled on the given date) and Submit.</summary>
         static string[] Form(string date) => new[]
@@ -24,21 +25,19 @@ namespace ObreRo.Tests
             "tap Before Camera", "tap After Gallery", "tap Submit",
         };
 
-        static JsonNode[] Requests(Phone phone, string method, string path) =>
-            JsonNode.Parse(phone.ServerLog()).AsArray().Where(e => (string)e["Method"] == method && ((string)e["Path"]).StartsWith(path)).ToArray();
-
-        static string After(string screens, string command) => screens.Split("> " + command + "\n").Last();
+        /// <summary>All that was printed after the last run of the command (to the end, not just the next screen).</summary>
+        static string FromLast(string screens, string command) => screens.Split("> " + command + "\n").Last();
 
         [Fact]
         public void AFilledFormIsPutAndTheRecordIsListedAsPending()
         {
             using var phone = new Phone();
             var screens = phone.Run(Fuel(Form(System.DateTime.Today.ToString("yyyy-MM-dd")).Append("tap Pending").ToArray()));
-            var submitted = After(screens, "tap Submit");
+            var submitted = FromLast(screens, "tap Submit");
             Assert.Contains("[toast] Added Successfully!", submitted);
             Assert.StartsWith("== screen ==\npage: CustomMasterDetailPage > FuelListPage \"Fuel\"\n", submitted);
-            Assert.Contains("item: Rafiq Hassan | BUS-101 | Volume: 50 | ", After(screens, "tap Pending"));
-            var body = JsonNode.Parse(Requests(phone, "PUT", "/fuel/add").Single()["Body"].GetValue<string>());
+            Assert.Contains("item: Rafiq Hassan | BUS-101 | Volume: 50 | ", FromLast(screens, "tap Pending"));
+            var body = JsonNode.Parse(RequestsUnder(phone, "PUT", "/fuel/add").Single()["Body"].GetValue<string>());
             Assert.Equal((11, 102, 301, 1, 1), ((int)body["vehicleId"], (int)body["driverId"], (int)body["filledBy"], (int)body["stationId"], (int)body["fuelPriceId"]));
             Assert.Equal((50.0, 10, 20, "Diesel", "Diesel"), ((double)body["volume"], (int)body["beforeFillingFuelIndicator"], (int)body["afterFillingFuelIndicator"], (string)body["fuelTypeStr"], (string)body["gradeStr"]));
             Assert.Equal(new[] { "BeforeFillingFuelIndicatorFile", "AfterFillingFuelIndicatorFile" }, body["fuelIndicatorUploads"].AsArray().Select(u => (string)u["fileName"]));
@@ -49,10 +48,10 @@ namespace ObreRo.Tests
         public void TheServersInvalidAnswerShowsItsMessageAndTheFormStays()
         {
             using var phone = new Phone();
-            var submitted = After(phone.Run(Fuel(Form("2099-01-01"))), "tap Submit");
+            var submitted = FromLast(phone.Run(Fuel(Form("2099-01-01"))), "tap Submit");
             Assert.Contains("[confirm] INVALID: The filled time cannot be later than now.", submitted);
             Assert.Contains("> AddFuelPage \"Add Fuel\"\n", submitted);
-            Assert.Single(Requests(phone, "PUT", "/fuel/add"));
+            Assert.Single(RequestsUnder(phone, "PUT", "/fuel/add"));
         }
 
         [Fact]
@@ -60,11 +59,11 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var screens = phone.Run(Fuel("tap add_fuel", "type Fleet No BUS", "type Fleet No BUS-1", "tap Plate No: 12345", "tap Submit"));
-            var submitted = After(screens, "tap Submit");
+            var submitted = FromLast(screens, "tap Submit");
             Assert.Contains("> AddFuelPage \"Add Fuel\"\n", submitted);
             Assert.DoesNotContain("[confirm]", submitted);
-            Assert.Empty(Requests(phone, "PUT", "/fuel/add"));
-            Assert.Equal(new[] { "/vehicles/search/BUS-1" }, Requests(phone, "GET", "/vehicles/search").Select(e => (string)e["Path"]));
+            Assert.Empty(RequestsUnder(phone, "PUT", "/fuel/add"));
+            Assert.Equal(new[] { "/vehicles/search/BUS-1" }, RequestsUnder(phone, "GET", "/vehicles/search").Select(e => (string)e["Path"]));
         }
 
         [Fact]
@@ -72,10 +71,10 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var screens = phone.Run(Fuel(new[] { "tap add_fuel", "tap BeforeMinus", "tap BeforePlus" }.Concat(Enumerable.Repeat("tap AfterPlus", 21)).Append("tap AfterMinus").ToArray()));
-            Assert.Contains("label: Before: 0\n", After(screens, "tap BeforeMinus"));
-            Assert.Contains("label: Before: 5\n", After(screens, "tap BeforePlus"));
+            Assert.Contains("label: Before: 0\n", FromLast(screens, "tap BeforeMinus"));
+            Assert.Contains("label: Before: 5\n", FromLast(screens, "tap BeforePlus"));
             Assert.Contains("label: After: 100\n", screens.Split("> tap AfterMinus\n")[0].Split("> tap AfterPlus\n").Last());
-            Assert.Contains("label: After: 95\n", After(screens, "tap AfterMinus"));
+            Assert.Contains("label: After: 95\n", FromLast(screens, "tap AfterMinus"));
         }
 
         [Fact]
@@ -83,10 +82,10 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var screens = phone.Run(Fuel("tap Rejected", "tap Pending"));
-            Assert.Contains("item: Ahmed Khalil | BUS-101 | Volume: 120.5 | | | Price: 247.03 | Approved | image Clock | Filled Time: ", After(screens, "tap Fuel"));
-            Assert.Contains("item: Ahmed Khalil | BUS-101 | Volume: 40 | | | Price: 82 | Rejected | image Clock | Filled Time: ", After(screens, "tap Rejected"));
-            Assert.Contains("item: Rafiq Hassan | BUS-102 | Volume: 95 | | | Price: 194.75 | button [Check] | button [Cross] | image Clock | Filled Time: ", After(screens, "tap Pending"));
-            Assert.Equal(new[] { "/fuel/records/1", "/fuel/records/2", "/fuel/records/3" }, Requests(phone, "GET", "/fuel/records").Select(e => (string)e["Path"]));
+            Assert.Contains("item: Ahmed Khalil | BUS-101 | Volume: 120.5 | | | Price: 247.03 | Approved | image Clock | Filled Time: ", FromLast(screens, "tap Fuel"));
+            Assert.Contains("item: Ahmed Khalil | BUS-101 | Volume: 40 | | | Price: 82 | Rejected | image Clock | Filled Time: ", FromLast(screens, "tap Rejected"));
+            Assert.Contains("item: Rafiq Hassan | BUS-102 | Volume: 95 | | | Price: 194.75 | button [Check] | button [Cross] | image Clock | Filled Time: ", FromLast(screens, "tap Pending"));
+            Assert.Equal(new[] { "/fuel/records/1", "/fuel/records/2", "/fuel/records/3" }, RequestsUnder(phone, "GET", "/fuel/records").Select(e => (string)e["Path"]));
         }
 
         [Theory]
@@ -96,11 +95,11 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var screens = phone.Run(Fuel("tap Pending", "tap " + button, "tap " + tab));
-            Assert.Contains("label: No data available", After(screens, "tap " + button));
-            Assert.Contains("item: Rafiq Hassan | BUS-102 | Volume: 95 | | | Price: 194.75 | " + tab + " |", After(screens, "tap " + tab));
-            var put = Requests(phone, "PUT", "/fuel/approve").Single();
+            Assert.Contains("label: No data available", FromLast(screens, "tap " + button));
+            Assert.Contains("item: Rafiq Hassan | BUS-102 | Volume: 95 | | | Price: 194.75 | " + tab + " |", FromLast(screens, "tap " + tab));
+            var put = RequestsUnder(phone, "PUT", "/fuel/approve").Single();
             Assert.Equal(("/fuel/approve/3", "?approve=" + approve), ((string)put["Path"], (string)put["Query"]));
-            Assert.Equal(new[] { "/fuel/records/1", "/fuel/records/3", "/fuel/records/3", "/fuel/records/" + approve }, Requests(phone, "GET", "/fuel/records").Select(e => (string)e["Path"]));
+            Assert.Equal(new[] { "/fuel/records/1", "/fuel/records/3", "/fuel/records/3", "/fuel/records/" + approve }, RequestsUnder(phone, "GET", "/fuel/records").Select(e => (string)e["Path"]));
         }
     }
 }
