@@ -102,7 +102,13 @@ namespace Android.Webkit
             if (Navigating?.Invoke(url) != true) LoadUrl(url);
         }
 
-        public void SetWebViewClient(WebViewClient webViewClient) => client = webViewClient ?? new WebViewClient();
+        /// <summary>A client set here replaces the one the Forms renderer gave the view, and with it the renderer's
+        /// say on the links the user opens.</summary>
+        public void SetWebViewClient(WebViewClient webViewClient)
+        {
+            client = webViewClient ?? new WebViewClient();
+            Navigating = null;
+        }
         public void SetWebChromeClient(WebChromeClient webChromeClient) => ChromeClient = webChromeClient;
 
         public void LoadUrl(string url) => LoadUrl(url, new Dictionary<string, string>());

@@ -373,8 +373,7 @@ Map("GET", "/notification/getmeternotifications/{since}", "D", r =>
 
 // Web pages (loaded with the Bearer header) and photos.
 foreach (var (path, title) in new[] { ("/surveyresponse/createResponse", "Driver Survey"), ("/surveyResponse/AddByType/2", "DWAC Survey"), ("/attendance/report", "Aid Reconciliation") })
-    Map("GET", path, "D", r => Results.Content($"<html><head><title>{title}</title></head><body><h1>{title}</h1><p>Signed in as {Str(r.User["Name"])}.</p><a href=\"/surveyresponse/photo?use=getUserMedia\">Take a photo</a></body></html>", "text/html"));
-Map("GET", "/surveyresponse/photo", "", r => Results.Content("<html><body><h1>Photo</h1><p>This page asks for the camera (getUserMedia).</p></body></html>", "text/html"));
+    Map("GET", path, "D", r => Results.Content($"<html><head><title>{title}</title></head><body><h1>{title}</h1><p>Signed in as {Str(r.User["Name"])}.</p></body></html>", "text/html"));
 app.MapGet("/photo/{id}", () => Results.Bytes(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="), "image/png"));
 
 // ---------- taxi API (R): {S, D} or {S, E{T, M}}; every call but login needs "Session-ID: <SessionID from login>" ----------

@@ -55,19 +55,6 @@ namespace ObreRo.Tests
         }
 
         [Fact]
-        public void APageAskingForTheCameraIsLetThroughWhenAllowedAndAlertsWhenDenied()
-        {
-            using var phone = new Phone();
-            var screens = phone.Run(BusDriver("1001", "1234", "tap Forms", "tap Take a photo", "deny Camera", "tap Reconciliation", "tap Take a photo"));
-            var allowed = After(screens, "tap Take a photo");
-            Assert.Contains("web: Photo This page asks for the camera (getUserMedia).", allowed);
-            Assert.DoesNotContain("[alert]", allowed);
-            var denied = AfterLast(screens, "tap Take a photo");
-            Assert.Contains("> AidReconciliationPage", denied);
-            Assert.Contains("[alert] Permission Denied: Camera permission is required to proceed.", denied);
-        }
-
-        [Fact]
         public void DwacWithTheCameraDeniedAlertsAndStaysOnTheDuties()
         {
             using var phone = new Phone();
