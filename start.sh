@@ -14,6 +14,9 @@ sos=(--sos-urls "http://127.0.0.1:7176")   # the SOS service's port is fixed in 
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls "http://127.0.0.1:$port" "${sos[@]}" >&2 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
-until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.2; done
+until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do
+  kill -0 $server 2>/dev/null || { echo "start.sh: the stand-in server stopped at its start (its message is above)" >&2; exit 1; }
+  sleep 0.2
+done
 export OBRERO_SERVER_URL="http://127.0.0.1:$port" OBRERO_DRATABEX_URL="http://127.0.0.1:$port" OBRERO_SOS_HOST=127.0.0.1
 dotnet stubs/Device/bin/Debug/net10.0/Device.dll "$@"

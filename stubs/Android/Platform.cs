@@ -85,9 +85,21 @@ namespace Xamarin.Forms.Platform.Android
                 QueueRefresh();
             };
             application.DescendantAdded += (s, e) => QueueRefresh();
-            application.DescendantRemoved += (s, e) => QueueRefresh();
+            // The old main page's views go off the window with it (Forms reports no descendant removed for it).
+            application.PropertyChanging += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage) && application.MainPage != null)
+                    foreach (var element in application.MainPage.Descendants().Prepend(application.MainPage)) Detach(element);
+            };
+            application.DescendantRemoved += (s, e) => { Detach(e.Element); QueueRefresh(); };
             application.ModalPushed += (s, e) => QueueRefresh();
             application.ModalPopped += (s, e) => QueueRefresh();
+        }
+
+        /// <summary>An element left the app's page tree: its renderer's view goes off the window.</summary>
+        static void Detach(Element element)
+        {
+            if (element is VisualElement visual) GetRenderer(visual)?.View.OnDetachedFromWindow();
         }
 
         static void QueueRefresh()

@@ -66,6 +66,9 @@ namespace Xamarin.Forms.Platform.Android
         public TNativeView Control { get; private set; }
 
         protected void SetNativeControl(TNativeView control) => Control = control;
+
+        /// <summary>The native control goes off the window with the renderer.</summary>
+        protected internal override void OnDetachedFromWindow() => Control?.OnDetachedFromWindow();
     }
 
     /// <summary>Base of the text-like renderers: makes the native control and keeps its text and hint in step.</summary>

@@ -89,6 +89,9 @@ namespace Android.Views
         public bool ScrollbarFadingEnabled { get; set; }
 
         public void SetBackground(Android.Graphics.Drawables.Drawable background) => Background = background;
+
+        /// <summary>The view is off the window: the platform calls it when the view's element leaves the app's page tree.</summary>
+        protected internal virtual void OnDetachedFromWindow() { }
     }
 
     public class Window : Java.Lang.Object

@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Webkit: a WebView that really fetches the URL it is given (with the
-// headers it is given), keeps the page's text and links and shows it on the device's screen, calling its
-// WebViewClient's OnPageStarted/OnPageFinished/OnReceivedError as Android does; the device's user can tap a link.
+// headers it is given), keeps the page's text and links and shows it on the device's screen until the view
+// leaves it, calling its WebViewClient's OnPageStarted/OnPageFinished/OnReceivedError as Android does; the
+// device's user can tap a link.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,6 +84,7 @@ namespace Android.Webkit
     {
         static readonly HttpClient http = new HttpClient();
         WebViewClient client = new WebViewClient();
+        Overlay shown;
 
         public WebView(Context context) : base(context) { }
 
@@ -141,11 +143,17 @@ namespace Android.Webkit
                     Links = Regex.Matches(html, "<a[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.Singleline | RegexOptions.IgnoreCase).Cast<Match>()
                         .Select(m => new KeyValuePair<string, string>(PlainText(m.Groups[2].Value), new System.Uri(new System.Uri(url), m.Groups[1].Value).ToString())).ToList();
                     Phone.Close("web");
-                    Phone.Show("web", url + " | " + PageText);
+                    shown = Phone.Show("web", url + " | " + PageText);
                     if (error != null) c.OnReceivedError(this, new Request(url), new WebResourceError(error));
                     c.OnPageFinished(this, url);
                 });
             });
+        }
+
+        /// <summary>The view leaves the screen, and its page's line with it.</summary>
+        protected internal override void OnDetachedFromWindow()
+        {
+            if (shown != null) Phone.Close(shown);
         }
 
         static string PlainText(string html)

@@ -164,8 +164,9 @@ Map("GET", "/api/stop/getstopbyrouteid/{routeId}", "D", r =>
 Map("GET", "/api/stop/getstopbyrouteinstanceid/{id}", "D", r =>
 {
     int id = r.Int("id");
-    var route = id > 1000000 ? db.Route(id % 100) : null;
-    return Ok(db.Instance(id)?["Stops"] ?? (route == null ? new JsonArray() : Stops(route, 0, db.Started.Date)));
+    var route = id > 1000000 ? db.Route(id % 100) : null; // a duty not yet run: its ScheduledTaskId, from its day at the duty's start
+    return Ok(db.Instance(id)?["Stops"] ?? (route == null ? new JsonArray() : Stops(route, 0,
+        DateTime.ParseExact((id / 100).ToString("D6"), "yyMMdd", Inv) + TimeSpan.Parse(Str(Find(r.User["Duties"], "RouteId", id % 100)?["Start"]) ?? "0:00"))));
 });
 Map("POST", "/api/stop", "D", r =>
 {
@@ -377,11 +378,12 @@ foreach (var (path, title) in new[] { ("/surveyresponse/createResponse", "Driver
 app.MapGet("/photo/{id}", () => Results.Bytes(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="), "image/png"));
 
 // ---------- taxi API (R): {S, D} or {S, E{T, M}}; every call but login needs "Session-ID: <SessionID from login>" ----------
+// A refusal (wrong Driver ID or password, unknown Session-ID) is {S, E} with HTTP 200, as RalmeniaApi reads a refusal.
 
 Map("POST", "/login", "", r =>
 {
     var d = Objs(db.List("taxiDrivers")).FirstOrDefault(x => Str(x["DriverId"]) == Str(r.Body?["DriverId"]) && Str(x["Password"]) == Str(r.Body?["Password"]));
-    if (d == null) return Json(new { S = "INVALID", E = new { T = "Login failed", M = "Invalid Driver ID or Password." } }, 401);
+    if (d == null) return Json(new { S = "INVALID", E = new { T = "Login failed", M = "Invalid Driver ID or Password." } });
     var session = Guid.NewGuid().ToString("N");
     db.Sessions[session] = d;
     return ROk(new { Name = Str(d["Name"]), PhoneNo = Str(d["PhoneNo"]), DriverId = Int(d["DriverId"]), DeviceToken = "", DeviceType = Int(d["DeviceType"]), Pin = Str(d["Password"]), SessionID = session });
@@ -459,7 +461,7 @@ void Map(string verb, string pattern, string auth, Func<Req, IResult> handler) =
         if (auth == "D" && !db.Tokens.TryGetValue(token, out user))
             return Json(new { S = "UNAUTHORIZED", M = "Invalid Login Id or Password." }, 401);
         if (auth == "R" && !db.Sessions.TryGetValue(http.Request.Headers["Session-ID"].ToString(), out user))
-            return Json(new { S = "UNAUTHORIZED", E = new { T = "Session expired", M = "Please log in again." } }, 401);
+            return Json(new { S = "UNAUTHORIZED", E = new { T = "Session expired", M = "Please log in again." } });
         return handler(new Req(http, user, body, token));
     }
 });

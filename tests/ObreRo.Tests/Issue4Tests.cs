@@ -56,6 +56,9 @@ namespace ObreRo.Tests
             Assert.Contains("[toast] Invalid Driver ID", Last(parts[1]));
             Assert.Contains("page: LoginSelectionPage >> DriverLoginPage", Last(parts[1]));
             Assert.Equal(401, Assert.Single(RequestsTo(phone, "/user/login")).GetProperty("Status").GetInt32());
+            var taxi = Last(phone.Run(LoginAs("Taxi driver", "5001", "0000")));
+            Assert.Contains("[confirm] Login failed: Invalid Driver ID or Password.", taxi);
+            Assert.Contains("page: LoginSelectionPage >> DriverLoginPage", taxi);
         }
 
         [Fact]

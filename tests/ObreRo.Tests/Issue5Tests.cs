@@ -34,7 +34,9 @@ namespace ObreRo.Tests
         public async Task HomeShowsVehicleRoutesAndTheServersShiftAndPullToRefreshReloadsThem()
         {
             using var phone = new Phone();
-            var other = Meanwhile(phone, "/route/assigned", "1001", "1234", ("PUT", "/driver/shift", StartShift));
+            var started = DateTime.UtcNow.AddMinutes(-90);
+            var other = Meanwhile(phone, "/route/assigned", "1001", "1234",
+                ("PUT", "/driver/shift", new[] { new { DriverId = 101, VehicleId = 11, StartDateTime = started.ToString("yyyy-MM-dd HH:mm:ss"), EndDateTime = "" } }));
             var screens = phone.Run(BusDriver("1001", "1234", "wait 2000", "refresh"));
             await other;
             var home = AfterLast(screens, "tap Log in");
@@ -45,7 +47,7 @@ namespace ObreRo.Tests
             Assert.Contains("button: Manage Route", home);
             Assert.Contains("button: Start Shift", home);
             var refreshed = AfterLast(screens, "refresh");
-            Assert.Contains("label: Started at", refreshed);
+            Assert.Contains("label: Started at " + started.ToLocalTime().ToString("hh:mm tt"), refreshed);
             Assert.Contains("button: End Shift", refreshed);
             Assert.Equal(2, Requests(phone, "GET", "/organizationConfiguration/getAssigned").Length);
             Assert.Equal(2, Requests(phone, "GET", "/route/assigned").Length);

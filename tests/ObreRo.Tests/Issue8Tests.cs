@@ -65,12 +65,18 @@ namespace ObreRo.Tests
         [Fact]
         public void TappingADutyOpensItsRouteDetails()
         {
+            var later = DateTime.Today.AddDays(DateTime.Today.AddDays(1).DayOfWeek == DayOfWeek.Friday ? 2 : 1); // seed: no duties on Fridays
             using var phone = new Phone();
-            var screens = phone.Run(BusDriver("2002", "2345", "tap Duties", "tap West Bay Shuttle"));
+            var screens = phone.Run(BusDriver("2002", "2345", new[] { "tap Duties", "tap West Bay Shuttle", "back" }
+                .Concat(later.Month != DateTime.Today.Month ? new[] { "pick calendar >" } : new string[0])
+                .Concat(new[] { "pick calendar " + Day(later), "tap Airport Express" }).ToArray()));
             var route = After(screens, "tap West Bay Shuttle");
             Assert.Contains("> RouteDetailsPage \"West Bay Shuttle\"", route);
             Assert.Contains("label: Souq Waqif", route);
             Assert.Contains("/api/stop/getstopbyrouteinstanceid/503", phone.ServerLog());
+            // a later day's duty (17:00): its stops from its own start, as today's runs have them
+            InOrder(After(screens, "tap Airport Express"), "> RouteDetailsPage \"Airport Express\"", "label: Hamad International Airport\nimage: clock_time\nlabel: 17:00",
+                "label: Al Matar Street\nimage: clock_time\nlabel: 17:15", "label: Souq Waqif\nimage: clock_time\nlabel: 17:30");
         }
 
         [Fact]

@@ -629,17 +629,17 @@ namespace ObreRo.ViewModels
         public DateTime StartDateTime
         {
             get => startDateTime;
-            set { SetProperty(ref startDateTime, value, "StartDateTime"); }
+            set { SetProperty(ref startDateTime, value, () => RaisePropertyChanged("StartDateLocalTime"), "StartDateTime"); }
         }
 
         /// <summary>
         /// This reads and writes the same field as StartDateTime, so setting either one changes
-        /// both.
+        /// both and raises both names.
         /// </summary>
         public DateTime StartDateLocalTime
         {
             get => startDateTime;
-            set { SetProperty(ref startDateTime, value, "StartDateLocalTime"); }
+            set { SetProperty(ref startDateTime, value, () => RaisePropertyChanged("StartDateTime"), "StartDateLocalTime"); }
         }
 
 
