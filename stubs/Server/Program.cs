@@ -164,7 +164,8 @@ Map("GET", "/api/stop/getstopbyrouteid/{routeId}", "D", r =>
 Map("GET", "/api/stop/getstopbyrouteinstanceid/{id}", "D", r =>
 {
     int id = r.Int("id");
-    var route = id > 1000000 ? db.Route(id % 100) : null; // a duty not yet run: its ScheduledTaskId, from its day at the duty's start
+    // A duty on another day (ScheduledTaskId = yyMMdd * 100 + RouteId) runs from that day at the duty's start.
+    var route = id > 1000000 ? db.Route(id % 100) : null;
     return Ok(db.Instance(id)?["Stops"] ?? (route == null ? new JsonArray() : Stops(route, 0,
         DateTime.ParseExact((id / 100).ToString("D6"), "yyMMdd", Inv) + TimeSpan.Parse(Str(Find(r.User["Duties"], "RouteId", id % 100)?["Start"]) ?? "0:00"))));
 });
