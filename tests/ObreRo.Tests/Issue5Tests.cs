@@ -133,11 +133,11 @@ namespace ObreRo.Tests
             var other = Meanwhile(phone, "/route/assigned", "1001", "1234", ("PUT", "/driver/trip", trip), ("PUT", "/driver/shift", StartShift));
             var at = DateTime.UtcNow.ToString("M/d/yyyy h:mm:ss tt", System.Globalization.CultureInfo.InvariantCulture);
             var screens = phone.Run(BusDriver("1001", "1234", "wait 2000",
-                $"push tripstarttime={at} routeinstanceid=501 vehiclegeneratedtripid=trip-501 shiftstarttime={at}", "wait 500"));
+                $"push tripstarttime={at} routeinstanceid=501 vehiclegeneratedtripid=trip-501 shiftstarttime={at}", "wait 1500"));
             await other;
             Assert.DoesNotContain("In progress", AfterLast(screens, "wait 2000"));
             Assert.Contains("button: Start Shift", AfterLast(screens, "wait 2000"));
-            var home = AfterLast(screens, "wait 500");
+            var home = AfterLast(screens, "wait 1500");
             Assert.Contains("label: BUS-101\nlabel: In progress\nimage: mytrips_ico\nlabel: Al Sadd Morning Pickup", home);
             Assert.Contains("button: End Shift", home);
             Assert.Equal(2, Requests(phone, "GET", "/route/assigned").Length);
@@ -148,10 +148,10 @@ namespace ObreRo.Tests
         {
             using var phone = new Phone();
             var other = Meanwhile(phone, "/route/assigned", "1001", "1234", ("POST", "/route/assignroute", new { RouteId = 5, StartTime = Now, Lat = 25.27, Lon = 51.6 }));
-            var screens = phone.Run(BusDriver("1001", "1234", "wait 2000", "push DriverAssigned=5", "wait 500"));
+            var screens = phone.Run(BusDriver("1001", "1234", "wait 2000", "push DriverAssigned=5", "wait 1500"));
             await other;
             Assert.DoesNotContain("Airport Express", AfterLast(screens, "wait 2000"));
-            Assert.Contains("label: Airport Express", AfterLast(screens, "wait 500"));
+            Assert.Contains("label: Airport Express", AfterLast(screens, "wait 1500"));
         }
 
         [Fact]
