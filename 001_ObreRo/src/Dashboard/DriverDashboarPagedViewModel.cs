@@ -225,7 +225,7 @@ namespace ObreRo.Dashboard
                 del.SetCustomerName("Trip ID: " + _currentTrip.TripId);
                 // Drop address wins; otherwise coordinates are shown unless either is zero, e.g.
                 // 25.28, 51.52 prints as "25.28, 51.52".
-                string location = _currentTrip.DropAddress == null ? (_currentTrip.DropLat == 0 ||  _currentTrip.DropLon == 0) ? "Drop off not set" : $"{_currentTrip.DropLat}, {_currentTrip.DropLon}" : _currentTrip.DropAddress;
+                string location = _currentTrip.DropAddress == null ? (_currentTrip.DropLat.GetValueOrDefault() == 0 ||  _currentTrip.DropLon.GetValueOrDefault() == 0) ? "Drop off not set" : $"{_currentTrip.DropLat}, {_currentTrip.DropLon}" : _currentTrip.DropAddress;
                 del.SetAddress(location);
                 del.setPickDropTitle("DROP-OFF");
 
@@ -288,7 +288,7 @@ namespace ObreRo.Dashboard
         {
             if (_currentBooking != null)
             {
-                if (_currentBooking.DropLat == 0 && _currentBooking.DropLon == 0 && (_currentTrip == null || (_currentTrip.DropLat == 0 && _currentTrip.DropLon == 0)))
+                if (_currentBooking.DropLat.GetValueOrDefault() == 0 && _currentBooking.DropLon.GetValueOrDefault() == 0 && (_currentTrip == null || (_currentTrip.DropLat.GetValueOrDefault() == 0 && _currentTrip.DropLon.GetValueOrDefault() == 0)))
                 {
                     NotificationUtil.showAsync("Drop-off Empty", "No Drop off mentioned by customer");
                 }
@@ -304,7 +304,7 @@ namespace ObreRo.Dashboard
             else
             {
                 // Without a booking a trip is expected; a null trip throws here.
-                if (_currentTrip.DropLat == 0 && _currentTrip.DropLon == 0)
+                if (_currentTrip.DropLat.GetValueOrDefault() == 0 && _currentTrip.DropLon.GetValueOrDefault() == 0)
                 {
                     NotificationUtil.showAsync("Drop-off Empty", "No Drop off mentioned by customer");
                 }
