@@ -39,6 +39,7 @@ namespace ObreRo.Dashboard
             // With no connection the fetch is skipped entirely and only a toast is shown.
             if (!CrossConnectivity.Current.IsConnected) { 
               ToastUtil.Show("No Internet Connection Available"); 
+              Device.BeginInvokeOnMainThread(() => SetActivityLoaderVisibility(false));
               return;
             }
 
