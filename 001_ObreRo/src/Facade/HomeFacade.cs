@@ -315,9 +315,8 @@ namespace ObreRo.Facade
 					var viewModels = JsonConvert.DeserializeObject<ObservableCollection<HomeViewModel>>(homeViewModel.HomeViewModels);
 					if (viewModels == null) return;
 					var filtered = viewModels.Where(x => x.DriverRoute.RouteInstanceId != Convert.ToInt32(routeID));
-					// When the filter leaves nothing, the cache is left untouched, so removing the
-					// last route keeps it cached.
-					if (filtered != null && filtered.Count() > 0)
+					// When the filter leaves nothing, the cache is rewritten as an empty list.
+					if (filtered != null)
 					{
 						ObservableCollection<HomeViewModel> list = new ObservableCollection<HomeViewModel>(filtered);
 						// SaveRoutes restamps syncDate, which extends the cache's validity to
@@ -350,12 +349,12 @@ namespace ObreRo.Facade
 		}
 
 		/// <summary>
-		/// Reads the push token from application properties; a missing key throws before the empty
-		/// check runs.
+		/// Reads the push token from application properties; a missing key is treated as an empty
+		/// token.
 		/// </summary>
 		public async Task UpdateNotificationToken()
 		{
-			string fcmToken = Prism.PrismApplicationBase.Current.Properties[App.FCM_TOKEN].ToString();
+			string fcmToken = Prism.PrismApplicationBase.Current.Properties.TryGetValue(App.FCM_TOKEN, out var storedToken) ? storedToken?.ToString() ?? "" : "";
 
 			if (string.IsNullOrEmpty(fcmToken)) return;
 
