@@ -385,8 +385,8 @@ namespace ObreRo.Facade
         }
 
         /// <summary>
-        /// Keeps one row per stop id across all trips. The lookup uses StopId only, so a row for
-        /// the same stop from another trip id is replaced.
+        /// Keeps one row per trip id, stop id and order id. Saving again for the same three values
+        /// replaces the earlier row.
         /// </summary>
         public void SaveStopStatus(string VehicleGeneratedTripId, int stopID, bool hasMarked, int orderID, int arrivedStatus, bool isMarkAsSkiped)
         {
@@ -401,7 +401,7 @@ namespace ObreRo.Facade
                     ArrivedStatus = arrivedStatus,
                     IsMarkAsSkiped = isMarkAsSkiped
                 };
-                DTOStopStatus oldStop = DbManager.Instance.FirstOrDefault<DTOStopStatus>(x => x.StopId == stopID);
+                DTOStopStatus oldStop = DbManager.Instance.FirstOrDefault<DTOStopStatus>(x => x.VehicleGeneratedTripId == VehicleGeneratedTripId && x.StopId == stopID && x.OrderID == orderID);
                 if (oldStop != null)
                 {
                     DbManager.Instance.Delete(oldStop);
