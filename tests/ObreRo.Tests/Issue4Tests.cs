@@ -62,6 +62,15 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void TheEyeButtonShowsTheTypedPasswordAndHidesItAgain()
+        {
+            using var phone = new Phone();
+            var screens = phone.Run("tap Bus driver", "type Password 1234", "tap showPasswordButton", "tap showPasswordButton");
+            Assert.Contains("entry: 1234", After(screens, "tap showPasswordButton"));
+            Assert.Contains("entry: ****", After(screens, "tap showPasswordButton", 2));
+        }
+
+        [Fact]
         public void ASupervisorGetsTheDashboardTabOnly()
         {
             using var phone = new Phone();

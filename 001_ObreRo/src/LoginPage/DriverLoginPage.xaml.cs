@@ -203,7 +203,7 @@ namespace ObreRo.LoginPage
         public async void showPasswordButtonClicked(object sender, EventArgs e)
         {
             showPassword =! showPassword;
-            password.IsPassword =  showPassword;
+            password.IsPassword = !showPassword;
             showPasswordButton.Source = showPassword ? "showPassword.png": "hidePassword.png";
         }
 
