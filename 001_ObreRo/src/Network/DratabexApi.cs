@@ -4,6 +4,7 @@ using ObreRo.Model.Dratabex.Messages;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Threading;
@@ -550,7 +551,7 @@ namespace ObreRo.Network
             try
             {
                 await WebClient.Get<GeoCodeLocationResponse>(
-                    new Uri(EnvironmentConfig.SelectedServerUrl + Config.DRATABEX_BASE_URL + "/address/geocode/" + latitude + "/" + longitude),
+                    new Uri(EnvironmentConfig.SelectedServerUrl + Config.DRATABEX_BASE_URL + "/address/geocode/" + latitude.ToString(CultureInfo.InvariantCulture) + "/" + longitude.ToString(CultureInfo.InvariantCulture)),
                     async (uri, geoLocationResponse) => { await onSuccess(geoLocationResponse.D); },
                     async (uri, statusCode, errorMessage) =>
                     {
