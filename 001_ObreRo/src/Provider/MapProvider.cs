@@ -3,6 +3,7 @@ using ObreRo.Model.Ralmenia.response;
 using ObreRo.UseCases.Rank;
 using ObreRo.ViewModels.RankPage;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms.Maps;
@@ -35,8 +36,8 @@ namespace ObreRo.Provider
 
             return Xamarin.Forms.Device.RuntimePlatform switch
             {
-                Xamarin.Forms.Device.iOS => $"http://maps.google.com/maps?q={ location.Latitude},{location.Longitude}",
-                Xamarin.Forms.Device.Android => $"geo:0,0?q={ location.Latitude},{location.Longitude}",
+                Xamarin.Forms.Device.iOS => $"http://maps.google.com/maps?q={ location.Latitude.ToString(CultureInfo.InvariantCulture)},{location.Longitude.ToString(CultureInfo.InvariantCulture)}",
+                Xamarin.Forms.Device.Android => $"geo:0,0?q={ location.Latitude.ToString(CultureInfo.InvariantCulture)},{location.Longitude.ToString(CultureInfo.InvariantCulture)}",
                 _ => string.Empty,
             };
         }
