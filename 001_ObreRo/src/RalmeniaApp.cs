@@ -57,6 +57,7 @@ namespace ObreRo
             await RalmeniaApi.LogoutAsync(_driverBean.SessionID, async () => {
                 // remove profile
                 DbManager.Instance.Delete(_driverBean);
+                _driverBean = null;
                 await onSuccess();
             }, onFailure);
         }
