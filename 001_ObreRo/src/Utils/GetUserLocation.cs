@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using ObreRo.Model;
 using Plugin.Permissions;
@@ -93,7 +94,9 @@ namespace ObreRo.Utils
 
             try
             {
-                var data = await Geolocation.GetLocationAsync(request);
+                var source = new CancellationTokenSource();
+                locationCts = source;
+                var data = await Geolocation.GetLocationAsync(request, source.Token);
                 if (data != null)
                 {
                     result.Data = data;
@@ -177,9 +180,11 @@ namespace ObreRo.Utils
             return result;
         }
 
+        private static CancellationTokenSource locationCts;
+
         public static void Dispose()
         {
-            Geolocation.GetLocationAsync().Dispose();
+            locationCts?.Cancel();
         }
     }
 }
