@@ -113,6 +113,17 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void PassengersCheckedAndThenHiddenByASearchAreStillAssigned()
+        {
+            using var phone = new Phone();
+            var screens = Run(phone, Stops.Concat(new[] { "tap Bin Mahmoud", "tap Bus Passengers", "tap Omar Farouk", "answer Yes", "tap Noor Hamad",
+                "type Search by name, phone or Qatar ID Noor", "tap Save" }).ToArray());
+            Assert.DoesNotContain("Omar Farouk", AfterLast(screens, "type Search by name, phone or Qatar ID Noor"));
+            var assigned = Body(Sent(phone, "POST", "/passenger/assignpassenger").Single());
+            Assert.Equal(new[] { 401, 404 }, assigned["assignPassengerIds"].AsArray().Select(x => (int)x).OrderBy(x => x));
+        }
+
+        [Fact]
         public void AddStopNamesTheMapCentreWithinRangeAndSavesItToTheRoute()
         {
             using var phone = new Phone();

@@ -390,14 +390,14 @@ namespace ObreRo.ViewModels
         }
 
         /// <summary>
-        /// Reads only the current filtered view, so selected passengers hidden by a filter are not
-        /// sent as assigned.
+        /// Reads the full passenger set, so selected passengers hidden by a filter are still sent
+        /// as assigned.
         /// </summary>
         public List<int> getAssignedPassenderIds()
         {
             var assignPasseders = new List<int>();
 
-            foreach (var passenger in PassengersList)
+            foreach (var passenger in AllPassengers)
             {
                 if (passenger.IsSelected)
                 {
