@@ -51,7 +51,7 @@ namespace ObreRo.ViewModels.ConfirmationPages
             }
             catch (Exception ex)
             {
-
+                ToastUtil.Show("Unable to send the emergency request: " + ex.Message);
             }
             finally
             {
