@@ -401,8 +401,7 @@ namespace ObreRo.ViewModels
 
         /// <summary>
         /// Guarded by isLoadingRouteData so overlapping calls return at once instead of rebuilding
-        /// DriverRoutes twice; every exit path resets the flag, but an exception thrown before the
-        /// end leaves it set and later calls return early.
+        /// DriverRoutes twice; every exit path resets the flag, including one that throws.
         /// </summary>
         private async Task LoadAssignedRoutes(bool isNewAssigned = false)
         {
@@ -410,6 +409,8 @@ namespace ObreRo.ViewModels
                 return;
 
             isLoadingRouteData = true;
+            try
+            {
             DriverRoutes = homeFacade.LoadSavedRoutes();
             // Saved routes are reused unless none are stored or isNewAssigned is true, in which
             // case the stored routes are deleted and the list is fetched again from the server.
@@ -484,6 +485,11 @@ namespace ObreRo.ViewModels
             // list; any route with a VehicleGeneratedTripId counts as a running trip.
             checkIfTriptIsInProgress();
             isLoadingRouteData = false;
+            }
+            finally
+            {
+                isLoadingRouteData = false;
+            }
 
         }
 
@@ -662,7 +668,7 @@ namespace ObreRo.ViewModels
         }
 
         /// <summary>
-        /// IsRefreshBusy skips overlapping pull-to-refresh calls; an exception leaves it set.
+        /// IsRefreshBusy skips overlapping pull-to-refresh calls; it is reset even when a load throws.
         /// </summary>
         private async Task PullToRefresh()
         {
@@ -670,11 +676,21 @@ namespace ObreRo.ViewModels
                 return;
 
             IsRefreshBusy = true;
+            try
+            {
                await LoadConfigration();
 
             await RefreshData();
             await LoadHomeData();
-            IsRefreshBusy = false;
+            }
+            catch (Exception e)
+            {
+                homeFacade.ShowError(e.Message);
+            }
+            finally
+            {
+                IsRefreshBusy = false;
+            }
         }
 
         private async Task ActiveTripAsync()
