@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -50,7 +51,7 @@ namespace ObreRo.ViewModels.RankPage
         {
             // The start time is sent as text in month/day/year 24-hour form, e.g. 03/07/2024
             // 14:05:09.
-            var startDate = dtStart.ToString("MM/dd/yyyy HH:mm:ss");
+            var startDate = dtStart.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             await RalmeniaApi.GetRankDataAsync(_driverData.SessionID, startDate, OnSuccess, OnFailed);
 
             async Task OnSuccess(List<Rank> driverShiftData)
