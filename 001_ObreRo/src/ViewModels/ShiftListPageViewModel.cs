@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -49,7 +50,7 @@ namespace ObreRo.ViewModels
         {
             // The start date is sent in month-first, 24-hour form, for example 03/07/2024
             // 14:05:00.
-            string startDate = dtStart.ToString("MM/dd/yyyy HH:mm:ss");
+            string startDate = dtStart.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             var endDate = ShiftDateUseCase.ShiftEndDate(dtEnd);
             await RalmeniaApi.GetDriverShiftDataAsync(
                 _driverData.SessionID,
