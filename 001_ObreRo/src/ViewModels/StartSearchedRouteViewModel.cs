@@ -347,22 +347,24 @@ namespace ObreRo.ViewModels
                         {
                             // Only the exact text "true" counts as started. Any other value,
                             // including "True", means ended.
-                            HasTripStarted = param["HasTripStarted"] == "true" ? true : false;
+                            bool tripStarted = param["HasTripStarted"] == "true" ? true : false;
                             string routeInstanceId = param["routeinstanceid"];
                             string vehicleGeneratedTripId = param["vehiclegeneratedtripid"];
                             // A start notification applies only to the route instance on screen.
                             // An end notification applies only when its trip id matches the
                             // route's current trip id.
-                            if (HasTripStarted && selectedRoute.RouteInstanceId == Convert.ToInt32(routeInstanceId))
+                            if (tripStarted && selectedRoute.RouteInstanceId == Convert.ToInt32(routeInstanceId))
                             {
+                                HasTripStarted = tripStarted;
                                 selectedRoute.VehicleGeneratedTripId = vehicleGeneratedTripId;
                                 DateTime tripStartDate = Convert.ToDateTime(param["tripstarttime"]);
                                 stopFacade.SaveTripStatus(selectedRoute.RouteInstanceId, HasTripStarted, tripStartDate, selectedRoute.VehicleGeneratedTripId);
                             }
                             else
                             {
-                                if (!HasTripStarted && selectedRoute.VehicleGeneratedTripId == vehicleGeneratedTripId)
+                                if (!tripStarted && selectedRoute.VehicleGeneratedTripId == vehicleGeneratedTripId)
                                 {
+                                    HasTripStarted = tripStarted;
                                     selectedRoute.VehicleGeneratedTripId = null;
                                     DateTime tripStartDate = Convert.ToDateTime(param["tripstarttime"]);
                                     stopFacade.SaveTripStatus(selectedRoute.RouteInstanceId, HasTripStarted, tripStartDate, selectedRoute.VehicleGeneratedTripId);
@@ -709,7 +711,19 @@ namespace ObreRo.ViewModels
                 if (stop.EncodedRoute != null && index > 0)
                 {
                     Stop stopToReach = selectedRoute.Stops[index - 1];
-                    Location currentLocation = await GetLocation();
+                    Location currentLocation = null;
+                    try
+                    {
+                        currentLocation = await GetLocation();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    if (currentLocation == null)
+                    {
+                        stopFacade.ShowError("Error in getting location,Please try again");
+                        return;
+                    }
                     double distanceFromPreviousStop = CalculateDistance(currentLocation, new Location(stopToReach.Lat, stopToReach.Lon));
                     double distanceFromSelectedStop = CalculateDistance(currentLocation, new Location(stop.Lat, stop.Lon));
                     // Distances are in kilometres. When the driver is more than 2 km from both
