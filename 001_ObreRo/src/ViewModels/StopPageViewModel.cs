@@ -47,6 +47,7 @@ namespace ObreRo.ViewModels
         private ICommand refreshCommand;
         private DTOOrganizationConfiguration orgConfig;
         private bool _shouldStopTimer = false;
+        private bool _isTimerRunning = false;
         private Location userLocation;
         private Button StartEndTripButton;
         private TripData allstopsTripData;
@@ -138,7 +139,7 @@ namespace ObreRo.ViewModels
                         StartEndTripButton.IsEnabled = false;
                         // selectedRoute is used here before the null check below, so a null route
                         // throws into the general catch.
-                        stopFacade.ShowProgressDialog(selectedRoute.VehicleGeneratedTripId != null ? "Ending Trip..." : "Starting Trip...");
+                        stopFacade.ShowProgressDialog(!string.IsNullOrEmpty(selectedRoute.VehicleGeneratedTripId) ? "Ending Trip..." : "Starting Trip...");
                         await Task.Delay(1000);
                         // The button is left disabled when returning here.
                         if(selectedRoute == null){ return; }
@@ -159,15 +160,15 @@ namespace ObreRo.ViewModels
                         }
                         // An existing trip id means this request ends that trip. Otherwise a new
                         // id is made from a Base64-encoded GUID, 24 characters long.
-                        vehicleGeneratedTripId = (selectedRoute.VehicleGeneratedTripId != null) ? selectedRoute.VehicleGeneratedTripId : Convert.ToBase64String(Guid.NewGuid().ToByteArray());
+                        vehicleGeneratedTripId = !string.IsNullOrEmpty(selectedRoute.VehicleGeneratedTripId) ? selectedRoute.VehicleGeneratedTripId : Convert.ToBase64String(Guid.NewGuid().ToByteArray());
                         DateTime tripStartDate = DateTime.UtcNow;
                         // When ending a trip, the start time is resent from the saved status,
                         // falling back to the route's scheduled start, and End is filled. When
                         // starting, End is null.
                         TripRequest tripRequest = new TripRequest{
                             VehicleGeneratedTripId = vehicleGeneratedTripId,
-                            Start = selectedRoute.VehicleGeneratedTripId != null ? new Model.Dratabex.Start{ RouteInstanceId = selectedRoute.RouteInstanceId, Time = Helper.UTCDateToString((savedRoute != null)? savedRoute.TripStartTime : selectedRoute.StartTime, "yyyy-MM-dd h:mm:ss tt"), Lat = userLoc.Latitude, Lon = userLoc.Longitude } : new Model.Dratabex.Start{ RouteInstanceId = selectedRoute.RouteInstanceId, Time = Helper.UTCDateToString( tripStartDate, "yyyy-MM-dd h:mm:ss tt"), Lat = userLoc.Latitude, Lon = userLoc.Longitude },
-                            End = selectedRoute.VehicleGeneratedTripId != null ? new Model.Dratabex.End{ Time = Helper.UTCDateToString(DateTime.UtcNow, "yyyy-MM-dd h:mm:ss tt"), Lat = userLoc.Latitude, Lon = userLoc.Longitude } : null,
+                            Start = !string.IsNullOrEmpty(selectedRoute.VehicleGeneratedTripId) ? new Model.Dratabex.Start{ RouteInstanceId = selectedRoute.RouteInstanceId, Time = Helper.UTCDateToString((savedRoute != null)? savedRoute.TripStartTime : selectedRoute.StartTime, "yyyy-MM-dd h:mm:ss tt"), Lat = userLoc.Latitude, Lon = userLoc.Longitude } : new Model.Dratabex.Start{ RouteInstanceId = selectedRoute.RouteInstanceId, Time = Helper.UTCDateToString( tripStartDate, "yyyy-MM-dd h:mm:ss tt"), Lat = userLoc.Latitude, Lon = userLoc.Longitude },
+                            End = !string.IsNullOrEmpty(selectedRoute.VehicleGeneratedTripId) ? new Model.Dratabex.End{ Time = Helper.UTCDateToString(DateTime.UtcNow, "yyyy-MM-dd h:mm:ss tt"), Lat = userLoc.Latitude, Lon = userLoc.Longitude } : null,
                             Stops = new List<TripStop>()
                         };
                         // Stops are sent in route order.
@@ -263,6 +264,8 @@ namespace ObreRo.ViewModels
                         {
                             StartEndTripButton.IsEnabled = true;
                             stopFacade.DismissDialog();
+                            HasTripStarted = !string.IsNullOrEmpty(selectedRoute?.VehicleGeneratedTripId);
+                            this.stopFacade.ShowError("Please try again...");
                         }
                 });
             }
@@ -650,7 +653,7 @@ namespace ObreRo.ViewModels
                     Preferences.Set("HasTripStarted", savedRoute.HasTripStarted);
                 }
                 // A trip id on the route means a trip is running, whatever the saved status says.
-                if (selectedRoute.VehicleGeneratedTripId != null)
+                if (!string.IsNullOrEmpty(selectedRoute.VehicleGeneratedTripId))
                 {
                     HasTripStarted = true;
                 }
@@ -1374,6 +1377,11 @@ namespace ObreRo.ViewModels
         }
         private void StartLocationTracking()
         {
+            if (_isTimerRunning)
+            {
+                return;
+            }
+            _isTimerRunning = true;
             // This runs every 10 seconds until _shouldStopTimer becomes true. Returning false ends
             // the Device timer for good, so tracking must be restarted by calling this again after
             // resetting the flag.
@@ -1381,6 +1389,7 @@ namespace ObreRo.ViewModels
             {
                 if (_shouldStopTimer)
                 {
+                    _isTimerRunning = false;
                     return false;
                 }
                 // The check is not awaited, so it can overlap with the next tick if it takes
