@@ -133,6 +133,11 @@ namespace ObreRo.Views
             {
                 var request = new GeolocationRequest(GeolocationAccuracy.Low);
                 currentLocationValue = await Geolocation.GetLocationAsync(request);
+                if (currentLocationValue == null)
+                {
+                    ToastUtil.Show("Unable to get the location please try again");
+                    return;
+                }
                 var position = new Position(currentLocationValue.Latitude, currentLocationValue.Longitude);
 
                 LocationMap.MoveToRegion(MapSpan.FromCenterAndRadius(position, Distance.FromMeters(50)));
