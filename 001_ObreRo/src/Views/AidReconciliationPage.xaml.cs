@@ -10,6 +10,8 @@ namespace ObreRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AidReconciliationPage : ContentPage
     {
+        private string approvedCameraUrl;
+
         public AidReconciliationPage()
         {
             InitializeComponent();
@@ -54,6 +56,12 @@ namespace ObreRo.Views
             activity_indicator.IsVisible = true;
             if (e.Url.Contains("getUserMedia"))
             {
+                if (e.Url == approvedCameraUrl)
+                {
+                    approvedCameraUrl = null;
+                    return;
+                }
+
                 IPermissionService permissionService = DependencyService.Get<IPermissionService>();
 
                 // With no registered IPermissionService the camera check is skipped and navigation
@@ -62,16 +70,20 @@ namespace ObreRo.Views
                 {
                     // Checks first, so the driver is only prompted when permission is not already
                     // held.
+                    e.Cancel = true;
                     bool hasCameraPermission = await permissionService.CheckCameraPermissionAsync();
                     if (!hasCameraPermission)
                     {
                         bool permissionGranted = await permissionService.RequestCameraPermissionAsync();
                         if (!permissionGranted)
                         {
+                            activity_indicator.IsVisible = false;
                             await DisplayAlert("Permission Denied", "Camera permission is required to proceed.", "OK");
-                            e.Cancel = true;
+                            return;
                         }
                     }
+                    approvedCameraUrl = e.Url;
+                    hybridWebView.Source = e.Url;
                 }
             }
         }
