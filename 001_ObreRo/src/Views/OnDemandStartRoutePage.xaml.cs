@@ -91,6 +91,7 @@ namespace ObreRo.Views
             // and bottom = 600, with top fixed at 100.
             yHalfPosition = (App.screenHeight / 2) - 100;
             yBottomPosition = App.screenHeight - 200;
+            currentPostionY = yBottomPosition;
         }
 
         /// <summary>
@@ -159,7 +160,7 @@ namespace ObreRo.Views
                     #endregion
                     break;
                 // Commits the step shown during Running. Up is checked first, so if both flags
-                // were set, a move from half goes to top and then on to bottom.
+                // were set, only the up step is committed, as in Running.
                 case GestureStatus.Completed:
                     #region
                     if (up)
@@ -169,7 +170,7 @@ namespace ObreRo.Views
                         else if (currentPostionY == yBottomPosition)
                             currentPostionY = yHalfPosition;
                     }
-                    if (down)
+                    else if (down)
                     {
                         if (currentPostionY == yTopPosition)
                             currentPostionY = yHalfPosition;
