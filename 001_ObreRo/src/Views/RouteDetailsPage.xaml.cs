@@ -74,6 +74,7 @@ namespace ObreRo.Views
             // The snap heights are recomputed on every appearance from App.screenHeight.
             yHalfPosition = (App.screenHeight / 2) - 100;
             yBottomPosition = App.screenHeight - 200;
+            currentPostionY = yBottomPosition;
         }
 
         bool up, down;
@@ -101,8 +102,8 @@ namespace ObreRo.Views
                 }
                 if (isTurnY)
                 {
-                    // Both flags are set when TotalY equals valueY, so Completed may apply an up
-                    // step and then a down step.
+                    // Both flags are set when TotalY equals valueY; Completed then applies only
+                    // the up step.
                     if (e.TotalY <= valueY)
                     {
                         up = true;
@@ -131,7 +132,7 @@ namespace ObreRo.Views
                              currentPostionY = yHalfPosition;
                          }
                      }
-                     if (down)
+                     else if (down)
                      {
                          if (currentPostionY == yTopPosition)
                          {
