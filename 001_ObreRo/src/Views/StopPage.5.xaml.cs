@@ -22,6 +22,7 @@ namespace ObreRo.Views
         /// </summary>
         protected override void OnBindingContextChanged()
         {
+            base.OnBindingContextChanged();
             viewModel = BindingContext as StopPageViewModel;
             viewModel.Delegate = this;
         }
