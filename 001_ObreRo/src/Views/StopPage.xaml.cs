@@ -136,6 +136,8 @@ namespace ObreRo.Views
             }
             // The page always reopens on the stops list, whichever tab was last shown.
             this.passengersListView.IsVisible = false;
+            this.stopsListView.IsVisible = true;
+            this.timeLabel.IsVisible = true;
         }
 
         void PanGestureRecognizer_PanUpdated(object sender, PanUpdatedEventArgs e)
@@ -158,16 +160,15 @@ namespace ObreRo.Views
 
                     if (isTurnY)
                     {
-                        if (e.TotalY <= valueY)
+                        if (e.TotalY < valueY)
                         {
                             up = true;
-
+                            down = false;
                         }
-
-                        if (e.TotalY >= valueY)
+                        else if (e.TotalY > valueY)
                         {
                             down = true;
-
+                            up = false;
                         }
                     }
                     // Running events fire many times per drag, but currentPostionY only changes on
