@@ -98,7 +98,7 @@ namespace ObreRo.Droid.Renderers
             var customPin = GetCustomPin(e.Marker);
             if (customPin == null)
             {
-                throw new System.Exception("Custom pin not found");
+                return;
             }
         }
         // Need to implement this interface to create the default InfoWindow
@@ -121,7 +121,7 @@ namespace ObreRo.Droid.Renderers
         private CustomPin GetCustomPin(Marker annotation)
         {
             var position = new Position(annotation.Position.Latitude, annotation.Position.Longitude);
-            foreach (var pin in customPins)
+            foreach (var pin in customPins ?? new List<CustomPin>())
             {
                 if (pin.Position == position)
                 {
