@@ -72,8 +72,9 @@ namespace ObreRo.Droid.Renderers
             webView.Settings.AllowContentAccess = true;
             webView.Settings.JavaScriptCanOpenWindowsAutomatically = true;
 
-            UrlWebViewSource urlWebViewSource = Element.Source as UrlWebViewSource;
-            webView.LoadUrl(urlWebViewSource.Url, headers);
+            UrlWebViewSource urlWebViewSource = Element?.Source as UrlWebViewSource;
+            if (urlWebViewSource != null)
+                webView.LoadUrl(urlWebViewSource.Url, headers);
         }
         private static async Task<string> GetMyHeaders()
         {
@@ -208,6 +209,11 @@ namespace ObreRo.Droid.Renderers
                     message.OnReceiveValue(results.ToArray());
                     message = null;
                 }
+            }
+            else if (message != null)
+            {
+                message.OnReceiveValue(null);
+                message = null;
             }
         }
     }
