@@ -13,7 +13,7 @@ namespace ObreRo.Droid.Renderers
 
         private void ShowNavigationChooser(double latitude, double longitude)
         {
-            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse($"geo:{latitude},{longitude}?q={latitude},{longitude}"));
+            var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(FormattableString.Invariant($"geo:{latitude},{longitude}?q={latitude},{longitude}")));
 
             intent.SetPackage("com.waze");
 
