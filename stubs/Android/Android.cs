@@ -93,6 +93,17 @@ namespace Android
 
 namespace Android.Provider
 {
+    public static class Settings
+    {
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+
+            /// <summary>The stand-in phone's secure settings: only its Android id is set.</summary>
+            public static string GetString(Android.Content.ContentResolver resolver, string name) => name == AndroidId ? "5f2c8a41d07e93b6" : null;
+        }
+    }
+
     public static class MediaStore
     {
         public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";

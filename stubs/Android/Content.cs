@@ -21,6 +21,7 @@ namespace Android.Content
         public virtual string PackageName => Android.App.ApplicationHost.PackageName;
         public virtual Res.Resources Resources => Res.Resources.System;
         public virtual Context ApplicationContext => Android.App.Application.Context;
+        public virtual ContentResolver ContentResolver => new ContentResolver();
 
         public virtual Java.Lang.Object GetSystemService(string name)
         {
@@ -36,6 +37,8 @@ namespace Android.Content
         /// <summary>Another app or screen is opened: the device shows what was asked for.</summary>
         public virtual void StartActivity(Intent intent) => DeviceBridge.Phone.Show("activity", intent.ToString());
     }
+
+    public class ContentResolver : Java.Lang.Object { }
 
     public class ComponentName : Java.Lang.Object
     {
