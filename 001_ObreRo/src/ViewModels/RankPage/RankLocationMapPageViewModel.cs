@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -57,7 +58,7 @@ namespace ObreRo.ViewModels.RankPage
 
         private async Task GetRankDataAsync(DateTime dtStart)
         {
-            var startDate = dtStart.ToString("MM/dd/yyyy HH:mm:ss");
+            var startDate = dtStart.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             // On success _rankList is replaced with a copy; on failure it is cleared and the
             // dialog closed.
             await RalmeniaApi.GetRankDataAsync(_driverData.SessionID, startDate, OnSuccess, OnFailed);
