@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ObreRo.Extensions;
 using ObreRo.Model.Ralmenia.response;
 
@@ -52,10 +53,10 @@ namespace ObreRo.UseCases.DriverShift
         public static string ShiftEndDate(DateTime? endDate)
         {
             // A missing end date becomes today at midnight, since Today has no time part.
-            if(endDate == null) return DateTime.Today.ToString("MM/dd/yyyy HH:mm:ss");
+            if(endDate == null) return DateTime.Today.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 
-            // This format string ignores the culture's own date pattern.
-            return endDate.Value.ToString("MM/dd/yyyy HH:mm:ss");
+            // This format string ignores the culture's own date pattern and separators.
+            return endDate.Value.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }
