@@ -28,7 +28,7 @@ namespace ObreRo.Droid
 
         private Intent CreateGoogleMapsIntent(double latitude, double longitude)
         {
-            var uri = Android.Net.Uri.Parse($"google.navigation:q={latitude},{longitude}");
+            var uri = Android.Net.Uri.Parse(FormattableString.Invariant($"google.navigation:q={latitude},{longitude}"));
             var intent = new Intent(Intent.ActionView, uri);
             intent.SetPackage("com.google.android.apps.maps");
             return intent;
@@ -36,7 +36,7 @@ namespace ObreRo.Droid
 
         private Intent CreateWazeIntent(double latitude, double longitude)
         {
-            var uri = Android.Net.Uri.Parse($"https://waze.com/ul?ll={latitude},{longitude}&navigate=yes");
+            var uri = Android.Net.Uri.Parse(FormattableString.Invariant($"https://waze.com/ul?ll={latitude},{longitude}&navigate=yes"));
             var intent = new Intent(Intent.ActionView, uri);
             intent.SetPackage("com.waze");
             return intent;
