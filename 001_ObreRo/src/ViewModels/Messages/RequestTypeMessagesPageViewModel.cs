@@ -75,8 +75,9 @@ namespace ObreRo.ViewModels.Messages
                 InsertMessageHistoryRequestType(statusMessage, requestType);
                 SetBindingFields(requestType);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ToastUtil.Show("Unable to send the request: " + ex.Message);
             }
             finally
             {
