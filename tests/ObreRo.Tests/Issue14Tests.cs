@@ -53,6 +53,19 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void OnARomanianPhoneDatesAndCoordinatesKeepTheServersAndMapsForm()
+        {
+            using var phone = new Phone { Locale = "ro_RO.UTF-8" };
+            var s = Taxi(phone, "tap Rank Demand", "tap 13", "tap Navigate to location", "tap List View", "tap Shift Details");
+            Assert.Matches(@"\[launcher\] geo:0,0\?q=25\.27\d*,51\.60\d*", s[3]);
+            var when = @"\d\d/\d\d/\d{4} \d\d:\d\d:\d\d";
+            var ranks = Calls(phone, "GET", "/ranks");
+            Assert.Equal(2, ranks.Length);
+            Assert.All(ranks, c => Assert.Matches("^\\?entryDateTime=" + when + "$", Query(c)));
+            Assert.Matches("^\\?startDate=" + when + "&endDate=" + when + "$", Query(Calls(phone, "GET", "/shifts").Last()));
+        }
+
+        [Fact]
         public void EarningsOfTheMonthSplitIntoWeeksEachWithItsRangeTotalAndDailyBars()
         {
             using var phone = new Phone();

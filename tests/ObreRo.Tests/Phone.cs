@@ -17,6 +17,9 @@ namespace ObreRo.Tests
         public string Url { get; }
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "obrero-job-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The device's locale (LC_ALL), e.g. ro_RO.UTF-8; unset, the machine's own.</summary>
+        public string Locale { get; init; }
+
         public Phone()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -70,6 +73,7 @@ namespace ObreRo.Tests
                 info.Environment["OBRERO_SERVER_URL"] = Url;
                 info.Environment["OBRERO_DRATABEX_URL"] = Url;
                 info.Environment["OBRERO_SOS_HOST"] = "127.0.0.1";
+                if (Locale != null) info.Environment["LC_ALL"] = Locale;
             });
             var screens = device.StandardOutput.ReadToEndAsync();
             if (!device.WaitForExit(180_000)) { device.Kill(true); throw new TimeoutException("the device did not finish"); }
