@@ -4,8 +4,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Issue 13: the taxi driver's dashboard, shifts and trips, payment QR and Uber marking.</summary>
-    public class Issue13Tests
+    /// <summary>The taxi driver's dashboard, shifts and trips, payment QR and Uber marking.</summary>
+    public class TaxiDashboardTests
     {
         [Fact]
         public void DashboardShowsTheStatsAndBookingPullAndPollReloadWithTheSession()

@@ -7,8 +7,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Issue 14: taxi ranks (map, list, navigation) and earnings.</summary>
-    public class Issue14Tests
+    /// <summary>Taxi ranks (map, list, navigation) and earnings.</summary>
+    public class RankAndEarningTests
     {
         static double Num(string s) => double.Parse(s.Replace(",", ""), CultureInfo.InvariantCulture);
 

@@ -5,8 +5,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Issue 12: the web pages (forms, DWAC survey, aid reconciliation) and the camera check.</summary>
-    public class Issue12Tests
+    /// <summary>The web pages (forms, DWAC survey, aid reconciliation) and the camera check.</summary>
+    public class WebPageTests
     {
         /// <summary>The Authorization headers the server got for a path (or, with others, for every other path).</summary>
         static string[] Auth(Phone phone, string path, bool others = false) => JsonNode.Parse(phone.ServerLog()).AsArray()

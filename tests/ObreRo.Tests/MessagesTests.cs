@@ -12,8 +12,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Messages (request types, requests, inbox, conversations) and the SOS tile (issue 11).</summary>
-    public class Issue11Tests
+    /// <summary>Messages (request types, requests, inbox, conversations) and the SOS tile.</summary>
+    public class MessagesTests
     {
         [Fact]
         public void TheReportTabListsTheRequestTypesAndAPullReloadsThem()

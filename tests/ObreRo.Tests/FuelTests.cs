@@ -5,8 +5,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Fuel: add a record, list records by status, approve or reject (issue 9).</summary>
-    public class Issue9Tests
+    /// <summary>Fuel: add a record, list records by status, approve or reject.</summary>
+    public class FuelTests
     {
         /// <summary>The bus driver logs in and opens the side menu's "Fuel", then does the given steps.</summary>
         static string[] Fuel(params string[] more) => BusDriver("1001", "1234", new[] { "tap Fuel" }.Concat(more).ToArray());

@@ -4,9 +4,9 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Leave (issue 10). Its only opener is the taxi menu, and the taxi login stores no bus token, so the
+    /// <summary>Leave. Its only opener is the taxi menu, and the taxi login stores no bus token, so the
     /// leave calls reach the bus backend without one: what runs is the menu, the page, the form and its checks.</summary>
-    public class Issue10Tests
+    public class LeaveTests
     {
         /// <summary>The taxi driver logs in; the app, started again, opens on the taxi home with the menu.</summary>
         static Phone TaxiDriver()

@@ -8,7 +8,7 @@ using static ObreRo.Tests.Screens;
 namespace ObreRo.Tests
 {
     /// <summary>Route work: a home route card opens RouteDetailsPage (Al Sadd Morning Pickup, run 501 of BUS-101).</summary>
-    public class Issue6Tests
+    public class RouteWorkTests
     {
         // 200 m north of the first stop (Al Sadd Street, 25.2842 51.4981): within the organisation's 500 m, beyond auto-arrival's 30 m.
         static readonly string[] LoggedIn = BusDriver("1001", "1234", "location 25.2860 51.4981");

@@ -10,7 +10,7 @@ using static ObreRo.Tests.Screens;
 namespace ObreRo.Tests
 {
     /// <summary>Duties: the month calendar, a duty's route, today's summary, the DWAC survey, the schedule cache.</summary>
-    public class Issue8Tests
+    public class DutiesTests
     {
         static List<JsonNode> Schedules(Phone phone) =>
             JsonNode.Parse(phone.ServerLog()).AsArray().Where(e => (string)e["Path"] == "/drivers/driverschedule")

@@ -9,8 +9,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Issue 5: the bus driver's home (dashboard, shift, history, side menu, QR code, push).</summary>
-    public class Issue5Tests
+    /// <summary>The bus driver's home (dashboard, shift, history, side menu, QR code, push).</summary>
+    public class BusHomeTests
     {
         static readonly string Now = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
         static readonly object StartShift = new[] { new { DriverId = 101, VehicleId = 11, StartDateTime = Now, EndDateTime = "" } };

@@ -8,7 +8,7 @@ namespace ObreRo.Tests
 {
     /// <summary>On-demand routes (the Search tab) and passenger set-up (a home card's "Manage Route"), as bus driver 1001 at the
     /// first stop of Al Sadd Morning Pickup.</summary>
-    public class Issue7Tests
+    public class OnDemandRouteTests
     {
         static readonly string[] LoggedIn = BusDriver("1001", "1234", "location 25.2842 51.4981");
         static readonly string[] Searched = { "tap Search", "type Search Sadd", "tap Al Sadd Morning Pickup" };

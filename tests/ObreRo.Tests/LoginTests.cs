@@ -6,8 +6,8 @@ using static ObreRo.Tests.Screens;
 
 namespace ObreRo.Tests
 {
-    /// <summary>Logging in and out, starting again, session expiry and the push token (issue 4).</summary>
-    public class Issue4Tests
+    /// <summary>Logging in and out, starting again, session expiry and the push token.</summary>
+    public class LoginTests
     {
         static string[] BusLogin => BusDriver("1001", "1234");
 
