@@ -11,7 +11,7 @@ namespace ObreRo.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class LeaveManagmentPage : ContentPage
     {
-        // The elements that the hand-written InitializeComponent (LeaveManagmentPage.2.xaml.cs) builds and names.
+        // The elements that the hand-written InitializeComponent (LeaveManagmentPage.Layout.xaml.cs) builds and names.
         private StackLayout mainStack;
         private StackLayout segContainer;
         private StackLayout SegContent;
@@ -19,7 +19,7 @@ namespace ObreRo.Views
         private Frame LeavesData;
         private StackLayout MyLeavesList;
 
-        // Row templates (bodies in .3.xaml.cs and LeaveManagmentPage.cs); InitializeComponent hands them their parents.
+        // Row templates (bodies in LeaveManagmentPage.LeaveRecordTemplate.xaml.cs and LeaveManagmentPage.cs); InitializeComponent hands them their parents.
         private sealed partial class LeaveRecordTemplate
         {
             internal object[] parentValues;
