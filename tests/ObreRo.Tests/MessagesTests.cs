@@ -70,14 +70,14 @@ namespace ObreRo.Tests
         public void ASendersConversationIsNewestFirstAndReadingItClearsTheUnreadCount()
         {
             using var phone = new Phone();
-            var screens = phone.Run(BusDriver("1001", "1234", "tap Messages", "tap Inbox", "tap Fleet Control", "back"));
+            var screens = phone.Run(BusDriver("1001", "1234", "tap Messages", "tap Inbox", "tap Fleet Control", "back", "wait 1500"));
             var talk = After(screens, "tap Fleet Control");
             Assert.Contains("page: CustomMasterDetailPage > TabbedPage1 \"Messages\" > InboxMessagePage \"Fleet Control\"", talk);
             var newer = talk.IndexOf("item: Expect delays on Al Corniche Street near the Sheraton roundabout. | Dratabex Support Team | ");
             var older = talk.IndexOf("item: From Sunday the R1-AM run starts at Al Sadd Street at 06:30. | Dratabex Support Team | ");
             Assert.True(newer >= 0 && older > newer, talk);
             Assert.DoesNotContain("Transport Supervisor", talk);
-            var back = After(screens, "back");
+            var back = After(screens, "wait 1500");
             Assert.Contains("item: image avatar_2 | Fleet Control | Expect delays on Al Corniche Street", back);
             Assert.Contains("item: image avatar_2 | Transport Supervisor | 2 | ", back);
         }
