@@ -354,7 +354,7 @@ namespace ObreRo.Facade
 		/// </summary>
 		public async Task UpdateNotificationToken()
 		{
-			string fcmToken = Prism.PrismApplicationBase.Current.Properties.TryGetValue(App.FCM_TOKEN, out var storedToken) ? storedToken?.ToString() ?? "" : "";
+			string fcmToken = Prism.PrismApplicationBase.Current.Properties.TryGetValue(App.FCM_TOKEN, out var storedToken) ? storedToken?.ToString() : null;
 
 			if (string.IsNullOrEmpty(fcmToken)) return;
 

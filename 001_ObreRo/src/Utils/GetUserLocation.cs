@@ -94,9 +94,8 @@ namespace ObreRo.Utils
 
             try
             {
-                var source = new CancellationTokenSource();
-                locationCts = source;
-                var data = await Geolocation.GetLocationAsync(request, source.Token);
+                locationCts = new CancellationTokenSource();
+                var data = await Geolocation.GetLocationAsync(request, locationCts.Token);
                 if (data != null)
                 {
                     result.Data = data;

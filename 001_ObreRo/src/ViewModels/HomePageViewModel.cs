@@ -401,7 +401,7 @@ namespace ObreRo.ViewModels
 
         /// <summary>
         /// Guarded by isLoadingRouteData so overlapping calls return at once instead of rebuilding
-        /// DriverRoutes twice; every exit path resets the flag, including one that throws.
+        /// DriverRoutes twice; the finally resets the flag on every exit, including a throw.
         /// </summary>
         private async Task LoadAssignedRoutes(bool isNewAssigned = false)
         {
@@ -421,7 +421,6 @@ namespace ObreRo.ViewModels
                 var routes = await homeFacade.GetDriverAssignedRoute();
                 if (routes == null)
                 {
-                    isLoadingRouteData = false;
                     return;
                 }
 
@@ -484,7 +483,6 @@ namespace ObreRo.ViewModels
             // Runs after SaveRoutes so HasTripStarted and TripAlreadyInProgress reflect the final
             // list; any route with a VehicleGeneratedTripId counts as a running trip.
             checkIfTriptIsInProgress();
-            isLoadingRouteData = false;
             }
             finally
             {
