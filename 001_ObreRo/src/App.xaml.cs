@@ -117,10 +117,7 @@ namespace ObreRo
                 bool isSimulation = Preferences.Get("ContextName", "") == "S";
                 if (appContext.Name == "DratabexApp")
                 {
-                    // Returning here skips publishing the screen size resources and the
-                    // connectivity check and handler wiring below.
                     await NavigationService?.NavigateAsync("/CustomMasterDetailPage/NavigationPage/MyTabbedPage");
-                    return;
                 }
                 else
                 {
@@ -158,12 +155,10 @@ namespace ObreRo
             if (!CrossConnectivity.Current.IsConnected)
             {
                 ToastUtil.Show("No Internet Connection Available");
-                return;
             }
 
-            // These handlers are attached only when the device is online at startup, so an offline
-            // launch returns above and never wires opened, action or deleted notifications for
-            // that session.
+            // These handlers are attached offline too, so notifications opened once the
+            // connection returns are still handled.
             CrossFirebasePushNotification.Current.OnNotificationOpened += (s, p) =>
             {
                 if (p.Data.Any())

@@ -27,7 +27,9 @@ namespace ObreRo
         {
             // Navigate to dashboard if driver is logged in already
             ToastUtil.Show("Successfully Logged in");
-            // Removing this page keeps back navigation from returning to the startup page.
+            // The dashboard goes in below this page, and removing this page keeps back navigation
+            // from returning to the startup page.
+            Navigation.InsertPageBefore(appContext.GetDashboardPage(), this);
             Navigation.RemovePage(this);
         }
 

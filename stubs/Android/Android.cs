@@ -56,6 +56,7 @@ namespace Android.Net
         public static Uri Parse(string uriString) => new Uri(uriString);
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
         public string Scheme => text.Contains(":") ? text.Substring(0, text.IndexOf(':')) : null;
+        public string Host => System.Uri.TryCreate(text, System.UriKind.Absolute, out var uri) ? uri.Host : null;
         public override string ToString() => text;
     }
 }

@@ -58,7 +58,8 @@ namespace Android.Webkit
     public class PermissionRequest : Java.Lang.Object
     {
         readonly string[] resources;
-        public PermissionRequest(params string[] resources) { this.resources = resources; }
+        public PermissionRequest(Android.Net.Uri origin, params string[] resources) { Origin = origin; this.resources = resources; }
+        public Android.Net.Uri Origin { get; }
         public string[] GetResources() => resources;
         public void Grant(string[] granted) { }
         public void Deny() { }

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 using static ObreRo.Tests.Screens;
@@ -58,6 +60,14 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void DropOffNavigationGoesToTheBookingsDropWhileTheTripHasNone()
+        {
+            using var phone = new Phone();
+            var s = TaxiAs(phone, "5003", "7890", "tap Noura Ali", "answer Navigate to Drop-off", "wait 1500");
+            Assert.Contains("google.navigation:q=25.325,51.53", s[3]);
+        }
+
+        [Fact]
         public void TheMenuReplacesTheDetailPageAndItsHeaderShowsTheDriver()
         {
             using var phone = new Phone();
@@ -75,11 +85,17 @@ namespace ObreRo.Tests
             using var phone = new Phone();
             var s = Taxi(phone, "tap Shift Details", "tap This Week :", "answer This Month", "tap This Month :", "answer Custom Range",
                 "pick startDateTime 2020-01-01", "pick endDateTime 2020-01-31", "tap Confirm");
-            Assert.Contains("label: No. of Shifts\nlabel: 1\n", s[1]);
-            Assert.Contains("Shift No | 1203 |", s[1]);
-            Assert.Contains("label: No. of Shifts\nlabel: 3\n", s[3]);
-            Assert.Contains("label: QAR 975.25\n", s[3]);
-            Assert.Contains("Paid | Payment Date |", s[3]);
+            // The seed's shifts 1201-1203, by start and amount; the week starts on Sunday.
+            var shifts = new[] { (No: 1201, Start: DateTime.Today.AddDays(-3).AddHours(6), Amount: 385.0),
+                (No: 1202, Start: DateTime.Today.AddDays(-1).AddHours(6), Amount: 402.75), (No: 1203, Start: DateTime.Now.AddHours(-5), Amount: 187.5) };
+            var week = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+            var inWeek = shifts.Where(x => x.Start >= week).ToArray();
+            var inMonth = shifts.Where(x => x.Start.Month == DateTime.Today.Month).ToArray();
+            Assert.Contains("label: No. of Shifts\nlabel: " + inWeek.Length + "\n", s[1]);
+            Assert.All(shifts, x => Assert.Equal(inWeek.Contains(x), s[1].Contains("Shift No | " + x.No + " |")));
+            Assert.Contains("label: No. of Shifts\nlabel: " + inMonth.Length + "\n", s[3]);
+            Assert.Contains("label: QAR " + inMonth.Sum(x => x.Amount).ToString("N", CultureInfo.InvariantCulture) + "\n", s[3]);
+            if (inMonth.Any(x => x.No == 1201)) Assert.Contains("Paid | Payment Date |", s[3]);
             Assert.Contains("label: No. of Shifts\nlabel: 0\n", s[8]);
             Assert.Contains("label: 01 Jan 2020 - 31 Jan 2020\n", s[8]);
             var asked = Calls(phone, "GET", "/shifts").Select(Query).ToArray();

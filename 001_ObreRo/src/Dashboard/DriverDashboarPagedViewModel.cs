@@ -281,8 +281,8 @@ namespace ObreRo.Dashboard
         }
 
         /// <summary>
-        /// With a booking, the trip's drop point is preferred over the booking's; the notice is
-        /// shown only when every available drop coordinate pair is zero.
+        /// With a booking, the trip's drop point, when set, is preferred over the booking's; the
+        /// notice is shown only when every available drop coordinate pair is zero.
         /// </summary>
         public async Task NavigateToDropAsync()
         {
@@ -292,7 +292,7 @@ namespace ObreRo.Dashboard
                 {
                     NotificationUtil.showAsync("Drop-off Empty", "No Drop off mentioned by customer");
                 }
-                else if (_currentTrip != null)
+                else if (_currentTrip != null && (_currentTrip.DropLat.GetValueOrDefault() != 0 || _currentTrip.DropLon.GetValueOrDefault() != 0))
                 {
                     OpenNavigation(_currentTrip.DropLat.GetValueOrDefault(), _currentTrip.DropLon.GetValueOrDefault(), "");
                 }

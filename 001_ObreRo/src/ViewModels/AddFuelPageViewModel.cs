@@ -828,7 +828,9 @@ namespace ObreRo.ViewModels
         private void AddFuelIndicatorToRequest(string param,string image, FileResult photo)
         {
             // "B" maps to the before-filling file name and anything else to the after-filling one.
-            // Each slot holds at most one upload, so a retake replaces the earlier photo.
+            // Each slot holds at most one upload, so a retake replaces the earlier photo; a
+            // cancelled retake keeps it.
+            if (photo == null) return;
             var fileName = param == "B" ? "BeforeFillingFuelIndicatorFile" : "AfterFillingFuelIndicatorFile";
 
             if (FuelInfo.fuelIndicatorUploads.Any(x=>x.fileName== fileName))

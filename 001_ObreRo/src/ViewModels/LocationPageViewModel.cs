@@ -133,13 +133,15 @@ namespace ObreRo.ViewModels
                 Position = new Position(vehicleTrackPoint?.VehiclePoint.Lat??25.2854, vehicleTrackPoint?.VehiclePoint.Lon??51.531)
             };
             customPin.MarkerClicked += Map_PinClicked;
-            
+            Map.Pins.Add(customPin);
+            Map.CustomPins.Add(customPin);
+            pins.Add(customPin);
 
             try
             {
                 Location currentLocation;
-                // Pins are added only after a location is obtained; if the lookup throws, the
-                // vehicle pin is not shown and an empty list is returned.
+                // The current-location pin is added only after a location is obtained; if the
+                // lookup throws, the list holds the vehicle pin alone.
                 currentLocation = await Geolocation.GetLocationAsync();
                 
                 currentLocation.Accuracy = 100;
@@ -153,11 +155,8 @@ namespace ObreRo.ViewModels
                     Position = new Position(currentLocation.Latitude, currentLocation.Longitude)
                 };
                 Map.Pins.Add(locationPin);
-                Map.Pins.Add(customPin);
-                Map.CustomPins.Add(customPin);
                 Map.CustomPins.Add(locationPin);
                 // The returned list drives the camera fit, so it must contain both points.
-                pins.Add(customPin);
                 pins.Add(locationPin);
 
 

@@ -122,7 +122,7 @@ namespace ObreRo.ViewModels
 
                         tripRequest.Stops = new List<TripStop>();
                         // This throws if the route has no stop list. The general catch below then
-                        // just closes the dialog, and no request is sent.
+                        // shows an error, and no request is sent.
                         foreach (var item in selectedRoute.Stops?.OrderBy(s => s.Order))
                         {
                             tripRequest.Stops.Add(new TripStop()
@@ -144,12 +144,16 @@ namespace ObreRo.ViewModels
                         if (status == "SUCCESS")
                         {
                             // The saved status and preferences change only when the server answers
-                            // "SUCCESS". On any other answer the toggle keeps its new value while
-                            // the saved status keeps the old one, so toggling back is then a
-                            // no-op.
+                            // "SUCCESS".
                             stopFacade.SaveTripStatus(selectedRoute.RouteInstanceId, HasTripStarted, tripStartDate, vehicleGeneratedTripId);
                             Preferences.Set("HasTripStarted", HasTripStarted);
                             Preferences.Set("TripAlreadyInProgress", HasTripStarted);
+                        }
+                        else
+                        {
+                            // On any other answer nothing was saved, so the toggle goes back to the
+                            // saved status.
+                            SetProperty(ref hasTripStarted, savedRouteStatus, nameof(HasTripStarted));
                         }
                         stopFacade.DismissDialog();
                     }
@@ -165,6 +169,9 @@ namespace ObreRo.ViewModels
                     catch (Exception)
                     {
                         stopFacade.DismissDialog();
+                        stopFacade.ShowError("Oops.. Some thing went wrong");
+                        // Nothing was sent or saved, so the toggle goes back to the saved status.
+                        SetProperty(ref hasTripStarted, stopFacade.LoadTripStatus(selectedRoute.RouteInstanceId)?.HasTripStarted ?? false, nameof(HasTripStarted));
                     }
                 });
             }

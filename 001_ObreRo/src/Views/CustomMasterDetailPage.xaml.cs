@@ -9,6 +9,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Essentials;
@@ -386,12 +389,12 @@ namespace ObreRo.Views
 
                 try
                 {
-                    using (var streamWriter = new StreamWriter(request.GetRequestStream()))
+                    using (var streamWriter = new StreamWriter(await request.GetRequestStreamAsync()))
                     {
                         streamWriter.Write(postHeaderMessage);
                         streamWriter.Flush();
                         streamWriter.Close();
-                        var httpResponse = (HttpWebResponse)request.GetResponse();
+                        var httpResponse = (HttpWebResponse)await request.GetResponseAsync();
                         try
                         {
                             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
@@ -417,27 +420,14 @@ namespace ObreRo.Views
 
                                         string socketApiMessage = JSONSerialization.Serialize(socketApiModel);
 
-                                        var socketRequest = WebRequest.Create("ws://" + SOCKET_IP_ADDRESS + ":1001");
-
-                                        using (var socketStreamWriter = new StreamWriter(socketRequest.GetRequestStream()))
+                                        // The notification is one text message on a WebSocket; the service's answer is printed.
+                                        using (var socketRequest = new ClientWebSocket())
                                         {
-                                            socketStreamWriter.Write(socketApiMessage);
-                                            socketStreamWriter.Flush();
-                                            socketStreamWriter.Close();
-                                            var socketHttpResponse = (HttpWebResponse)socketRequest.GetResponse();
-                                            try
-                                            {
-                                                using (var socketStreamReader = new StreamReader(socketHttpResponse.GetResponseStream()))
-                                                {
-                                                    var socketResult = socketStreamReader.ReadToEnd();
-
-                                                    Console.WriteLine(socketResult);
-                                                }
-                                            }
-                                            finally
-                                            {
-                                                if (socketHttpResponse != null) ((IDisposable)socketHttpResponse).Dispose();
-                                            }
+                                            await socketRequest.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
+                                            await socketRequest.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(socketApiMessage)), WebSocketMessageType.Text, true, CancellationToken.None);
+                                            var socketBuffer = new byte[4096];
+                                            var socketResult = await socketRequest.ReceiveAsync(new ArraySegment<byte>(socketBuffer), CancellationToken.None);
+                                            Console.WriteLine(Encoding.UTF8.GetString(socketBuffer, 0, socketResult.Count));
                                         }
                                     }
                                     catch (Exception ex)
@@ -476,12 +466,12 @@ namespace ObreRo.Views
                                         lineRequest.ContentType = "application/json";
                                         lineRequest.Method = "POST";
 
-                                        using (var lineStreamWriter = new StreamWriter(lineRequest.GetRequestStream()))
+                                        using (var lineStreamWriter = new StreamWriter(await lineRequest.GetRequestStreamAsync()))
                                         {
                                             lineStreamWriter.Write(postLineMessage);
                                             lineStreamWriter.Flush();
                                             lineStreamWriter.Close();
-                                            var lineHttpResponse = (HttpWebResponse)lineRequest.GetResponse();
+                                            var lineHttpResponse = (HttpWebResponse)await lineRequest.GetResponseAsync();
                                             try
                                             {
                                                 using (var lineStreamReader = new StreamReader(lineHttpResponse.GetResponseStream()))
@@ -506,27 +496,14 @@ namespace ObreRo.Views
                                                             socketApiLineModel.MessageRawJson = JSONSerialization.Serialize(postApiLineInfo);
                                                             string socketApiLineMessage = JSONSerialization.Serialize(socketApiLineModel);
 
-                                                            var socketRequest = WebRequest.Create("ws://" + SOCKET_IP_ADDRESS + ":1001");
-
-                                                            using (var socketStreamLineWriter = new StreamWriter(socketRequest.GetRequestStream()))
+                                                            // The notification is one text message on a WebSocket; the service's answer is printed.
+                                                            using (var socketRequest = new ClientWebSocket())
                                                             {
-                                                                socketStreamLineWriter.Write(socketApiLineMessage);
-                                                                socketStreamLineWriter.Flush();
-                                                                socketStreamLineWriter.Close();
-                                                                var socketLineHttpResponse = (HttpWebResponse)socketRequest.GetResponse();
-                                                                try
-                                                                {
-                                                                    using (var socketStreamReader = new StreamReader(socketLineHttpResponse.GetResponseStream()))
-                                                                    {
-                                                                        var socketResult = socketStreamReader.ReadToEnd();
-
-                                                                        Console.WriteLine(socketResult);
-                                                                    }
-                                                                }
-                                                                finally
-                                                                {
-                                                                    if (socketLineHttpResponse != null) ((IDisposable)socketLineHttpResponse).Dispose();
-                                                                }
+                                                                await socketRequest.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
+                                                                await socketRequest.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(socketApiLineMessage)), WebSocketMessageType.Text, true, CancellationToken.None);
+                                                                var socketBuffer = new byte[4096];
+                                                                var socketResult = await socketRequest.ReceiveAsync(new ArraySegment<byte>(socketBuffer), CancellationToken.None);
+                                                                Console.WriteLine(Encoding.UTF8.GetString(socketBuffer, 0, socketResult.Count));
                                                             }
                                                         }
                                                         catch (Exception ex)
@@ -562,12 +539,12 @@ namespace ObreRo.Views
                                                         statusRequest.ContentType = "application/json";
                                                         statusRequest.Method = "POST";
 
-                                                        using (var statusStreamWriter = new StreamWriter(statusRequest.GetRequestStream()))
+                                                        using (var statusStreamWriter = new StreamWriter(await statusRequest.GetRequestStreamAsync()))
                                                         {
                                                             statusStreamWriter.Write(postStatusMessage);
                                                             statusStreamWriter.Flush();
                                                             statusStreamWriter.Close();
-                                                            var statusHttpResponse = (HttpWebResponse)statusRequest.GetResponse();
+                                                            var statusHttpResponse = (HttpWebResponse)await statusRequest.GetResponseAsync();
                                                             try
                                                             {
                                                                 using (var statusStreamReader = new StreamReader(statusHttpResponse.GetResponseStream()))
@@ -592,27 +569,14 @@ namespace ObreRo.Views
                                                                             socketApiStatusModel.MessageRawJson = JSONSerialization.Serialize(postApiStatusInfo);
                                                                             string socketApiStatusMessage = JSONSerialization.Serialize(socketApiStatusModel);
 
-                                                                            var socketRequest = WebRequest.Create("ws://" + SOCKET_IP_ADDRESS + ":1001");
-
-                                                                            using (var socketStreamStatusWriter = new StreamWriter(socketRequest.GetRequestStream()))
+                                                                            // The notification is one text message on a WebSocket; the service's answer is printed.
+                                                                            using (var socketRequest = new ClientWebSocket())
                                                                             {
-                                                                                socketStreamStatusWriter.Write(socketApiStatusMessage);
-                                                                                socketStreamStatusWriter.Flush();
-                                                                                socketStreamStatusWriter.Close();
-                                                                                var socketStatusHttpResponse = (HttpWebResponse)socketRequest.GetResponse();
-                                                                                try
-                                                                                {
-                                                                                    using (var socketStreamReader = new StreamReader(socketStatusHttpResponse.GetResponseStream()))
-                                                                                    {
-                                                                                        var socketResult = socketStreamReader.ReadToEnd();
-
-                                                                                        Console.WriteLine(socketResult);
-                                                                                    }
-                                                                                }
-                                                                                finally
-                                                                                {
-                                                                                    if (socketStatusHttpResponse != null) ((IDisposable)socketStatusHttpResponse).Dispose();
-                                                                                }
+                                                                                await socketRequest.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
+                                                                                await socketRequest.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(socketApiStatusMessage)), WebSocketMessageType.Text, true, CancellationToken.None);
+                                                                                var socketBuffer = new byte[4096];
+                                                                                var socketResult = await socketRequest.ReceiveAsync(new ArraySegment<byte>(socketBuffer), CancellationToken.None);
+                                                                                Console.WriteLine(Encoding.UTF8.GetString(socketBuffer, 0, socketResult.Count));
                                                                             }
                                                                         }
                                                                         catch (Exception ex)

@@ -40,12 +40,12 @@ namespace ObreRo.Views
             viewmodel = BindingContext as DutiesViewModel;
             int selectedTab = Preferences.Get("SelectedTabBar", 0);
             var _driver = DbManager.Instance.FirstOrDefault<DratabexDriver>(null);
-            // Routes load only when the stored tab index is 1 or the driver's role is 1; if no
-            // driver row exists, _driver is null here.
-            if (selectedTab == 1 || _driver.DriverRole==1)
+            // The month arrows step from this date, so it is set even when no routes load here.
+            selectedDateItem = calendar.SelectedDate ?? DateTime.Now;
+            // Routes load only when the stored tab index is 1 or the driver's role is 1; with no
+            // driver row, only the tab index counts.
+            if (selectedTab == 1 || _driver?.DriverRole==1)
             {
-                selectedDateItem = calendar.SelectedDate ?? DateTime.Now;
-          
                 await viewmodel.LoadRoutesForSelectedDate(selectedDateItem);
             }
         }

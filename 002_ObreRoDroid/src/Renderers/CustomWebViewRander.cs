@@ -102,7 +102,15 @@ namespace ObreRo.Droid.Renderers
 
         public override void OnPermissionRequest(Android.Webkit.PermissionRequest request)
         {
-            request.Grant(request.GetResources());
+            // Only pages from the app's own server get the camera or microphone they ask for.
+            if (request.Origin?.Host == new System.Uri(Config.DRATABEX_BASE_URL).Host)
+            {
+                request.Grant(request.GetResources());
+            }
+            else
+            {
+                request.Deny();
+            }
         }
         MainActivity activity = null;
         public ExtendedChromeClient(MainActivity context)
