@@ -44,6 +44,21 @@ namespace ObreRo.Views
         private static readonly string SOCKET_IP_ADDRESS = IP_ADDRESS;
         private const string WIP_SOS = "SOS";
 
+        /// <summary>
+        /// Sends one text message to the monitoring socket and prints the service's answer.
+        /// </summary>
+        private static async Task SendSocketMessage(string message)
+        {
+            using (var socket = new ClientWebSocket())
+            {
+                await socket.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
+                await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message)), WebSocketMessageType.Text, true, CancellationToken.None);
+                var buffer = new byte[4096];
+                var received = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                Console.WriteLine(Encoding.UTF8.GetString(buffer, 0, received.Count));
+            }
+        }
+
         private static async Task GetCurrentLocation()
         {
             try
@@ -420,15 +435,7 @@ namespace ObreRo.Views
 
                                         string socketApiMessage = JSONSerialization.Serialize(socketApiModel);
 
-                                        // The notification is one text message on a WebSocket; the service's answer is printed.
-                                        using (var socketRequest = new ClientWebSocket())
-                                        {
-                                            await socketRequest.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
-                                            await socketRequest.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(socketApiMessage)), WebSocketMessageType.Text, true, CancellationToken.None);
-                                            var socketBuffer = new byte[4096];
-                                            var socketResult = await socketRequest.ReceiveAsync(new ArraySegment<byte>(socketBuffer), CancellationToken.None);
-                                            Console.WriteLine(Encoding.UTF8.GetString(socketBuffer, 0, socketResult.Count));
-                                        }
+                                        await SendSocketMessage(socketApiMessage);
                                     }
                                     catch (Exception ex)
                                     {
@@ -496,15 +503,7 @@ namespace ObreRo.Views
                                                             socketApiLineModel.MessageRawJson = JSONSerialization.Serialize(postApiLineInfo);
                                                             string socketApiLineMessage = JSONSerialization.Serialize(socketApiLineModel);
 
-                                                            // The notification is one text message on a WebSocket; the service's answer is printed.
-                                                            using (var socketRequest = new ClientWebSocket())
-                                                            {
-                                                                await socketRequest.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
-                                                                await socketRequest.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(socketApiLineMessage)), WebSocketMessageType.Text, true, CancellationToken.None);
-                                                                var socketBuffer = new byte[4096];
-                                                                var socketResult = await socketRequest.ReceiveAsync(new ArraySegment<byte>(socketBuffer), CancellationToken.None);
-                                                                Console.WriteLine(Encoding.UTF8.GetString(socketBuffer, 0, socketResult.Count));
-                                                            }
+                                                            await SendSocketMessage(socketApiLineMessage);
                                                         }
                                                         catch (Exception ex)
                                                         {
@@ -569,15 +568,7 @@ namespace ObreRo.Views
                                                                             socketApiStatusModel.MessageRawJson = JSONSerialization.Serialize(postApiStatusInfo);
                                                                             string socketApiStatusMessage = JSONSerialization.Serialize(socketApiStatusModel);
 
-                                                                            // The notification is one text message on a WebSocket; the service's answer is printed.
-                                                                            using (var socketRequest = new ClientWebSocket())
-                                                                            {
-                                                                                await socketRequest.ConnectAsync(new Uri("ws://" + SOCKET_IP_ADDRESS + ":1001"), CancellationToken.None);
-                                                                                await socketRequest.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(socketApiStatusMessage)), WebSocketMessageType.Text, true, CancellationToken.None);
-                                                                                var socketBuffer = new byte[4096];
-                                                                                var socketResult = await socketRequest.ReceiveAsync(new ArraySegment<byte>(socketBuffer), CancellationToken.None);
-                                                                                Console.WriteLine(Encoding.UTF8.GetString(socketBuffer, 0, socketResult.Count));
-                                                                            }
+                                                                            await SendSocketMessage(socketApiStatusMessage);
                                                                         }
                                                                         catch (Exception ex)
                                                                         {
