@@ -1,5 +1,5 @@
 // Stand-in for Prism.Forms 8 navigation: INavigationService and its page navigation ("/A/NavigationPage/B", relative
-// pushes, MasterDetail Detail swaps, GoBack), NavigationParameters, INavigationAware/IInitialize callbacks.
+// pushes, MasterDetail Detail swaps, GoBack), NavigationParameters, INavigationAware/IInitialize/IDestructible callbacks.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,6 +96,12 @@ namespace Prism.Navigation
         void Initialize(INavigationParameters parameters);
     }
 
+    /// <summary>Called once on a page (and its view model) that navigation or the back button removed.</summary>
+    public interface IDestructible
+    {
+        void Destroy();
+    }
+
     /// <summary>A MasterDetailPage that says whether its menu stays open after its Detail changes.</summary>
     public interface IMasterDetailPageOptions
     {
@@ -156,11 +162,13 @@ namespace Prism.Navigation
 
                 var app = Application.Current ?? throw new InvalidOperationException("No Application to navigate in");
                 var left = app.MainPage == null ? null : Visible(TopPage(app));
+                var removed = new List<Page>();
                 if (absolute || app.MainPage == null)
                 {
                     // A MasterDetailPage needs its Detail before it becomes MainPage: build the chain first.
                     var container = chain[0].page;
                     for (int i = 1; i < chain.Count; i++) container = await Place(container, chain[i].page);
+                    if (app.MainPage != null) removed.AddRange(app.MainPage.Navigation.ModalStack.Prepend(app.MainPage));
                     while (app.MainPage?.Navigation.ModalStack.Count > 0) await app.MainPage.Navigation.PopModalAsync(false);
                     app.MainPage = chain[0].page;
                 }
@@ -171,11 +179,13 @@ namespace Prism.Navigation
                     Page container = from is FlyoutPage ? from
                         : from.Parent is FlyoutPage f && f.Flyout == from ? f
                         : Ancestors(from).OfType<NavigationPage>().FirstOrDefault() ?? from;
+                    if (container is FlyoutPage flyout && flyout.Detail != null) removed.Add(flyout.Detail);
                     foreach (var c in chain) container = await Place(container, c.page);
                 }
 
                 if (left != null) foreach (var t in Targets(left)) Invoke<INavigatedAware>(t, a => a.OnNavigatedFrom(chain[0].parameters));
                 foreach (var c in chain) foreach (var t in Targets(c.page)) Invoke<INavigatedAware>(t, a => a.OnNavigatedTo(c.parameters));
+                foreach (var page in removed) Destroy(page);
                 return new NavigationResult { Success = true };
             }
             catch (Exception e)
@@ -193,7 +203,7 @@ namespace Prism.Navigation
                 var from = CurrentPage(app);
                 var nav = Ancestors(from).OfType<NavigationPage>().FirstOrDefault(n => n.Navigation.NavigationStack.Count > 1);
                 var modal = app.MainPage?.Navigation.ModalStack;
-                Page left, shown;
+                Page left, shown, popped = null;
                 if (nav != null)
                 {
                     left = nav.CurrentPage;
@@ -202,13 +212,14 @@ namespace Prism.Navigation
                 }
                 else if (modal != null && modal.Count > 0)
                 {
-                    left = Visible(modal[modal.Count - 1]);
+                    left = Visible(popped = modal[modal.Count - 1]);
                     await app.MainPage.Navigation.PopModalAsync(false);
                     shown = Visible(TopPage(app));
                 }
                 else throw new InvalidOperationException("There is no page to go back to");
                 foreach (var t in Targets(left)) Invoke<INavigatedAware>(t, a => a.OnNavigatedFrom(parameters));
                 foreach (var t in Targets(shown)) Invoke<INavigatedAware>(t, a => a.OnNavigatedTo(parameters));
+                if (popped != null) Destroy(popped); // a page popped from a NavigationPage is destroyed by its Popped
                 return new NavigationResult { Success = true };
             }
             catch (Exception e)
@@ -248,6 +259,8 @@ namespace Prism.Navigation
                 type = typeof(NavigationPage);
             }
             var page = (Page)(type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : ContainerLocator.Current.Resolve(type));
+            // A page popped from it, by GoBack or by the device's back button, is destroyed.
+            if (page is NavigationPage navigationPage) navigationPage.Popped += (s, e) => Destroy(e.Page);
             if (page.BindingContext == null && ViewModelLocator.GetAutowireViewModel(page) != false && ViewModelLocationProvider.Registered(type) != null)
                 ViewModelLocator.Autowire(page);
             return page;
@@ -288,6 +301,16 @@ namespace Prism.Navigation
             yield return page;
             if (page is TabbedPage tp && tp.CurrentPage != null)
                 foreach (var t in Targets(Visible(tp.CurrentPage))) yield return t;
+        }
+
+        /// <summary>Destroys the page's own pages first, then the page (its view model and itself).</summary>
+        static void Destroy(Page page)
+        {
+            var inner = page is NavigationPage np ? np.Navigation.NavigationStack.Reverse()
+                : page is FlyoutPage fp ? new[] { fp.Detail, fp.Flyout }
+                : page is TabbedPage tp ? tp.Children : Enumerable.Empty<Page>();
+            foreach (var p in inner.Where(p => p != null).ToList()) Destroy(p);
+            Invoke<IDestructible>(page, a => a.Destroy());
         }
 
         /// <summary>Calls the action on the page and on its view model.</summary>

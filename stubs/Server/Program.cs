@@ -261,8 +261,11 @@ Map("GET", "/trips/getActiveVehicleTrip/{vehicleId}", "D", r =>
     };
     return Json(new { S = "SUCCESS", M = "", D = d, Result = new { Value = new { D = rd, S = "SUCCESS" }, StatusCode = 200 } });
 });
+// Attendance is refused for a trip that isn't running, as a stop status is.
 Map("POST", "/passenger/attendance", "D", r =>
 {
+    if (Items(r.Body).Any(it => db.ActiveTrip(t => Str(t["VehicleGeneratedTripId"]) == Str(it["VehicleGeneratedTripId"])) == null))
+        return Json(new { S = "INVALID", M = "This trip is not running." }, 400);
     foreach (var it in Items(r.Body)) db.Attendance.Add(it.DeepClone());
     return Json(new { S = "SUCCESS", M = "" });
 });

@@ -67,6 +67,17 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void AFleetNumberNotPickedOrADecimalDistanceIsReportedAndNothingIsSent()
+        {
+            using var phone = new Phone();
+            var screens = phone.Run(Fuel("tap add_fuel", "type Fleet No BUS-101", "type Employee Id 2002", "type Volume 50", "type Price 102.5",
+                "type Vehicle Distance 12000", "tap Submit", "answer Ok", "tap Plate No: 12345", "type Vehicle Distance 12000.5", "tap Submit"));
+            Assert.Contains("[confirm] ERROR: Vehicle Id is missing.", After(screens, "tap Submit"));
+            Assert.Contains("[confirm] ERROR: Volume and price must be numbers, and fuel economy and distance whole numbers.", FromLast(screens, "tap Submit"));
+            Assert.Empty(RequestsUnder(phone, "PUT", "/fuel/add"));
+        }
+
+        [Fact]
         public void GaugesStepByFiveWithinZeroToHundred()
         {
             using var phone = new Phone();

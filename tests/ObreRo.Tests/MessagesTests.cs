@@ -120,6 +120,11 @@ namespace ObreRo.Tests
                 Assert.Equal("SOS", (string)input[1]["ManOrderNoIn"]);
                 Assert.Equal((string)input[1]["HhtQueryNo"], (string)input[2]["HhtQueryNoIn"]); // the line's HhtQueryNoOut
                 Assert.Equal(51.52, (double)input[2]["Longitude"], 3);
+
+                // With the service gone, the logged-in driver is told the SOS was not sent.
+                sos.Kill(true);
+                sos.WaitForExit();
+                Assert.Contains("[toast] Unable to send the SOS. Please try again", AfterLast(phone.Run("tap SOS", "wait 1000"), "tap SOS"));
             }
             finally { sos.Kill(true); }
         }

@@ -69,6 +69,28 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void AttendanceTheServerRefusesIsNotShownAsMarked()
+        {
+            using var phone = new Phone();
+            // Another device of the vehicle ends the on-demand trip as soon as it runs.
+            var ended = System.Threading.Tasks.Task.Run(() =>
+            {
+                using var http = new System.Net.Http.HttpClient();
+                var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json("{\"login_id\":\"1001\",\"password\":\"1234\"}")).Result.Content.ReadAsStringAsync().Result);
+                http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
+                JsonNode trip;
+                while ((trip = JsonNode.Parse(http.GetStringAsync(phone.Url + "/trips/getActiveVehicleTrip/11").Result)["Result"]["Value"]["D"]) == null) System.Threading.Thread.Sleep(100);
+                http.PutAsync(phone.Url + "/driver/trip", Json($"[{{\"VehicleGeneratedTripId\":\"{trip["VehicleGeneratedTripId"]}\",\"End\":{{}}}}]")).Result.EnsureSuccessStatusCode();
+            });
+            var screens = Run(phone, new[] { "tap Start Shift", "wait 2000" }.Concat(Searched)
+                .Concat(new[] { "tap Start Trip", "wait 1000", "tap Bin Mahmoud", "tap Present", "tap PASSENGERS" }).ToArray());
+            Assert.True(ended.IsCompletedSuccessfully);
+            Assert.Contains("[toast] Oops.. Some thing went wrong", AfterLast(screens, "tap Present"));
+            Assert.DoesNotContain("image: markPresentIcon", AfterLast(screens, "tap PASSENGERS"));
+            Assert.Equal(400, (int)Sent(phone, "POST", "/passenger/attendance").Single()["Status"]);
+        }
+
+        [Fact]
         public void StartTripWithoutAShiftOrWithAnotherTripRunningSendsNothing()
         {
             using var phone = new Phone();

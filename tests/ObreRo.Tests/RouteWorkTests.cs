@@ -44,15 +44,20 @@ namespace ObreRo.Tests
         }
 
         /// <summary>Once the app starts its trip, another device of the vehicle sends these stop statuses (StopInstanceId, ActionType).</summary>
-        static System.Threading.Tasks.Task OtherDevice(Phone phone, params (int stop, int action)[] statuses) => System.Threading.Tasks.Task.Run(() =>
+        static System.Threading.Tasks.Task OtherDevice(Phone phone, params (int stop, int action)[] statuses) => OtherDevice(phone, (http, trip) =>
+        {
+            foreach (var (stop, action) in statuses)
+                http.PostAsync(phone.Url + "/stop/updateStatus/", Json($"{{\"VehicleGeneratedTripId\":\"{trip}\",\"StopInstanceId\":{stop},\"ActionType\":{action}}}")).Result.EnsureSuccessStatusCode();
+        });
+
+        /// <summary>Once the app starts its trip, another device of the vehicle, logged in as the driver, acts on that trip.</summary>
+        static System.Threading.Tasks.Task OtherDevice(Phone phone, Action<HttpClient, string> act) => System.Threading.Tasks.Task.Run(() =>
         {
             while (Requests(phone, "PUT", "/driver/trip").Length == 0) System.Threading.Thread.Sleep(100);
             using var http = new HttpClient();
             var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json("{\"login_id\":\"1001\",\"password\":\"1234\"}")).Result.Content.ReadAsStringAsync().Result);
             http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
-            var trip = (string)BodyItem(Requests(phone, "PUT", "/driver/trip")[0])["VehicleGeneratedTripId"];
-            foreach (var (stop, action) in statuses)
-                http.PostAsync(phone.Url + "/stop/updateStatus/", Json($"{{\"VehicleGeneratedTripId\":\"{trip}\",\"StopInstanceId\":{stop},\"ActionType\":{action}}}")).Result.EnsureSuccessStatusCode();
+            act(http, (string)BodyItem(Requests(phone, "PUT", "/driver/trip")[0])["VehicleGeneratedTripId"]);
         });
 
         /// <summary>The route reopened (a new page) after the trip started and the other device sent its statuses.</summary>
@@ -157,6 +162,27 @@ namespace ObreRo.Tests
         }
 
         [Fact]
+        public void AttendanceTheServerRefusesIsNotShownAsMarked()
+        {
+            using var phone = new Phone();
+            var ended = OtherDevice(phone, (http, trip) => http.PutAsync(phone.Url + "/driver/trip", Json($"[{{\"VehicleGeneratedTripId\":\"{trip}\",\"End\":{{}}}}]")).Result.EnsureSuccessStatusCode());
+            var screens = Run(phone, TripStarted.Concat(new[] { "tap Al Sadd Street", "tap Present", "tap Doha Academy School", "tap Al Sadd Street" }).ToArray());
+            Assert.True(ended.IsCompletedSuccessfully);
+            Assert.Contains("[toast] Oops.. Some thing went wrong", AfterLast(screens, "tap Present"));
+            InOrder(AfterLast(screens, "tap Al Sadd Street"), "label: Al Sadd Street", "label: Omar Farouk", "button: [presentIcon]", "label: Bin Mahmoud");
+            Assert.Equal(400, (int)Requests(phone, "POST", "/passenger/attendance/").Single()["Status"]);
+        }
+
+        [Fact]
+        public void ARouteLeftNoLongerReloadsOnAPushWhileTheOpenOneDoes()
+        {
+            using var phone = new Phone();
+            Run(phone, "wait 2000", "tap Al Sadd Morning Pickup", "back", "tap Al Sadd Morning Pickup", "back", "tap Al Sadd Morning Pickup", "push DriverAssigned=5", "wait 2000");
+            // One load for each of the three openings, and one reload of the route still open.
+            Assert.Equal(4, Requests(phone, "GET", "/passenger/assigned").Length);
+        }
+
+        [Fact]
         public void GuardiansListTheirNameIdAndPhoneWhichDialsOrSayNoneAreAvailable()
         {
             using var phone = new Phone();
@@ -177,10 +203,14 @@ namespace ObreRo.Tests
         public void ViewOnMapShowsTheStopsAsPinsAndLines()
         {
             using var phone = new Phone();
-            var map = AfterLast(Run(phone, "tap Al Sadd Morning Pickup", "tap View on Map"), "tap View on Map");
+            var screens = Run(phone, "tap Al Sadd Morning Pickup", "tap View on Map", "deny LocationWhenInUse", "tap Bin Mahmoud");
+            var map = AfterLast(screens, "tap View on Map");
             Assert.Contains("> StopsMapPage", map);
             InOrder(map, "pin: Al Sadd Street", "pin: Bin Mahmoud", "pin: Msheireb Downtown", "pin: Doha Academy School");
             Assert.Equal(4, map.Split('\n').Count(l => l.StartsWith("line: ")));
+            // A pin tapped while the location can't be had says so.
+            Assert.Contains("[toast] Error in getting location Please try again", AfterLast(screens, "tap Bin Mahmoud"));
+            Assert.DoesNotContain("!! exception", screens);
         }
 
         [Fact]

@@ -125,8 +125,8 @@ namespace ObreRo.ViewModels
                 dialog = DialogUtil.ShowProgress("Loading...");
                 FuelInfo.fleetNo = FleetNo;
                 FuelInfo.employeeNo = EmployeeId;
-                // Non-numeric text makes Convert throw a FormatException. The catch below then
-                // only disposes the dialog and logs the message.
+                // Non-numeric text, or a decimal economy or distance, makes Convert throw a
+                // FormatException, which the catch below reports.
                 FuelInfo.volume = Convert.ToDouble(Volume ?? "0");
                 FuelInfo.price = Convert.ToDouble(Price ?? "0");
                 FuelInfo.fuelEconomy = Convert.ToInt32(FuelEconomy??"0");
@@ -136,9 +136,8 @@ namespace ObreRo.ViewModels
                 FuelInfo.afterFillingFuelIndicator = AfterFillingFuelIndicator;
                 FuelInfo.reference = Reference;
                 FuelInfo.fuelPriceId = SelectedFuelPrice?.Id ?? 0;
-                // SelectedVehicle is dereferenced without a null check. A null here throws and
-                // ends up in the catch.
-                FuelInfo.vehicleId = SelectedVehicle.Id;
+                // A fleet number typed but not picked leaves no vehicle, and Validate reports it.
+                FuelInfo.vehicleId = SelectedVehicle?.Id ?? 0;
 
 
                 // The date comes from the date picker and hours, minutes and seconds from the time
@@ -187,6 +186,11 @@ namespace ObreRo.ViewModels
                 }
 
                 dialog.Dispose();
+            }
+            catch (FormatException)
+            {
+                dialog.Dispose();
+                DialogUtil.ShowDialog("ERROR", "Volume and price must be numbers, and fuel economy and distance whole numbers.");
             }
             catch (Exception e)
             {
@@ -622,8 +626,8 @@ namespace ObreRo.ViewModels
                 // Grades are looked up by reflection on a FuelTypeGrade property named after the
                 // fuel type with spaces removed. Example: the name "Super Plus" reads the property
                 // SuperPlus. With no such property the grade list becomes null.
-                // SelectedFuelType.Name is dereferenced without a null guard here.
-                FuelTypeGrades = FuelTypeGrade?.GetType()?.GetProperty(SelectedFuelType.Name?.Replace(" ", ""))?.GetValue(FuelTypeGrade);
+                // With no fuel type selected there is no grade list.
+                FuelTypeGrades = FuelTypeGrade?.GetType()?.GetProperty(SelectedFuelType?.Name?.Replace(" ", "") ?? "")?.GetValue(FuelTypeGrade);
                 FuelInfo.fuelType = SelectedFuelType?.Code??0;
                 FuelInfo.fuelTypeStr = SelectedFuelType?.Name ?? "";
                 // A fuel type change refreshes stations, which also clears the selected station.

@@ -1,13 +1,15 @@
+using System.Collections.Generic;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Xamarin.Essentials;
+using Xamarin.Forms;
 
 namespace ObreRo.ViewModels
 {
     /// <summary>
     /// Shared base for navigable pages; IsSupervisor is read once when the view model is created.
     /// </summary>
-    public class BaseViewModel : BindableBase, INavigationAware
+    public class BaseViewModel : BindableBase, INavigationAware, IDestructible
     {
         private bool isBusy;
         private string title;
@@ -56,9 +58,14 @@ namespace ObreRo.ViewModels
             // Intentionally Left Empty
         }
 
+        /// <summary>
+        /// Called when navigation removes the page: the view model no longer hears the app's
+        /// notifications and token refreshes.
+        /// </summary>
         public virtual void Destroy()
         {
-            // Intentionally Left Empty
+            MessagingCenter.Unsubscribe<App, Dictionary<string, string>>(this, "NotificationReceived");
+            MessagingCenter.Unsubscribe<App>(this, "TokenRefreshed");
         }
     }
 }

@@ -969,10 +969,9 @@ namespace ObreRo.ViewModels
                 if (result == "SUCCESS")
                 {
                     passenger.AttendanceAction = (int)attendanceAction;
+                    // Only attendance the server accepted is saved locally.
+                    stopFacade.SavePassengerAttendance(passenger.Passenger.PassengerId, selectedStop.StopInstanceId, (int)attendanceAction, selectedRoute.RouteInstanceId);
                 }
-                // The local attendance is saved even when the server call failed, while the
-                // on-screen state changes only on "SUCCESS".
-                stopFacade.SavePassengerAttendance(passenger.Passenger.PassengerId, selectedStop.StopInstanceId, (int)attendanceAction, selectedRoute.RouteInstanceId);
                 this.PassengersList = new ObservableCollection<PassengerViewModel>(PassengersList.OrderBy(x => x.AttendanceAction));
             }
             catch (Exception)

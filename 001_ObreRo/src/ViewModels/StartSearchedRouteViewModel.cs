@@ -877,10 +877,9 @@ namespace ObreRo.ViewModels
                 if (modified == "SUCCESS")
                 {
                     passenger.AttendanceAction = (int)attendanceAction;
+                    // Only attendance the server accepted is saved locally.
+                    stopFacade.SavePassengerAttendance(passenger.Passenger.PassengerId, attendanceStop.StopInstanceId, (int)attendanceAction, selectedRoute.RouteInstanceId);
                 }
-                // The attendance is saved locally even when the server call fails, so the local
-                // record can differ from the server.
-                stopFacade.SavePassengerAttendance(passenger.Passenger.PassengerId, attendanceStop.StopInstanceId, (int)attendanceAction, selectedRoute.RouteInstanceId);
                 BindPassengers();
                 stopFacade.DismissDialog();
             }

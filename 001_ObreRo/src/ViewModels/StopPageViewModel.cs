@@ -84,9 +84,7 @@ namespace ObreRo.ViewModels
             {
             orgConfig = this.stopFacade.LoadOrganizationConfiguration(selectedRoute.OrgUnitId);
             }
-            // This unsubscribes the <App, string> signature while subscribing <App, Dictionary>.
-            // The Dictionary subscription is therefore not removed here, and MessagingCenter
-            // matches on both type arguments.
+            // BaseViewModel.Destroy removes this subscription when navigation removes the page.
             MessagingCenter.Unsubscribe<App, Dictionary<string, string>>(this, "NotificationReceived");
             MessagingCenter.Subscribe<App, Dictionary<string, string>>(this, "NotificationReceived", (sender, param) =>
             {
@@ -1291,10 +1289,9 @@ namespace ObreRo.ViewModels
                 // trip starts or ends.
                 LastStopMakedId.Add(passenger.StopInstanceId);
                 passenger.AttendanceAction = (int)attendanceAction;
+                // Only attendance the server accepted is saved locally.
+                stopFacade.SavePassengerAttendance(passenger.Passenger.PassengerId, selectedStop.StopInstanceId, (int)attendanceAction, selectedRoute.RouteInstanceId);
             }
-            // Attendance is saved locally even if the server call failed, so the local record can
-            // run ahead of the server.
-            stopFacade.SavePassengerAttendance(passenger.Passenger.PassengerId, selectedStop.StopInstanceId, (int)attendanceAction, selectedRoute.RouteInstanceId);
             BindPassengers();
            }
            catch (Exception ex){

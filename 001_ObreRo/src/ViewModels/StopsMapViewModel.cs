@@ -82,7 +82,13 @@ namespace ObreRo.ViewModels
                 if (position.encodedRoute != null && cuurentIndex > 0)
                 {
                     Stop stopToReach = StopsList[cuurentIndex - 1];
-                    var currentLocation = await GetLocation();
+                    Location currentLocation = null;
+                    try { currentLocation = await GetLocation(); } catch (Exception ex) { Log.Print(ex.Message); }
+                    if (currentLocation == null)
+                    {
+                        ShowError("Error in getting location Please try again");
+                        return;
+                    }
                     var distanceFromPriviousStop = CalculateDistance(currentLocation, new Location(stopToReach.Lat, stopToReach.Lon));
                     var distanceFromClickedStop = CalculateDistance(currentLocation, new Location(position.Position.Latitude, position.Position.Longitude));
                     if (distanceFromPriviousStop > 2 && distanceFromClickedStop > 2)

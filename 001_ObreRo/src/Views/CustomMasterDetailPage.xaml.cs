@@ -368,6 +368,8 @@ namespace ObreRo.Views
             await Task.Delay(100);
 
             await GetCurrentLocation();
+            // Set once the service accepts the SOS status; otherwise the driver is told it failed.
+            bool sosSent = false;
             try
             {
                 Guid obsId;
@@ -555,6 +557,7 @@ namespace ObreRo.Views
 
                                                                     if (status.ReturnStatus == "S")
                                                                     {
+                                                                        sosSent = true;
                                                                         try
                                                                         {
                                                                             PostStatusApiInfoMessage postApiStatusInfo = new PostStatusApiInfoMessage();
@@ -627,6 +630,7 @@ namespace ObreRo.Views
             }
             // The loading shown when the tile was tapped closes once the posts are done.
             App.UserDialog.HideLoading();
+            if (!sosSent) ToastUtil.Show("Unable to send the SOS. Please try again");
         }
     }
 }
