@@ -19,13 +19,10 @@ namespace ObreRo.Tests
         static Task Meanwhile(Phone phone, string afterPath, string id, string pin, params (string Method, string Path, object Body)[] requests) => Task.Run(() =>
         {
             for (var i = 0; i < 600 && !phone.ServerLog().Contains("\"" + afterPath + "\""); i++) Thread.Sleep(100);
-            using var http = new HttpClient();
-            var login = http.PostAsync(phone.Url + "/user/login", Json(new { login_id = id, password = pin })).Result.Content.ReadAsStringAsync().Result;
-            var token = JsonDocument.Parse(login).RootElement.GetProperty("D").GetProperty("Token").GetString();
+            using var http = ApiAs(phone, id, pin);
             foreach (var (method, path, body) in requests)
             {
                 var request = new HttpRequestMessage(new HttpMethod(method), phone.Url + path) { Content = Json(body) };
-                request.Headers.Add("Authorization", "Bearer " + token);
                 Assert.Contains("SUCCESS", http.Send(request).Content.ReadAsStringAsync().Result);
             }
         });

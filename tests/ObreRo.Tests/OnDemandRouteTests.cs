@@ -75,9 +75,7 @@ namespace ObreRo.Tests
             // Another device of the vehicle ends the on-demand trip as soon as it runs.
             var ended = System.Threading.Tasks.Task.Run(() =>
             {
-                using var http = new System.Net.Http.HttpClient();
-                var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json("{\"login_id\":\"1001\",\"password\":\"1234\"}")).Result.Content.ReadAsStringAsync().Result);
-                http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
+                using var http = ApiAs(phone, "1001", "1234");
                 JsonNode trip;
                 while ((trip = JsonNode.Parse(http.GetStringAsync(phone.Url + "/trips/getActiveVehicleTrip/11").Result)["Result"]["Value"]["D"]) == null) System.Threading.Thread.Sleep(100);
                 http.PutAsync(phone.Url + "/driver/trip", Json($"[{{\"VehicleGeneratedTripId\":\"{trip["VehicleGeneratedTripId"]}\",\"End\":{{}}}}]")).Result.EnsureSuccessStatusCode();

@@ -54,9 +54,7 @@ namespace ObreRo.Tests
         static System.Threading.Tasks.Task OtherDevice(Phone phone, Action<HttpClient, string> act) => System.Threading.Tasks.Task.Run(() =>
         {
             while (Requests(phone, "PUT", "/driver/trip").Length == 0) System.Threading.Thread.Sleep(100);
-            using var http = new HttpClient();
-            var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json("{\"login_id\":\"1001\",\"password\":\"1234\"}")).Result.Content.ReadAsStringAsync().Result);
-            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
+            using var http = ApiAs(phone, "1001", "1234");
             act(http, (string)BodyItem(Requests(phone, "PUT", "/driver/trip")[0])["VehicleGeneratedTripId"]);
         });
 

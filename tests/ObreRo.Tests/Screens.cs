@@ -67,6 +67,15 @@ namespace ObreRo.Tests
         /// <summary>A logged call's query string, unescaped.</summary>
         public static string Query(JsonElement call) => Uri.UnescapeDataString(call.GetProperty("Query").GetString());
 
+        /// <summary>The bus API as another device of the driver: a client logged in with this id and PIN.</summary>
+        public static HttpClient ApiAs(Phone phone, string id, string pin)
+        {
+            var http = new HttpClient();
+            var login = JsonNode.Parse(http.PostAsync(phone.Url + "/user/login", Json(new { login_id = id, password = pin })).Result.Content.ReadAsStringAsync().Result);
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + (string)login["D"]["Token"]);
+            return http;
+        }
+
         public static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
 
         public static StringContent Json(object o) => Json(JsonSerializer.Serialize(o));
